@@ -1,0 +1,91 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// Dog enemy built from prioritised behaviours; the first argument of each behaviour is its
+/// priority, grouped in bands: patrol under 1000, seek 1000s, chase 2000s, reactions 4000s, deaths
+/// from 1000000.
+/// </summary>
+public class Dog : AISniffer
+{
+	public float PatrolSpeed = 2;
+	public float SeekSpeed = 2;
+	public float ChaseSpeed = 5;
+
+	public override void Start()
+	{
+		DropsBones = false;
+		HasExtraSpaceIfTarget = true;
+		AddBehaviour(BehaviourDefinitions.Type.FacePatrolDirection, new BehaviourDefinitions.RotateToDirection(1));
+		AddBehaviour(BehaviourDefinitions.Type.PatrolToTarget, new BehaviourDefinitions.MovetoTarget(2, PatrolSpeed));
+		// Pressure cap sits just below IdleToSeekPressure, so following a footprint builds
+		// suspicion but can never by itself push the dog out of Idle into Seek.
+		AddBehaviour(BehaviourDefinitions.Type.FoundFootPrint, new BehaviourDefinitions.MovetoTarget(3, PatrolSpeed, IdleToSeekPressure-0.001f));
+		AddBehaviour(BehaviourDefinitions.Type.StateChangeToIdle, new BehaviourDefinitions.SetAnimTrigger(501, "StateChangeIdle"));
+
+		AddBehaviour(BehaviourDefinitions.Type.SeekTarget, new BehaviourDefinitions.MovetoTarget(1000, SeekSpeed));
+		// Hearing a noise while idle fires the seek animation trigger; the in-chase variant passes
+		// an empty trigger so the chase animation is not restarted.
+		AddBehaviour(BehaviourDefinitions.Type.HearAudio, new BehaviourDefinitions.RecieveAudioRing(1100, 1.0f, true, "StateChangeSeek"));
+		AddBehaviour(BehaviourDefinitions.Type.StateChangeToSeekFromIdle, new BehaviourDefinitions.SetAnimTrigger(1500, "StateChangeSeek"));
+
+		AddBehaviour(BehaviourDefinitions.Type.ChaseTarget, new BehaviourDefinitions.MovetoTarget(2000, ChaseSpeed));
+		AddBehaviour(BehaviourDefinitions.Type.StateChangeToChase, new BehaviourDefinitions.SetAnimTrigger(2001, "StateChangeChase"));
+		AddBehaviour(BehaviourDefinitions.Type.HearAudioInChase, new BehaviourDefinitions.RecieveAudioRing(2100, 1.0f, true, string.Empty));
+		AddBehaviour(BehaviourDefinitions.Type.DecoyAudio, new BehaviourDefinitions.RecieveAudioRing(2200, 1.0f, true, "StateChangeChase"));
+
+		// Barks only while chasing a hulking player; the cast picks the SubStateLock.GetBool
+		// delegate type for the anonymous method.
+		AddBehaviour(BehaviourDefinitions.Type.CanSeeHulk, new BehaviourDefinitions.Bark(4000, (BehaviourDefinitions.SubStateLock.GetBool)delegate()
+		{
+			return this.State == GenericStateAI.Chasing && Player.Instance.IsHulking;
+		}));
+		AddBehaviour(BehaviourDefinitions.Type.RecieveStun, new BehaviourDefinitions.Stun(4100));
+
+		// Death entries share one priority band above everything else, so a death overrides any
+		// active behaviour; the null cause covers the generic kill.
+		AddBehaviour(BehaviourDefinitions.Type.KillMe, new BehaviourDefinitions.KillMe(1000000, null,
+		new Hashtable()
+		{
+			{"SFX", "BloodHoundWhineSFX"}
+		}));
+
+		AddBehaviour(BehaviourDefinitions.Type.KillMeFallDeath, new BehaviourDefinitions.KillMe(1000001, BehaviourDefinitions.KillMe.FallDeath,
+		new Hashtable()
+		{
+			{"SFX", "BloodHoundWhineSFX"}
+		}));
+
+		AddBehaviour(BehaviourDefinitions.Type.KillMeBearTrap, new BehaviourDefinitions.KillMe(1000002, BehaviourDefinitions.KillMe.BearTrap,
+		new Hashtable()
+		{
+			{"P1", "Enemydeath03"},
+			{"SFX", "BloodHoundWhineSFX"}
+		}));
+
+		AddBehaviour(BehaviourDefinitions.Type.KillMePop, new BehaviourDefinitions.KillMe(1000003, BehaviourDefinitions.KillMe.Pop,
+		new Hashtable()
+		{
+			{"P1", "Enemydeath03"},
+			{"SFX", "BloodHoundWhineSFX"}
+		}));
+
+		AddBehaviour(BehaviourDefinitions.Type.KillMeBlastOff, new BehaviourDefinitions.KillMe(1000004, BehaviourDefinitions.KillMe.BlastOff,
+		new Hashtable()
+		{
+			{"P1", "Enemydeath03"},
+			{"SFX", "BloodHoundWhineSFX"}
+		}));
+
+		// Base Start runs last so every behaviour is registered before the base class uses the
+		// list.
+		base.Start();
+	}
+
+	public override string ModelResource
+	{
+		get {
+			return "NativeHound";
+		}
+	}
+}
