@@ -11,6 +11,18 @@ using Pathfinding;
 public class Destoryable : MonoBehaviour
 {
     /// <summary>
+    /// Per-collider handling in Init; Default boxes block the player and stay solid until hulking.
+    /// </summary>
+    [Flags]
+    public enum DestoryableFlags
+    {
+        Ignore = 1,
+        ModTrigger = 2,
+        BlockPlayer = 4,
+        Default = ModTrigger | BlockPlayer
+    }
+
+    /// <summary>
     /// The path changer
     /// </summary>
     private GameObject PathChanger;

@@ -296,7 +296,11 @@ public class LBF_SortedList<Value, Sorter> : IEnumerable{
 		}
 	}
 	
-	public IEnumerator GetEnumerator(){ return new SortedListEnum( SortedList ); }
+	/// <summary>
+	/// Typed, so foreach with var gives Value.
+	/// </summary>
+	public SortedListEnum GetEnumerator(){ return new SortedListEnum( SortedList ); }
+	IEnumerator IEnumerable.GetEnumerator(){ return GetEnumerator(); }
 	
 	public class SortedListEnum:IEnumerator{
 		public LinkedList<ListSortItem> values;

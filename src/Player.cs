@@ -435,7 +435,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
         GameObject goSun = GameObject.Find("Global Light");
         
         if(goSun)
-            Shader.SetGlobalVector("_GlobalLight_Dir", -goSun.transform.forward + new Vector4(0,0,0,1));
+            Shader.SetGlobalVector("_GlobalLight_Dir", (Vector4)(-goSun.transform.forward) + new Vector4(0,0,0,1));
         else
             Shader.SetGlobalVector("_GlobalLight_Dir", new Vector4(1, -1, 1, 1));
 

@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// One slot of the in-level ability bar; a press uses the ability when it is ready.
+/// </summary>
+public class AbilityButton : MonoBehaviour {
+	public AbilityManager.AbilityID ID;
+
+	public bool IsReady { get { return AbilityManager.IsReady(ID); } }
+
+	void Awake() {
+		Button b = GetComponent<Button>();
+		if (b) b.onClick.AddListener(Use);
+	}
+
+	public void Use() {
+		if (IsReady) AbilityManager.Use(ID);
+	}
+}

@@ -1,0 +1,7 @@
+public enum AchievementEnum {
+	InnerBeast,
+	Hunter,
+	Gatherer,
+	MakingFriends,
+	LittleTerror
+}

@@ -1,0 +1,10 @@
+public enum CauseOfDeath {
+	BadSpawn,
+	BearTrap,
+	Hulk,
+	NativeShooter,
+	Pitfall,
+	Shout,
+	SockFootCapture,
+	Squashed
+}

@@ -1,0 +1,4 @@
+public enum FO_Event {
+	BoneCollect,
+	Click
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface ICustomPreview {
+	Vector3 PreviewPosition { get; }
+	Vector3 PreviewScale { get; }
+}

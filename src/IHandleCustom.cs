@@ -1,0 +1,3 @@
+public interface IHandleCustom {
+	void DrawTools(bool Selected);
+}

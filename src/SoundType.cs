@@ -1,0 +1,10 @@
+public enum SoundType {
+	DecoyCall,
+	DogBark,
+	ItemGotten,
+	LBFFootstep,
+	LBFRoar,
+	PlayerWhistle,
+	RockThrown,
+	TripWire
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Reset on reuse from AssetCatalogPool.
+/// </summary>
+public interface iCanReset {
+	void Reset();
+}

@@ -1,0 +1,6 @@
+using System.Collections;
+
+public interface iJSON {
+	IDictionary Serialize();
+	void Deserialize(IDictionary data);
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface iRecieveThrows {
+	void ObjectThrown(iCollectable sent, Vector3 collisionPoint);
+}
