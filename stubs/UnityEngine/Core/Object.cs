@@ -152,6 +152,7 @@ namespace UnityEngine
 				}
 				if (stub && (d == typeof(Dictionary<,>) || d == typeof(HashSet<>))) return Activator.CreateInstance(t, v);
 			}
+			if (v is Events.UnityEvent ev) return ev.StandInCopy(x => map.TryGetValue(x, out object r) ? (Object)r : x);
 			if (stub || t.Assembly == typeof(Object).Assembly || typeof(Delegate).IsAssignableFrom(t)) return v;
 			// a [Serializable] class or struct of the game: a copy of its serialized fields
 			object c = t.IsValueType ? v : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);

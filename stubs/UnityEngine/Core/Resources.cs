@@ -231,6 +231,23 @@ namespace UnityEngine
 			}
 		}
 
+		/// A UnityEvent's inspector calls: [{"target": "#Path", "method": "Name", "arg": value}]; the target is the first
+		/// component at that path with a public method of that name, else the GameObject (SetActive).
+		static Events.UnityEvent Calls(JsonElement v, Type t, GameObject root)
+		{
+			var e = (Events.UnityEvent)New(t);
+			foreach (JsonElement c in v.EnumerateArray())
+			{
+				var g = (GameObject)Conv(c.GetProperty("target"), typeof(GameObject), root);
+				string m = c.GetProperty("method").GetString();
+				Object target = g.siComps.Find(x => Events.UnityEvent.Method(x, m) != null) ?? (Object)g;
+				MethodInfo mi = Events.UnityEvent.Method(target, m) ?? throw new ArgumentException("no method " + m + " at " + g.name);
+				object arg = c.TryGetProperty("arg", out JsonElement a) && mi.GetParameters().Length == 1 ? Conv(a, mi.GetParameters()[0].ParameterType, root) : null;
+				e.persistent.Add((target, m, arg));
+			}
+			return e;
+		}
+
 		static object Conv(JsonElement v, Type t, GameObject root)
 		{
 			JsonValueKind k = v.ValueKind;
@@ -248,6 +265,7 @@ namespace UnityEngine
 				Object o = Resources.Load(s.Substring(4), t.IsInterface ? typeof(GameObject) : t);
 				return o is GameObject g && !t.IsInstanceOfType(g) ? g.GetComponent(t) : o;
 			}
+			if (typeof(Events.UnityEvent).IsAssignableFrom(t)) return Calls(v, t, root);
 			if (t == typeof(string)) return k == JsonValueKind.String ? v.GetString() : v.GetRawText();
 			if (t == typeof(bool)) return v.GetBoolean();
 			if (t.IsEnum) return k == JsonValueKind.String ? Enum.Parse(t, v.GetString(), true) : Enum.ToObject(t, v.GetInt64());

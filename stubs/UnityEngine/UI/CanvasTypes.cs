@@ -75,6 +75,12 @@ namespace UnityEngine {
 		public Camera worldCamera;
 		public float planeDistance = 100, scaleFactor = 1;
 		public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
+
+		/// A Canvas needs a RectTransform (Unity's RequireComponent).
+		protected internal override void OnStandInAdded() {
+			base.OnStandInAdded();
+			if (!(transform is RectTransform)) gameObject.AddComponent<RectTransform>();
+		}
 	}
 
 	public class CanvasGroup : Behaviour {

@@ -7,12 +7,6 @@ namespace UnityEngine.UI {
 		public class ButtonClickedEvent : UnityEvent { }
 
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
-		/// Listeners added at run time are not copied by Instantiate, as in Unity.
-		protected internal override void OnStandInCopied(Component original) {
-			base.OnStandInCopied(original);
-			onClick = new ButtonClickedEvent();
-		}
 	}
 
 	public class GraphicRaycaster : UIBehaviour {
