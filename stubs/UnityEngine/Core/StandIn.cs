@@ -84,7 +84,13 @@ namespace UnityEngine
 					if (t.ContainsGenericParameters) continue;
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
-					try { t.TypeInitializer?.Invoke(null, null); } catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
+					if (t.TypeInitializer == null) continue;
+					// ConstructorInfo.Invoke skips a static constructor that has run already; a direct call runs it again.
+					var m = new System.Reflection.Emit.DynamicMethod("cctor", null, Type.EmptyTypes, t.Module, true);
+					System.Reflection.Emit.ILGenerator il = m.GetILGenerator();
+					il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
+					il.Emit(System.Reflection.Emit.OpCodes.Ret);
+					try { m.Invoke(null, null); } catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
 				}
 			}
 		}
