@@ -76,7 +76,7 @@ public class AIBase : MonoBehaviour, iIndicatorData, iDetectable, IHaveID, iEnvi
     public virtual void Start() {
         if (QuickGenerate.LevelInfo.isNight) {
             for (int i=0; i<Scanners.Count; i++) {
-                if (Scanners[i].Type == Scanner.ScannerType.Sight) {
+                if (Scanners[i].Type == Scanner.ScannerType.Warning) {
                     // Night shrinks only sight scanners. The clamp keeps the radius between zero
                     // and its day value, so a negative reduction can never enlarge it.
                     Scanners[i].Radius = Mathf.Clamp(Scanners[i].Radius - nightMods.DecreaseWarningScanners, 0, Scanners[i].Radius);
@@ -206,8 +206,8 @@ public class AIBase : MonoBehaviour, iIndicatorData, iDetectable, IHaveID, iEnvi
                         }
                     }
                 }
-                IsEnabled = true;
             }
+            IsEnabled = true;
         };
         OnSetData(dict);
     }
@@ -804,11 +804,10 @@ public class AIBase : MonoBehaviour, iIndicatorData, iDetectable, IHaveID, iEnvi
     }
 
     public void SubscribeDetectable() {
-        // Both nodes subscribe to the iDetectable list, so this actor is added to it twice.
         if (DetectableNode == null)
             DetectableNode = LevelController.Subscribe<iDetectable>(this);
         if (KillableNode == null)
-            KillableNode = LevelController.Subscribe<iDetectable>(this);
+            KillableNode = LevelController.Subscribe<iKillable>(this);
     }
 
     public void UnsubscribeDetectable() {
@@ -819,7 +818,7 @@ public class AIBase : MonoBehaviour, iIndicatorData, iDetectable, IHaveID, iEnvi
         }
         if (KillableNode != null)
         {
-            LevelController.Unsubscribe<iDetectable>(KillableNode);
+            LevelController.Unsubscribe<iKillable>(KillableNode);
             KillableNode = null;
         }
     }

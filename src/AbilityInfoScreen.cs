@@ -135,7 +135,7 @@ public class AbilityInfoScreen : MonoBehaviour {
       {
          switch ( Canupgrade )
          {
-            case AbilityManager.AbilityInfo.CanUpgradeResult.Yes:
+            case AbilityManager.AbilityInfo.CanUpgradeResult.CanUpgrade:
                TrainExpGrp.SetActive( true );
                ExpGain.text = info.NextUpgradeInfo.ExpGainedOnLevel.ToString( "N0" );
                Upgrade_Button.transform.SetParent( ButtonPosition.transform, false );
@@ -186,7 +186,7 @@ public class AbilityInfoScreen : MonoBehaviour {
          AbilityInfos[TextIndex].CurrentData.text = Display.GetSummary( CurrentInfo.CurrentInfo );
          AbilityInfos[TextIndex].CurrentIcon = GetIcon( Display.InfoIconLookupName, AbilityInfos[TextIndex].IconPos );
 
-         if ( Canupgrade == AbilityManager.AbilityInfo.CanUpgradeResult.Yes )
+         if ( Canupgrade == AbilityManager.AbilityInfo.CanUpgradeResult.CanUpgrade )
          {
             AbilityInfos[TextIndex].UpgradeDataGroup.SetActive( true );
             // Shows the gain from this upgrade as next minus current, e.g. 12 to 15 with Metric
@@ -222,9 +222,7 @@ public class AbilityInfoScreen : MonoBehaviour {
 
    void Update()
    {
-      // GetKey fires on every frame the key is held, so this can call ReturnToAbilitySelect
-      // several times in a row.
-      if ( Input.GetKey( KeyCode.Escape ) )
+      if ( Input.GetKeyDown( KeyCode.Escape ) )
       {
          ReturnToAbilitySelect();
       }
@@ -278,7 +276,7 @@ public class AbilityInfoScreen : MonoBehaviour {
 
       // PreviewPath is a format string whose {0} is filled with the current character's resource
       // path.
-      string Path = string.Format( ci.PreviewPath, CharacterManager.GetResourcePath( CharacterManager.CurrentCharacter.ID ) );
+      string Path = string.Format( ci.PreviewPath, CharacterManager.GetResourcePath( CharacterManager.CurrentCharacter.ID, "" ) );
       int thisID = updatecount;
       ResourceRequest rr = Resources.LoadAsync<GameObject>( Path );
 
@@ -368,7 +366,7 @@ public class AbilityInfoScreen : MonoBehaviour {
          return;
       }
       CanvasController.self.CloseCurrent();
-      CanvasController.self.OpenPanel( CanvasController.ScreenType.CharacterAbilites,
+      CanvasController.self.OpenPanel( CanvasController.ScreenType.CharacterSelect,
                                           new Hashtable() {
                                     { "Tab", "Tab2" }
                                  } );
@@ -395,7 +393,7 @@ public class AbilityInfoScreen : MonoBehaviour {
    private void ShowPurchasePopup( AbilityManager.AbilityInfo Info, System.Action<AbilityManager.AbilityInfo> OnPurchase )
    {
       // Only runs when an upgrade is actually available; the button state may be out of date.
-      if ( Info.CanUpgrade != AbilityManager.AbilityInfo.CanUpgradeResult.Yes )
+      if ( Info.CanUpgrade != AbilityManager.AbilityInfo.CanUpgradeResult.CanUpgrade )
       { return; }
 
       //if the player has enough currency, pop them straight to a SaySure
@@ -451,7 +449,7 @@ public class AbilityInfoScreen : MonoBehaviour {
       {
          // With too little soft currency, NeedBones handles the shortfall; it calls back with true
          // once the upgrade should finish, and no soft currency is deducted here.
-         CanvasController.self.OpenPanel( CanvasController.ScreenType.NeedBones, 
+         CanvasController.self.OpenPanel( CanvasController.ScreenType.PopupWindowNeedBones, 
                                           new Hashtable() { 
                                              { "d", new NeedBonesScreen.Data() { 
                                                          cost = Info.UpgradeCost, 

@@ -389,8 +389,8 @@ public class AbilityManager
 				new AbilityGrowthStat() { LevelUnlockedAt = 16, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 13, RefreshBoneCostMult = 1.08f, UpgradeTime = 108000, ExpGainedOnLevel = 500, },
 				new AbilityGrowthStat() { LevelUnlockedAt = 18, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 14, RefreshBoneCostMult = 1.09f, UpgradeTime = 129600, ExpGainedOnLevel = 750, },
 				new AbilityGrowthStat() { LevelUnlockedAt = 20, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 15, RefreshBoneCostMult = 1.10f, UpgradeTime = 172800, ExpGainedOnLevel = 1000, },
-				new AbilityGrowthStat() { LevelUnlockedAt = 23, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 16, RefreshBoneCostMult = 1.11f, UpgradeTime = 129600, ExpGainedOnLevel = 1250, },
-				new AbilityGrowthStat() { LevelUnlockedAt = 27, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 17, RefreshBoneCostMult = 1.12f, UpgradeTime = 172800, ExpGainedOnLevel = 1500, },
+				new AbilityGrowthStat() { LevelUnlockedAt = 23, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 16, RefreshBoneCostMult = 1.11f, UpgradeTime = 180000, ExpGainedOnLevel = 1250, },
+				new AbilityGrowthStat() { LevelUnlockedAt = 27, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 17, RefreshBoneCostMult = 1.12f, UpgradeTime = 194400, ExpGainedOnLevel = 1500, },
 			},
 
 			PreviewTRS = Matrix4x4.TRS(new Vector3(43.41f, -50.83433f, -42.55185f), Quaternion.Euler(-9.119f, -32.999f, 6.213f), new Vector3(1f, 1f, 1f)),
@@ -459,8 +459,8 @@ public class AbilityManager
 				new AbilityGrowthStat() { LevelUnlockedAt = 20, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 13, RefreshBoneCostMult = 1.08f, UpgradeTime = 0, ExpGainedOnLevel = 500, },
 				new AbilityGrowthStat() { LevelUnlockedAt = 22, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 14, RefreshBoneCostMult = 1.09f, UpgradeTime = 0, ExpGainedOnLevel = 750, },
 				new AbilityGrowthStat() { LevelUnlockedAt = 30, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 15, RefreshBoneCostMult = 1.10f, UpgradeTime = 0, ExpGainedOnLevel = 1000, },
-				new AbilityGrowthStat() { LevelUnlockedAt = 22, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 14, RefreshBoneCostMult = 1.11f, UpgradeTime = 0, ExpGainedOnLevel = 1250, },
-				new AbilityGrowthStat() { LevelUnlockedAt = 30, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 15, RefreshBoneCostMult = 1.12f, UpgradeTime = 0, ExpGainedOnLevel = 1500, },
+				new AbilityGrowthStat() { LevelUnlockedAt = 30, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 16, RefreshBoneCostMult = 1.11f, UpgradeTime = 0, ExpGainedOnLevel = 1250, },
+				new AbilityGrowthStat() { LevelUnlockedAt = 30, BoneCostForUpgrade = 8000, CookTime = 420f, Duration = 17, RefreshBoneCostMult = 1.12f, UpgradeTime = 0, ExpGainedOnLevel = 1500, },
 			},
 
 			PreviewTRS = Matrix4x4.TRS(new Vector3(69f, -64.8f, -110.1f), Quaternion.Euler(-12.284f, -24.184f, 0), new Vector3(0.749825f, 0.749825f, 0.749825f)),

@@ -271,7 +271,7 @@ public class AbilityPreview : UnityEngine.MonoBehaviour
 			return;
 
 		CanvasController.self.CloseCurrent();
-		CanvasController.self.OpenPanel(CanvasController.ScreenType.Character_MagicExplain, new System.Collections.Hashtable()
+		CanvasController.self.OpenPanel(CanvasController.ScreenType.AbilityInfo, new System.Collections.Hashtable()
 		{
 			{ "d", info },
 			{ "f", false },

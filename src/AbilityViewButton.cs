@@ -83,7 +83,7 @@ public class AbilityViewButton : MonoBehaviour
 
       // New shows only at the exact level where the ability unlocks, not at any later level.
       New.SetActive( (CurrentLevel == Info.LevelRequirement) );
-      UpgradeGroup.SetActive( Canupgrade == AbilityManager.AbilityInfo.CanUpgradeResult.Yes && AbilityManager.IsAbilityTrained( Info.ThisID ) );
+      UpgradeGroup.SetActive( Canupgrade == AbilityManager.AbilityInfo.CanUpgradeResult.CanUpgrade && AbilityManager.IsAbilityTrained( Info.ThisID ) );
       bool unlocked = (CurrentLevel >= Info.LevelRequirement);
       UnlockedGroup.SetActive( unlocked );
       LockedGroup.SetActive( !unlocked );
@@ -182,7 +182,7 @@ public class AbilityViewButton : MonoBehaviour
       {
          switch ( Canupgrade )
          {
-            case AbilityManager.AbilityInfo.CanUpgradeResult.Yes:
+            case AbilityManager.AbilityInfo.CanUpgradeResult.CanUpgrade:
                VisibleButtons.Add( Button_Upgrade );
                Text Cost = Button_Upgrade.GetComponentInChildren<Text>();
                Cost.text = Info.UpgradeCost.ToString( "N0" );

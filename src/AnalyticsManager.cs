@@ -59,7 +59,7 @@ public static class AnalyticsManager
         GA.LogEvent("Ad Purchase", "Ad Watched", "Ad Purchase", 1);
     }
 
-    public static void LogEvent(string category, string action, string label, long value)
+    public static void LogEvent(string category, string action, string label, long value = 1)
     {
         OnScreenDebug.Log("Logging action " + action + " of " + label + " : " + value + " through " + category);
         GA.LogEvent(category, action, label, value);

@@ -56,7 +56,7 @@ public class AssetCatalogDefinition : iJSON
 	{
 		label 			= (string)data["l"];
 		resourcePath 	= (string)data["rp"];
-		category 		= (AssetCategories)((data.Contains("c")) ? (int)data["c"]:1);
+		category 		= (AssetCategories)((data.Contains("c")) ? Convert.ToInt32(data["c"]):1);
          
 		foldout			= (data.Contains("f"));
 		toggled			= (data.Contains("t"));
@@ -70,7 +70,7 @@ public class AssetCatalogDefinition : iJSON
 		if(category == AssetCategories.AUDIO_CLIP)
 		{
 			loop     	= (data.Contains("lp"));
-			audioType 	= (AudioType)((data.Contains("at"))		? (int)data["at"] :0);
+			audioType 	= (AudioType)((data.Contains("at"))		? Convert.ToInt32(data["at"]) :1);
 			volume		= (data.Contains("v"))  			? System.Convert.ToSingle(data["v" ]):0;
 			
 		}

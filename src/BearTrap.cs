@@ -72,7 +72,7 @@ public class BearTrap : MonoBehaviour, iIndicatorData, iRecieveThrows, IHaveID, 
             return;
         else
         {
-            var i = other.gameObject.GetInterface<iKillable>();
+            var i = other.gameObject.GetInterface<iKillable>() as iKillable;
             if (i != null)
                 Sub(i);
         }
@@ -88,7 +88,7 @@ public class BearTrap : MonoBehaviour, iIndicatorData, iRecieveThrows, IHaveID, 
             return;
         else
         {
-            var i = other.gameObject.GetInterface<iKillable>();
+            var i = other.gameObject.GetInterface<iKillable>() as iKillable;
             if (i != null && subbed.Contains(i))
             {
                 subbed.Remove(i);
@@ -127,7 +127,7 @@ public class BearTrap : MonoBehaviour, iIndicatorData, iRecieveThrows, IHaveID, 
                 var butter = new Hashtable();
                 butter.Add("p", new List<object>() { 0, 0, 0 });
                 butter.Add("t", 10);
-                LevelGenerator.AddModifier(LevelGenerator.ModStage.Pickups, new object[] { butter, transform, Throwable.CollectableType.Nothing, true }, Data);
+                LevelGenerator.AddModifier(LevelGenerator.ModStage.Pickups, new object[] { butter, transform, (Throwable.CollectableType)0, true }, Data);
             }
         }
     }

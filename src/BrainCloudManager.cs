@@ -551,8 +551,7 @@ public class BrainCloudManager : MonoBehaviour {
 
                 List<LeaderboardEntry> globalEntries = new List<LeaderboardEntry>();
 
-                // This reads Count before the null check below, so a missing list throws here.
-                OnScreenDebug.Log("LeaderBoard Data Prepared: " + globalLeaderBoard.Count + " entries");
+                OnScreenDebug.Log("LeaderBoard Data Prepared: " + globalLeaderBoard?.Count + " entries");
 
 
                 if (globalLeaderBoard != null)

@@ -51,9 +51,7 @@ public class Cage : Item, iIndicatorData
 	public static void PreProccess(Matrix4x4 transform, IDictionary dict, LevelGenerator.LevelInstanceData Data)
 	{
 		LevelGenerator.AddModifier(LevelGenerator.ModStage.PathingPass, transform.MultiplyPoint3x4(Vector3.zero), Data);
-		// The "t" entry is cast straight to int here, so it must already be a boxed int; SetData
-		// parses it from text instead.
-		Cage.Type type = (Cage.Type)((int)dict["t"]);
+		Cage.Type type = (Cage.Type)Convert.ToInt32(dict["t"]);
 		if (type == Cage.Type.Locked)
 		{
 			// Each locked cage adds one key to enemy inventories, which gives the level at least

@@ -65,7 +65,7 @@ public class CharacterInfoScreen : UnityEngine.MonoBehaviour
 		SubName.text = CurrentInfo.SubName;
 
 		int sorcLevel = SelleTra.GetLevel(PersistantPlayerData.Experience);
-		if (info.LevelRequirement >= sorcLevel)
+		if (info.LevelRequirement <= sorcLevel)
 			Bio.text = info.UnlockedBio;
 		else
 			Bio.text = info.LockedBio;
@@ -149,7 +149,7 @@ public class CharacterInfoScreen : UnityEngine.MonoBehaviour
 			ExpiditeText.text = cost.ToString("N0");
 			ExpiditeText.color = (PersistantPlayerData.HardTotal < cost) ? UnityEngine.Color.red : UnityEngine.Color.white;
 		}
-		if (UnityEngine.Input.GetKey(UnityEngine.KeyCode.Escape))
+		if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.Escape))
 			ReturnToCharacterSelect();
 	}
 
@@ -219,7 +219,7 @@ public class CharacterInfoScreen : UnityEngine.MonoBehaviour
 			return;
 
 		CanvasController.self.CloseCurrent();
-		CanvasController.self.OpenPanel(CanvasController.ScreenType.Character_Selection, new System.Collections.Hashtable() { { "Tab", "Tab1" } });
+		CanvasController.self.OpenPanel(CanvasController.ScreenType.CharacterSelect, new System.Collections.Hashtable() { { "Tab", "Tab1" } });
 	}
 
 	public void SelectButton()
@@ -277,7 +277,7 @@ public class CharacterInfoScreen : UnityEngine.MonoBehaviour
 		{
 			// When soft currency is short, the bones window opens, and training begins only if it
 			// reports success.
-			CanvasController.self.OpenPanel(CanvasController.ScreenType.NeedBonesWindow, new System.Collections.Hashtable()
+			CanvasController.self.OpenPanel(CanvasController.ScreenType.PopupWindowNeedBones, new System.Collections.Hashtable()
 			{
 				{ "d", new NeedBonesScreen.Data() {
 					cost = TD.Cost,

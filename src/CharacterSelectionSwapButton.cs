@@ -74,7 +74,7 @@ public class CharacterSelectionSwapButton : MonoBehaviour {
 
         // Tutorial step 2010 points arrows at both this tile and its train button; toggling the
         // object off and on makes the added components run their enable logic now.
-        if (Info.ID == CharacterManager.CharacterID.Gorilla_n && TutorialManager.Level == 2010) {
+        if (Info.ID == CharacterManager.CharacterID.L1_1 && TutorialManager.Level == 2010) {
             CreateTutArrow c = gameObject.AddComponent<CreateTutArrow>();
             c.FinalParent = transform;
             c.b = GetComponent<Button>();
@@ -99,7 +99,7 @@ public class CharacterSelectionSwapButton : MonoBehaviour {
     }
 
     void Start() {
-        if (Info.ID == CharacterManager.CharacterID.Gorilla_n && TutorialManager.Level == 2010) {
+        if (Info.ID == CharacterManager.CharacterID.L1_1 && TutorialManager.Level == 2010) {
             transform.SetAsLastSibling();
         }
     }
@@ -147,7 +147,7 @@ public class CharacterSelectionSwapButton : MonoBehaviour {
     public void OnClick() {
         if (Info == null) return;
         if (Info.ID == CharacterManager.CharacterID.NotLoaded) return;
-        if (TutorialManager.Level == 2010 && Info.ID != CharacterManager.CharacterID.Gorilla_n)
+        if (TutorialManager.Level == 2010 && Info.ID != CharacterManager.CharacterID.L1_1)
             return;
 
         // Tapping the selected tile again closes its buttons.
@@ -220,11 +220,11 @@ public class CharacterSelectionSwapButton : MonoBehaviour {
     public void OpenCharacterInfo() {
         if (Info == null) return;
         if (Info.ID == CharacterManager.CharacterID.NotLoaded) return;
-        if (TutorialManager.Level == 2010 && Info.ID != CharacterManager.CharacterID.Gorilla_n)
+        if (TutorialManager.Level == 2010 && Info.ID != CharacterManager.CharacterID.L1_1)
             return;
 
         CanvasController.self.CloseCurrent();
-        CanvasController.self.OpenPanel(CanvasController.ScreenType.GorillaInfo,
+        CanvasController.self.OpenPanel(CanvasController.ScreenType.CharacterInfo,
         new Hashtable() { { "D", Info } });
     }
 

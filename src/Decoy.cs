@@ -151,7 +151,7 @@ public class Decoy : AIPath, iDetectable
         if (time >= lifeTime && finished)
         {
             UnsubscribeDetectable();
-            Player.Instance.UnsubscribeDetectable();
+            if (!Player.Instance.IsInBush) Player.Instance.SubscribeDetectable();
 
             //play destory particle system here
             try

@@ -180,7 +180,7 @@ public class DestroyableEnvironment : MonoBehaviour, iTrigger
                 // both favour drops.
                 float noteModifier = (5f - NotorietyManager.GetNoteriety(LG_V3.LevelGenerator.CurrentLevelData.LandID)) / 5f;
                 if (UnityEngine.Random.Range(0f, 50f * ((noteModifier * 4) + 1)) / AbilityManager.GetInfo(AbilityManager.AbilityID.Hulk).SpecialNumber <= 20f)
-                    Item.Drop(1, 1, this.transform.position);
+                    Item.Drop(1, 1, this.transform.position, -1);
 
                 PassiveData.Instance.propertyDamage += damageValue;
 

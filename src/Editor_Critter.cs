@@ -50,7 +50,7 @@ public class Editor_Critter : MonoBehaviour, IHandleCustom, CustomInspector
 
 	public virtual bool DrawData()
 	{
-		GUI.Label(new Rect(5, 5, 200, 20), "No Options available for Evidence");
+		GUI.Label(new Rect(5, 5, 200, 20), "No Options available for Critter");
 		return false;
 	}
 

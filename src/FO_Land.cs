@@ -4,7 +4,7 @@
 using System.Collections;
 using LG_V3;
 using UnityEngine;
-using LBF_Tools;
+using static LBF_Tools;
 
 /// <summary>
 /// One land on the level-select map, holding its unlock state and the saved level manifest for its
@@ -294,7 +294,7 @@ public class FO_Land : FloatingObject
         LevelSelectScreen.active.RunUpdate = false;
         LS_WorldManager.active.SetLastOpenedIndex(this);
         CanvasController cc = CanvasController.self;
-        CanvasController.ScreenType st = CanvasController.ScreenType.ScreenBlocker;
+        CanvasController.ScreenType st = CanvasController.ScreenType.LoadingScreen;
         cc.OpenPanel(st, new Hashtable() { { "s", "Random" } });
     }
 
@@ -340,7 +340,7 @@ public class FO_Land : FloatingObject
             }
             else
             {
-                CanvasController.self.OpenPanel(CanvasController.ScreenType.NeedBones, new Hashtable()
+                CanvasController.self.OpenPanel(CanvasController.ScreenType.PopupWindowNeedBones, new Hashtable()
                 {
                     {"d", new NeedBonesScreen.Data(){cost=cost,OnComplete=b=>{if(b) PlayLevel();}}}
                 });

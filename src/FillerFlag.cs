@@ -21,9 +21,9 @@ public class FillerFlag : MonoBehaviour, iEnvironmentPass
             FB = "Foreground";
 
         float rot = 0;       
-        int x = (int)dict["x"];
-        int y = (int)dict["y"];
-        int Type = (int)dict["t"];           
+        int x = Convert.ToInt32(dict["x"]);
+        int y = Convert.ToInt32(dict["y"]);
+        int Type = Convert.ToInt32(dict["t"]);           
         // Each grid unit is 4 world units, so a 3x2 filler is centred at (6, 0, 4).
         Vector3 Centre = new Vector3(x * 8 / 2f, 0, y * 8 / 2f);
         // The path is keyed by the short side first, so 2x3 and 3x2 share the same assets.

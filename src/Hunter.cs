@@ -85,8 +85,7 @@ public class Hunter : AIChaser
 				"enemydeathSFX"
 			}
 		}));
-		// BlastOff is registered here with the Pop cause argument.
-		AddBehaviour(BehaviourDefinitions.Type.KillMeBlastOff, new BehaviourDefinitions.KillMe(1000004, BehaviourDefinitions.KillMe.Pop, new Hashtable
+		AddBehaviour(BehaviourDefinitions.Type.KillMeBlastOff, new BehaviourDefinitions.KillMe(1000004, BehaviourDefinitions.KillMe.BlastOff, new Hashtable
 		{
 			{
 				"P1",

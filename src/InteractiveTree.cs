@@ -44,10 +44,10 @@ public class InteractiveTree : Destoryable, iRecieveThrows, IHaveID, iEnvironmen
     public static void SetupBlocker(Matrix4x4 transform, IDictionary dict, LG_V3.LevelGenerator.LevelInstanceData Data)
     {
         //Type of set
-        int type = (int)dict["t"];
+        int type = Convert.ToInt32(dict["t"]);
         float Rotation = 0f;
-        int x = (int)dict["x"];
-        int z = (int)dict["y"];
+        int x = Convert.ToInt32(dict["x"]);
+        int z = Convert.ToInt32(dict["y"]);
         bool Even = (bool)dict["f"];
         // Each grid cell is 8 units wide, so the center is half the footprint; x=3, z=2 gives (12,
         // 0, 8), using integer division.
@@ -100,7 +100,7 @@ public class InteractiveTree : Destoryable, iRecieveThrows, IHaveID, iEnvironmen
             // Even set it repeats until the result is even.
             Index++;
         } while (Even && Index % 2 != 0);
-        int t = (int)dict["t"];
+        int t = Convert.ToInt32(dict["t"]);
         // The dictionary is rewritten in place with the compact keys that EnvironmentPass reads
         // back.
         dict.Clear();
@@ -118,7 +118,7 @@ public class InteractiveTree : Destoryable, iRecieveThrows, IHaveID, iEnvironmen
         // Puts the sound ring just above the ground, whatever the hit height.
         setPos.y = 0.01f;
         //Create sound
-        CreateAudioRing.CreateRingWithRadius(20, setPos);
+        CreateAudioRing.CreateRingWithRadius(20, setPos, true, SoundType.RockThrown);
 	}
 
 	//Cleanup on destoryed

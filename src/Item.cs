@@ -22,7 +22,7 @@ public class Item : Destoryable, IHaveID {
     public string CatalogAddress = string.Empty;
     public ItemType itemType;
 
-    public int I_ID {get;private set;}
+    public int I_ID {get;private set;} = -1;
 
     public override void Start()
     {

@@ -48,7 +48,7 @@ public class LastChanceScreen : MonoBehaviour {
 
     public void Quit() {
         CanvasController.self.OpenPanel(
-            CanvasController.ScreenType.LevelLoadingMenu,
+            CanvasController.ScreenType.LoadingScreen,
             new System.Collections.Hashtable {
             { "s", "LevelSelect" } } );
             

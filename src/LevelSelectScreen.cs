@@ -88,7 +88,7 @@ public class LevelSelectScreen : MonoBehaviour
 		// the panel opens again every frame until other code resets it.
 		if (notificationRewards.bonesToReward > 0 || notificationRewards.crystalsToReward > 0 || notificationRewards.rewardCharacters != null)
 		{
-			CanvasController.self.OpenPanel(CanvasController.ScreenType.Reward, new Hashtable{{"rData", notificationRewards}});
+			CanvasController.self.OpenPanel(CanvasController.ScreenType.PopupWindowRewards, new Hashtable{{"rData", notificationRewards}});
 		}
 	}
 

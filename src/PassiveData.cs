@@ -104,22 +104,22 @@ public class PassiveData
 	void OnAIBaseStateChange(AIBaseEvent e)
 	{
 		// Only real transitions count, so an event whose state matches the actor's State is
-		// ignored; an escape is a move to Normal while the actor's State is Seeking.
+		// ignored; an escape is a move to Idle while the actor's State is Seeking.
 		if(e.actor.State != e.state)
 		{
 			if(e.state == AIBase.GenericStateAI.Chasing)
 			{
 				chaseCount++;
 			}
-			else if (e.state == AIBase.GenericStateAI.Normal && e.actor.State == AIBase.GenericStateAI.Seeking)
+			else if (e.state == AIBase.GenericStateAI.Idle && e.actor.State == AIBase.GenericStateAI.Seeking)
 			{
 				escapeCount++;
 			}
 
-			if(e.state == AIBase.GenericStateAI.Seeking || (e.state == AIBase.GenericStateAI.Chasing && e.actor.State == AIBase.GenericStateAI.Normal)){
+			if(e.state == AIBase.GenericStateAI.Seeking || (e.state == AIBase.GenericStateAI.Chasing && e.actor.State == AIBase.GenericStateAI.Idle)){
 				trackingSeek++;
 			}
-			else if(e.state == AIBase.GenericStateAI.Normal)
+			else if(e.state == AIBase.GenericStateAI.Idle)
 				{
 				trackingSeek--;
 			}

@@ -37,6 +37,6 @@ public class PauseScreen : MonoBehaviour {
 
 	public void Quit ()
 	{
-		CanvasController.self.OpenPanel (CanvasController.ScreenType.Failure, new Hashtable{{"s","LevelSelect"}});
+		CanvasController.self.OpenPanel (CanvasController.ScreenType.LoadingScreen, new Hashtable{{"s","LevelSelect"}});
 	}
 }

@@ -116,7 +116,7 @@ public class Pitfall : MonoBehaviour,  IHaveID, iEnvironmentPass, iKillable, iTr
         WillTrigger = false;
         tarpAnim.Play("Pitfall_Death");
         for (int i = 0; i < Subbed.Count; i++)
-            if (Subbed[i] != null && Subbed[i].CanBeKilledBySource(CauseOfDeath.BearTrap))
+            if (Subbed[i] != null && Subbed[i].CanBeKilledBySource(CauseOfDeath.Pitfall))
                 Kill(Subbed[i]);
 
         // The list is cleared so the next cycle starts empty; anything still standing on the open

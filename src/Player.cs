@@ -470,13 +470,6 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
             DestIndictator.SetActive(false);
         }));
 
-        StartCoroutine(LBF_Tools.StandardLoadRoutine<GameObject>("Prefabs/Indicators/Tracking", (GameObject inst) => {
-            DestIndictator = Instantiate(inst, transform.position, Quaternion.identity) as GameObject;
-            DestIndictator.transform.SetParent(LBF_Tools.CanvasInstance.transform);
-            DestIndictator.GetComponentInChildren<UnityEngine.UI.Image>().color = Color.white;
-            DestIndictator.SetActive(false);
-        }));
-
         // Registers this player as the source for the player indicator and resets the fill to 0
         // once the claim completes.
         StartCoroutine(IndicatorHelper.Claim("PlayerIndicator", this, () =>
@@ -575,7 +568,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
             ClearPath(true);
             GamePad.Clear();
             CameraController.ZoomedIn = false;
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut002" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut002" } });
         }
         else if (newLevel == 30)
         {
@@ -584,7 +577,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
             SetDestination(new Vector3(197, 0, 160), true, 100, true, true, true);
             CameraController.ZoomedIn = true;
             GamePad.Clear();
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut003" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut003" } });
         }
         else if (newLevel == 31)
         {
@@ -613,20 +606,20 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
             GamePad.Clear();
             ClearPath(true);
             CameraController.ZoomedIn = false;
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut004" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut004" } });
            
         }
         else if (newLevel == 230)
         {
             GamePad.Clear();
             ClearPath(true);
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut005" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut005" } });
         }
         else if (newLevel == 240)
         {
             GamePad.Clear();
             ClearPath(true);
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut006" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut006" } });
         }
         else if (newLevel == 800)
         {
@@ -634,31 +627,31 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
             ClearPath(true);
             CameraController.Instance.SetTarget(transform);
            
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut009" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut009" } });
         }
         else if (newLevel == 850)
         {
             GamePad.Clear();
             ClearPath(true);
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut017" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut017" } });
         }
         else if (newLevel == 1210)
         {
             GamePad.Clear();
             ClearPath(true);
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut015" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut015" } });
         }
         else if (newLevel == 1410)
         {
             GamePad.Clear();
             ClearPath(true);
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut013" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut013" } });
         }
         else if(newLevel == 4002)
         {
             GamePad.Clear();
             ClearPath(true);
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut016" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut016" } });
 
             // Since we just share this script with tutorial, I am going to take liberty here.
             // We will have the player constantly be throwable.
@@ -742,11 +735,11 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
             if (TutorialManager.Level == 0)
             {
                 HulkOut(float.MaxValue);
-                CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut001" } });
+                CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut001" } });
             }
             else if (TutorialManager.Level == 800)
             {
-                CanvasController.self.OpenPanel(CanvasController.ScreenType.Popup, new System.Collections.Hashtable() { { "sLookup", "Tut009" } });
+                CanvasController.self.OpenPanel(CanvasController.ScreenType.Tutorial, new System.Collections.Hashtable() { { "sLookup", "Tut009" } });
             }
         };
 
@@ -1105,7 +1098,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
 	}
 	
 	/// <summary>
-	/// Removing a Throwable fires the throw animation; every other item type lowers the indicator's
+	/// Removing a Throwable fires the throw animation; removing a Key lowers the indicator's
 	/// key count by one. Both happen whether or not the item was in the list.
 	/// </summary>
 	public void RemoveFromInventory(iCollectable item)
@@ -1117,7 +1110,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
 
         if (item is Throwable) {
             SetAnimatorTrigger(ThrowHash);
-        } else {
+        } else if (item is Key) {
             --InvIndicator.Keys;
         }
 	}
@@ -1637,7 +1630,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
         RaycastHit hit;
         bool shouldFinish = true;
 
-        if (Physics.Raycast(ray, out hit, mask))
+        if (Physics.Raycast(ray, out hit, Mathf.Infinity, mask))
         {
             if (Vector3.Distance(hit.point, transform.position) >= 7)
             {
@@ -2288,9 +2281,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
         if (currentRunRadius != r)
         {
             currentRunRadius = r;
-
-            r /= CreateAudioRing.largeRingDefaultSize;
-            runRing.transform.localScale = Vector3.one * r;
+            runRing.transform.localScale = Vector3.one * (r / CreateAudioRing.largeRingDefaultSize);
         }
 
         // Unless stealthed, every listener whose hearing circle overlaps the value r hears a
@@ -3063,7 +3054,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
         // bones, crystals, pack and the hulk screenshot.
         if (TutorialManager.Level < 500)
         {
-            CanvasController.self.OpenPanel(CanvasController.ScreenType.Levelselect, new Hashtable() { { "s", "LevelSelect" } });
+            CanvasController.self.OpenPanel(CanvasController.ScreenType.LoadingScreen, new Hashtable() { { "s", "LevelSelect" } });
         }
         else
         {
@@ -3154,7 +3145,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
 
     void InstantReload()
     {
-        CanvasController.self.OpenPanel(CanvasController.ScreenType.Levelselect, new Hashtable() { { "s", "Random" } });
+        CanvasController.self.OpenPanel(CanvasController.ScreenType.LoadingScreen, new Hashtable() { { "s", "Random" } });
     }
 
     void DoSaveMe()

@@ -342,11 +342,9 @@ public class PopupController : MonoBehaviour
     {
         //if in a canvas, reposition the screen holder
         Canvas c = GetComponentInParent<Canvas>();
-        // c is dereferenced here, before the null check below.
-        RectTransform rt = c.GetComponent<RectTransform>();
-
         if (c != null)
         {
+            RectTransform rt = c.GetComponent<RectTransform>();
             Vector3 actPos = clickPos;
             // The clamp rectangle keeps the popup's centre at least half its size away from each
             // canvas edge, so the whole background stays on screen.
@@ -412,9 +410,7 @@ public class PopupController : MonoBehaviour
     {
         if(!tutInit)
         {
-            // GetKey is held-state, not a single press, so this can fire on every frame while
-            // escape is held.
-            if (Input.GetKey(KeyCode.Escape) || (popupType == PopupType.Tooltip && Input.GetMouseButtonDown(0)))
+            if (Input.GetKeyDown(KeyCode.Escape) || (popupType == PopupType.Tooltip && Input.GetMouseButtonDown(0)))
             {
                 CloseCurrent();
             }

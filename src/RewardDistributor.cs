@@ -229,7 +229,7 @@ public class RewardDistributor : MonoBehaviour
                             {
                                 // Random.Range on ints excludes the maximum, so 100 to 150 gives
                                 // 100 to 149.
-                                crystalsToReward = UnityEngine.Random.Range(giftMinBonesO, giftMaxBonesO);
+                                bonesToReward = UnityEngine.Random.Range(giftMinBonesO, giftMaxBonesO);
                                 break;
                             }
                         }
@@ -238,14 +238,14 @@ public class RewardDistributor : MonoBehaviour
                             accValue += cOdds;
                             if (accValue >= randValue)
                             {
-                                bonesToReward = UnityEngine.Random.Range(giftMinCrystalsO, giftMaxCrystalsO);
+                                crystalsToReward = UnityEngine.Random.Range(giftMinCrystalsO, giftMaxCrystalsO);
                                 break;
                             }
                         }
                         else
                         {
-                            crystalsToReward = UnityEngine.Random.Range(giftMinBonesB, giftMaxBonesB);
-                            bonesToReward = UnityEngine.Random.Range(giftMinCrystalsB, giftMaxCrystalsB);
+                            bonesToReward = UnityEngine.Random.Range(giftMinBonesB, giftMaxBonesB);
+                            crystalsToReward = UnityEngine.Random.Range(giftMinCrystalsB, giftMaxCrystalsB);
                             break;
                         }
                     }
@@ -274,7 +274,7 @@ public class RewardDistributor : MonoBehaviour
                     charReward.GenerateSprites(true, this);
                     charReward.OnFinish += delegate (RewardItem a)
                     {
-                        CanvasController.self.OpenPanel(CanvasController.ScreenType.Customise, new Dictionary<string, object>() { { "Tab", "Tab1" } });
+                        CanvasController.self.OpenPanel(CanvasController.ScreenType.CharacterSelect, new Dictionary<string, object>() { { "Tab", "Tab1" } });
                         Destroy(charReward);
                     };
                     LS_WorldManager.active.SetIndex(0);
@@ -299,7 +299,7 @@ public class RewardDistributor : MonoBehaviour
                             accValue += bOdds;
                             if (accValue >= randValue)
                             {
-                                crystalsToReward = UnityEngine.Random.Range(actionMinBonesO, actionMaxBonesO);
+                                bonesToReward = UnityEngine.Random.Range(actionMinBonesO, actionMaxBonesO);
                                 break;
                             }
                         }
@@ -308,14 +308,14 @@ public class RewardDistributor : MonoBehaviour
                             accValue += cOdds;
                             if (accValue >= randValue)
                             {
-                                bonesToReward = UnityEngine.Random.Range(actionMinCrystalsO, actionMaxCrystalsO);
+                                crystalsToReward = UnityEngine.Random.Range(actionMinCrystalsO, actionMaxCrystalsO);
                                 break;
                             }
                         }
                         else
                         {
-                            crystalsToReward = UnityEngine.Random.Range(actionMinBonesB, actionMaxBonesB);
-                            bonesToReward = UnityEngine.Random.Range(actionMinCrystalsB, actionMaxCrystalsB);
+                            bonesToReward = UnityEngine.Random.Range(actionMinBonesB, actionMaxBonesB);
+                            crystalsToReward = UnityEngine.Random.Range(actionMinCrystalsB, actionMaxCrystalsB);
                             break;
                         }
                     }
@@ -399,15 +399,15 @@ public class RewardDistributor : MonoBehaviour
 
         //after switch, hand out the rolled amounts with the delay
 
-        if (bonesToReward > 0)
+        if (crystalsToReward > 0)
         {
             RewardItem.ItemType t = RewardItem.ItemType.Crystal;
 
             Dictionary<string, object> rewardData = new Dictionary<string, object>();
 
-            rewardData.Add("Count", bonesToReward.ToString());
+            rewardData.Add("Count", crystalsToReward.ToString());
             RewardItem crystalReward = RewardItem.CreateItem(t, rewardData);
-            PersistantPlayerData.HardTotal += bonesToReward;
+            PersistantPlayerData.HardTotal += crystalsToReward;
 
             crystalReward.GenerateSprites(true, this);
             extraDelay += rewardTypeSwapDelay;
@@ -420,18 +420,18 @@ public class RewardDistributor : MonoBehaviour
                 };
         }
 
-        if (crystalsToReward > 0)
+        if (bonesToReward > 0)
         {
             RewardItem.ItemType t = RewardItem.ItemType.Bone;
 
             Dictionary<string, object> rewardData = new Dictionary<string, object>();
 
-            rewardData.Add("Count", crystalsToReward.ToString());
+            rewardData.Add("Count", bonesToReward.ToString());
 
             RewardItem bonesReward = RewardItem.CreateItem(t, rewardData);
             // The totals change at once, before the pickup animation, so they are kept even if the
             // animation never finishes.
-            PersistantPlayerData.SoftTotal += crystalsToReward;
+            PersistantPlayerData.SoftTotal += bonesToReward;
 
             // The second type waits rewardTypeSwapDelay only when the first type was also given.
             bonesReward.GenerateSprites(true, this, extraDelay);

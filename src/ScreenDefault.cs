@@ -33,9 +33,7 @@ public class ScreenDefault : MonoBehaviour {
 	protected virtual void Update()
 	{
         
-		// GetKey is true on every frame the key is held, so these calls repeat while Escape stays
-		// down.
-		if (Input.GetKey (KeyCode.Escape)) {
+		if (Input.GetKeyDown (KeyCode.Escape)) {
 			
 					CloseCurrent ();
 			if (OpenOnEscape != CanvasController.ScreenType.None)

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LG_V3.LevelGenerator;
+using static LG_V3.LevelGenerator;
 using UnityEngine;
 
 public class SmallBlockerVolumeScan : VolumeScanner

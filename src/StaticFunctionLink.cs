@@ -76,7 +76,7 @@ public class StaticFunctionLink : MonoBehaviour {
 		PopupController.RewardData rdata = new PopupController.RewardData();
 		rdata.bonesToReward = 30;
 		rdata.crystalsToReward = 5;
-		CanvasController.self.OpenPanel(CanvasController.ScreenType.RewardScreen, new Hashtable(){{"rData", rdata}});
+		CanvasController.self.OpenPanel(CanvasController.ScreenType.PopupWindowRewards, new Hashtable(){{"rData", rdata}});
 	}
 
 	public void SetName()

@@ -107,14 +107,14 @@ public class TabButton : MonoBehaviour {
 					tb.myContent.gameObject.SetActive(false);
 				}
 			}
-			transform.SetAsLastSibling();
-			activated = true;
-			if(selectedImage != null)
-			{
-				selectedImage.enabled = true;
-			}
-			myContent.SetActive(true);
-			myContent.BroadcastMessage("OnGainFocus", SendMessageOptions.DontRequireReceiver);
 		}
+		transform.SetAsLastSibling();
+		activated = true;
+		if(selectedImage != null)
+		{
+			selectedImage.enabled = true;
+		}
+		myContent.SetActive(true);
+		myContent.BroadcastMessage("OnGainFocus", SendMessageOptions.DontRequireReceiver);
 	}
 }

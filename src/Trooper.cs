@@ -89,7 +89,7 @@ public class Trooper : AIChaser {
 				
 		AddBehaviour(BehaviourDefinitions.Type.KillMeOnSpin, new BehaviourDefinitions.KillMe(
 			1000004,
-			BehaviourDefinitions.KillMe.Pop,
+			BehaviourDefinitions.KillMe.BlastOff,
 			new System.Collections.Hashtable() {
 				{"P1", "Enemydeath01"},
 				{"SFX", "enemydeathSFX"}

@@ -321,7 +321,7 @@ public class TutorialAction
                         Camera cam = GameObject.Find("Canvas_Camera").GetComponent<Camera>();
                         // Any failure finding the camera is swallowed, leaving the arrow where it
                         // was.
-                        pScreen.arrowLink.transform.position = cam.ScreenToWorldPoint(new Vector3(arrowFocusData.focalPoint.x, arrowFocusData.focalPoint.y, Vector3.Distance(cam.transform.position, cam.transform.position)));
+                        pScreen.arrowLink.transform.position = cam.ScreenToWorldPoint(new Vector3(arrowFocusData.focalPoint.x, arrowFocusData.focalPoint.y, Vector3.Distance(cam.transform.position, pScreen.transform.position)));
                     }
                     catch { }
                 }
@@ -497,7 +497,7 @@ public class TutorialAction
         camController.CurrentTarget = cameraFocalPoint;
         // A curve that falls to about 0 at its end marks a return move: it starts from the cached
         // camera and hands back the original target at the end.
-        if (cameraActionData.animCurve.Evaluate(1.0f) < cameraActionData.animCurve.Evaluate(0.0f) && Mathf.Abs(cameraActionData.animCurve.Evaluate(1.0f)) < 0.01f)
+        if (cameraActionData.animCurve != null && cameraActionData.animCurve.Evaluate(1.0f) < cameraActionData.animCurve.Evaluate(0.0f) && Mathf.Abs(cameraActionData.animCurve.Evaluate(1.0f)) < 0.01f)
         {
             initialData = cachedCamData;
             cameraActionData.inLevelData = camController.Data;

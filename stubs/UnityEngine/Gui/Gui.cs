@@ -5,6 +5,8 @@ namespace UnityEngine {
 	public static class GUI {
 		public static Color color = Color.white;
 		public static bool enabled = true;
+		public static void BeginGroup(Rect position) { }
+		public static void EndGroup() { }
 
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }

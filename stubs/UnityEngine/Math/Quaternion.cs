@@ -36,7 +36,8 @@ namespace UnityEngine
 			}
 			set { this = Euler(value); }
 		}
-		static float Wrap(float a) { a %= 360f; if (a < 0f) a += 360f; return a >= 360f ? 0f : a + 0f; }
+		// Float rounding of the components leaves whole angles a hair off (89.99999 for 90); within 1e-4 degrees they snap.
+		static float Wrap(float a) { a %= 360f; if (a < 0f) a += 360f; if (Math.Abs(a - Math.Round(a)) < 1e-4) a = (float)Math.Round(a); return a >= 360f ? 0f : a + 0f; }
 
 		public Quaternion normalized { get { float m = (float)Math.Sqrt(Dot(this, this)); return m < Mathf.Epsilon ? identity : new Quaternion(x / m, y / m, z / m, w / m); } }
 		public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
