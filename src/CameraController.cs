@@ -146,21 +146,12 @@ public class CameraController : MonoBehaviour
 			}
 			Quaternion rot = Quaternion.Euler(Mathf.Atan2(d.DistanceHeight.y, d.DistanceHeight.x) * Mathf.Rad2Deg, d.YRotation, 0);
 			Vector3 pos = focus - rot * Vector3.forward * d.DistanceHeight.magnitude;
-			if (!placed)
-			{
-				transform.position = pos;
-				transform.rotation = rot;
-				if (cam)
-					cam.fieldOfView = d.FOV;
-				placed = true;
-			}
-			else
-			{
-				transform.position = Vector3.Lerp(transform.position, pos, dt * d.PositionDampening);
-				transform.rotation = Quaternion.Slerp(transform.rotation, rot, dt * d.RotationDampening);
-				if (cam)
-					cam.fieldOfView = Mathf.Lerp(cam.fieldOfView, d.FOV, dt * d.PositionDampening);
-			}
+			// The first placement is at once.
+			float pt = placed ? dt * d.PositionDampening : 1, rt = placed ? dt * d.RotationDampening : 1;
+			placed = true;
+			transform.position = Vector3.Lerp(transform.position, pos, pt);
+			transform.rotation = Quaternion.Slerp(transform.rotation, rot, rt);
+			cam.fieldOfView = Mathf.Lerp(cam.fieldOfView, d.FOV, pt);
 		}
 		if (shake > 0)
 		{
@@ -238,7 +229,8 @@ public class CameraController : MonoBehaviour
 	public bool RecievePointerDown(PointerEventData eventData)
 	{
 		CurrentPointerData = eventData;
-		if (!HasFocus)
+		// While aiming through forwarding handlers, a touch is not a press.
+		if (!HasFocus || forwards.Count > 0)
 			return false;
 		foreach (RaycastHit hit in Hits(eventData.position))
 		{
