@@ -20,9 +20,11 @@ public class NameEntryScreen : MonoBehaviour {
 	void Update() {
 		if (keyboard == null) return;
 		if (keyboard.done || keyboard.wasCanceled) {
-			if (keyboard.done) SendName(keyboard.text.Trim());
-			else firstOpen = false;
+			// Cleared first: a rejected name reopens the keyboard from inside SendName.
+			TouchScreenKeyboard k = keyboard;
 			keyboard = null;
+			if (k.done) SendName(k.text.Trim());
+			else firstOpen = false;
 		}
 	}
 
