@@ -279,9 +279,9 @@ public class LS_WorldManager : MonoBehaviour,
 		CurrentIndex=SaveData.Get<int>("LS_CI",1);
 		ReLoad=true;
 
+		IsNight=CurrentTimeIsNight();
 		// MoveGroup does nothing before IsInit is set, so this call must follow it.
 		MoveGroup(0);
-		IsNight=CurrentTimeIsNight();
 		UpdateDayNightArt();
 	}
 
