@@ -73,26 +73,60 @@ namespace UnityEngine
 		}
 
 		/// A restart of the game clears its static state, as Unity's domain reload does: every static field of the
-		/// game's assembly ("Game") goes back to its default, then each static constructor runs again.
+		/// game's assembly ("Game") goes back to its default, then each static constructor runs again. Unity runs them
+		/// lazily, so a type's constructor runs here after those of the game's types it uses (read from its code).
 		static void ResetGameStatics()
 		{
 			foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
 			{
 				if (asm.GetName().Name != "Game") continue;
+				var types = new List<Type>();
 				foreach (Type t in asm.GetTypes())
 				{
 					if (t.ContainsGenericParameters) continue;
+					types.Add(t);
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
-					if (t.TypeInitializer == null) continue;
-					// ConstructorInfo.Invoke skips a static constructor that has run already; a direct call runs it again.
-					var m = new System.Reflection.Emit.DynamicMethod("cctor", null, Type.EmptyTypes, t.Module, true);
-					System.Reflection.Emit.ILGenerator il = m.GetILGenerator();
-					il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
-					il.Emit(System.Reflection.Emit.OpCodes.Ret);
-					try { m.Invoke(null, null); } catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
+				}
+				var done = new HashSet<Type>();
+				foreach (Type t in types) RunStaticConstructor(t, done);
+			}
+		}
+
+		static void RunStaticConstructor(Type t, HashSet<Type> done)
+		{
+			if (t.TypeInitializer == null || !done.Add(t)) return;
+			foreach (Type d in TypesUsedBy(t)) if (d != t && d.Assembly == t.Assembly && !d.ContainsGenericParameters) RunStaticConstructor(d, done);
+			// ConstructorInfo.Invoke skips a static constructor that has run already; a direct call runs it again.
+			var m = new System.Reflection.Emit.DynamicMethod("cctor", null, Type.EmptyTypes, t.Module, true);
+			System.Reflection.Emit.ILGenerator il = m.GetILGenerator();
+			il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
+			il.Emit(System.Reflection.Emit.OpCodes.Ret);
+			try { m.Invoke(null, null); } catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
+		}
+
+		/// The types whose members the static constructor, and the methods of its own type that it calls, touch: every
+		/// four bytes of their code that read as a field or method token are resolved.
+		static IEnumerable<Type> TypesUsedBy(Type t)
+		{
+			var seen = new HashSet<MethodBase> { t.TypeInitializer };
+			var todo = new Stack<MethodBase>(seen);
+			var used = new HashSet<Type>();
+			while (todo.Count > 0)
+			{
+				byte[] il = todo.Pop().GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+				for (int i = 0; i + 4 <= il.Length; i++)
+				{
+					int token = BitConverter.ToInt32(il, i), table = token >> 24;
+					if (table != 0x04 && table != 0x06 && table != 0x0A) continue;
+					MemberInfo mi;
+					try { mi = t.Module.ResolveMember(token); } catch (Exception) { continue; }
+					if (mi?.DeclaringType == null) continue;
+					used.Add(mi.DeclaringType);
+					if (mi.DeclaringType == t && mi is MethodBase mb && seen.Add(mb)) todo.Push(mb);
 				}
 			}
+			return used;
 		}
 
 		public static void RegisterScene(string name, Action builder)
