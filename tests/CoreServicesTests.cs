@@ -143,7 +143,7 @@ public class CoreServicesTests
 	{
 		StandIn.Reset();
 		Open("LevelSelect", ST.LevelSelect);
-		LevelSelectScreen.active.OpenStore();
+		Press(LevelSelectScreen.active.transform.Find("Store"));
 		Press(Screen(ST.Store).Find("Promo"));
 		TouchScreenKeyboard.StandInLast.text = "FREEBONES";
 		TouchScreenKeyboard.StandInLast.done = true;
