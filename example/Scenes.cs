@@ -51,6 +51,11 @@ public static class Scenes
 			ST.AbilitySelect, ST.Store, ST.PopupWindowNeedBones);
 		new GameObject("QuickGenerate").AddComponent<QuickGenerate>();
 		new GameObject("Identities");
+		// The player: its controller, and the child mesh that draws its path line.
+		GameObject player = new GameObject("Player");
+		player.AddComponent<CharacterController>();
+		new GameObject("PathLine", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(player.transform);
+		player.AddComponent<Player>();
 	}
 
 	static Camera MainCamera(Vector3 position)

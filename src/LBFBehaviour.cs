@@ -44,7 +44,11 @@ public abstract class LBFBehaviour
 		while (Steps.Count > 0)
 		{
 			IEnumerator top = Steps.Peek();
-			if (!top.MoveNext())
+			bool more = top.MoveNext();
+			// A step may end or restart its own routine (an injection that cuts it off); then this run is over.
+			if (Steps.Count == 0 || Steps.Peek() != top)
+				return Steps.Count > 0;
+			if (!more)
 				Steps.Pop();
 			else if (top.Current is IEnumerator)
 				Steps.Push((IEnumerator)top.Current);

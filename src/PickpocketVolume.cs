@@ -120,7 +120,7 @@ public class PickpocketVolume : MonoBehaviour,iIndicatorData, iClickable,iTrigge
             {
                 CurrentTimer += TimeController.DeltaTime(TimeController.AI);
                 // Clamps overshoot so the fill reports exactly 1, e.g. 0.48 + 0.05 becomes 0.5.
-                if (CurrentTimer > MaxTimer)
+                if (CurrentTimer >= MaxTimer)
                 {
                     CurrentTimer = MaxTimer;
                     Loot();

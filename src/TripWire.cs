@@ -175,7 +175,7 @@ public class TripWire : MonoBehaviour, iRecieveThrows, IHaveID, iEnvironmentPass
     void Trigger(Player p)
     {
         // The sound ring's radius is 35, centred just above the wire's origin.
-        CreateAudioRing.CreateRingWithRadius(35, transform.position + (Vector3.up * 0.1f), true, SoundType.DogBark, 200);
+        CreateAudioRing.CreateRingWithRadius(35, transform.position + (Vector3.up * 0.1f), true, SoundType.TripWire, 200);
     }
 
     void Break()

@@ -466,6 +466,7 @@ namespace LG_V3
 					}
 				}
 			}
+			object id = o.Data["I_id"];
 			Matrix4x4 m = Matrix4x4.TRS(o.Position, Quaternion.Euler(0, o.Rotation, 0), Vector3.one);
 			foreach (MethodInfo mi in hooks)
 			{
@@ -478,6 +479,8 @@ namespace LG_V3
 					Debug.LogError(o.ID + ": " + e.InnerException);
 				}
 			}
+			// Hooks that rewrite the data (SquirrelController, CacheStructure) clear its id too.
+			o.Data["I_id"] = id;
 		}
 
 		/// <summary>
@@ -617,7 +620,13 @@ namespace LG_V3
 			Vector3 start = manifest.SavedPosition != null ? ToVector(manifest.SavedPosition) : TableCoordinate.ToWorld(manifest.PlayerStartPosition, manifest.CurrentTerrainGridSize, CellSize) + new Vector3(4, 0, 4);
 			Player.StartPosition = start;
 			if (Player.Instance)
+			{
 				Player.Instance.transform.position = start;
+				// The player's models (the little, hulk and stealth ones) load with the level.
+				IEnumerator models = Player.Instance.LoadResources();
+				while (models.MoveNext())
+					yield return models.Current;
+			}
 
 			List<int> ids = new List<int>(manifest.ObjectData.Keys);
 			ids.Sort();

@@ -29,6 +29,7 @@ namespace UnityEngine
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 
 		internal static int SiNextId() => ++lastId;
+		internal static void SiResetIds() => lastId = 0;
 		internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o.siDestroyed;
 		public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
 		public static bool operator !=(Object a, Object b) => !(a == b);

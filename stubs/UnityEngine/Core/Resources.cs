@@ -131,6 +131,7 @@ namespace UnityEngine
 				if (art == null || art == typeof(Object) || art.IsAbstract || art == typeof(GameObject) || art == typeof(TextAsset) || typeof(Component).IsAssignableFrom(art) || !typeof(Object).IsAssignableFrom(art)) return null;
 				o = (Object)Prefab.New(art);
 				if (o.siId == 0) o.siId = Object.SiNextId();
+				if (o is AnimationClip clip && File.ReadAllText(f).TrimStart().StartsWith("{")) clip.StandInRead(File.ReadAllText(f));
 			}
 			o.siName ??= Path.GetFileNameWithoutExtension(f);
 			o.siAsset = true;

@@ -68,6 +68,7 @@ namespace UnityEngine
 			PlayerPrefs.siStore = null;
 			Log.Clear(); OpenedUrls.Clear();
 			active = new Scene(-1, ""); pendingScene = null; loading = inStep = false; endPhase = true;
+			Random.StandInReset(); Object.SiResetIds();
 			foreach (Action a in ResetSteps.ToArray()) a();
 			ResetGameStatics();
 		}

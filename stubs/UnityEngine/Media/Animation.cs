@@ -1,4 +1,4 @@
-// Stand-in for the UnityEngine animation types (Unity engine): Animator keeps its parameters and a current state name; the legacy Animation keeps its clips, their times and what it plays. No pose is computed.
+// Stand-in for the UnityEngine animation types (Unity engine): Animator keeps its parameters and a current state name; the legacy Animation plays its clips' stepped curves on fields. No pose is computed.
 using System.Collections.Generic;
 using System.Text;
 
@@ -68,9 +68,43 @@ namespace UnityEngine
 		public bool IsName(string name) { return false; }
 	}
 
+	/// <summary>A clip's curves come from its file when it holds JSON: {"length", "loop", "curves": [{"type", "field",
+	/// "keys": [[time, value], …]}]}, stepped values on a field of a component of the animated object.</summary>
 	public class AnimationClip : Object
 	{
 		public float length;
+		internal bool loop;
+		internal List<(string type, string field, float[][] keys)> curves = new List<(string, string, float[][])>();
+
+		internal void StandInRead(string json)
+		{
+			using var doc = System.Text.Json.JsonDocument.Parse(json);
+			var r = doc.RootElement;
+			length = r.GetProperty("length").GetSingle();
+			loop = r.TryGetProperty("loop", out var l) && l.GetBoolean();
+			foreach (var c in r.GetProperty("curves").EnumerateArray())
+			{
+				var keys = new List<float[]>();
+				foreach (var k in c.GetProperty("keys").EnumerateArray()) keys.Add(new[] { k[0].GetSingle(), k[1].GetSingle() });
+				curves.Add((c.GetProperty("type").GetString(), c.GetProperty("field").GetString(), keys.ToArray()));
+			}
+		}
+
+		/// Sets each curve's value at time t on the object's components.
+		internal void Apply(GameObject go, float t)
+		{
+			foreach (var (type, field, keys) in curves)
+			{
+				float v = keys[0][1];
+				foreach (float[] k in keys) if (k[0] <= t) v = k[1];
+				foreach (Component c in go.GetComponents<Component>())
+				{
+					if (c.GetType().Name != type) continue;
+					var f = c.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+					f?.SetValue(c, f.FieldType == typeof(bool) ? v != 0f : System.Convert.ChangeType(v, f.FieldType));
+				}
+			}
+		}
 	}
 
 	public class AnimationEvent
@@ -85,12 +119,33 @@ namespace UnityEngine
 		public float time;
 	}
 
-	/// <summary>The legacy animation component: once played, isPlaying stays true (clips do not elapse).</summary>
+	/// <summary>The legacy animation component: a playing clip's time runs with the frames and its curves set their
+	/// fields; a clip that does not loop stops at its end.</summary>
 	public class Animation : Behaviour
 	{
 		public AnimationClip clip;
 		List<AnimationState> states = new List<AnimationState>();
 		string playing;
+		static readonly List<Animation> all = new List<Animation>();
+
+		static Animation()
+		{
+			StandIn.FrameSteps.Add(() => { foreach (Animation a in all.ToArray()) a.Advance(); });
+			StandIn.ResetSteps.Add(all.Clear);
+		}
+
+		protected internal override void OnStandInAdded() { all.Add(this); }
+		protected internal override void OnStandInDestroyed() { all.Remove(this); }
+
+		void Advance()
+		{
+			if (!this || playing == null || !isActiveAndEnabled) return;
+			AnimationState s = this[playing];
+			if (s.clip.length <= 0f) return;
+			s.time += Time.deltaTime;
+			if (s.time >= s.clip.length) { if (s.clip.loop) s.time %= s.clip.length; else { s.time = s.clip.length; playing = null; } }
+			s.clip.Apply(gameObject, s.time);
+		}
 
 		public bool isPlaying { get { return playing != null; } }
 		public AnimationState this[string name]
@@ -114,8 +169,8 @@ namespace UnityEngine
 			playing = animation;
 			return true;
 		}
-		/// <summary>No pose is computed.</summary>
-		public void Sample() { }
+		/// <summary>Sets the playing clip's values at its current time.</summary>
+		public void Sample() { if (playing != null) { AnimationState s = this[playing]; s.clip.Apply(gameObject, s.time); } }
 
 		protected internal override void OnStandInCopied(Component original)
 		{
