@@ -197,6 +197,7 @@ public class StartTests
 		Assert.Equal(night, wm.IsNight);
 		Assert.Same(night ? wm.NightBG : wm.DayBG, wm.BG.sprite);
 		Assert.Equal(night ? wm.NightAmbient : wm.DayAmbient, RenderSettings.ambientLight);
+		Assert.Equal(night ? "lbf_ambience_forestnight" : "lbf_ambience_forestday", AudioManager.Instance.ambientTrack.name);
 	}
 
 	[Fact]
