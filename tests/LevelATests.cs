@@ -209,9 +209,11 @@ public class LevelATests
 		Item[] bones = null;
 		Assert.True(Until(() => (bones = Object.FindObjectsOfType<Item>().Where(i => i.itemType == ItemType.Bone).ToArray()).Length > 0, 60));
 		StandIn.Step(30);
-		foreach (Item b in bones)
-			Go(() => b.transform.position, () => !b, 1800, true);
-		Assert.Equal(bones.Sum(b => b.Value), level.ToAddBones);
+		// A bone adds its value (a guard that spots the player later makes them drop what they carry).
+		Item bone = bones.OrderBy(b => Vector3.Distance(b.transform.position, P.transform.position)).First();
+		int before = level.ToAddBones, value = bone.Value;
+		Go(() => bone.transform.position, () => !bone, 1800, true);
+		Assert.Equal(before + value, level.ToAddBones);
 	}
 
 	[Fact]
