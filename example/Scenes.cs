@@ -40,6 +40,9 @@ public static class Scenes
 		wm.NightBG = Resources.Load<Sprite>("LevelSelect/NightBG");
 		wm.DayAmbient = new Color(0.5f, 0.5f, 0.5f);
 		wm.NightAmbient = new Color(0.175f, 0.15f, 0.2f);
+		// The light whose direction the shaders take (LS_WorldManager.Loader).
+		Lamp("Global Light", null);
+		Events();
 	}
 
 	/// A level: QuickGenerate builds the manifest that level select handed over, under the game screens.
@@ -56,6 +59,29 @@ public static class Scenes
 		player.AddComponent<CharacterController>();
 		new GameObject("PathLine", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(player.transform);
 		player.AddComponent<Player>();
+		// The sun, whose direction the shaders take (Player), lit by day, and the moon under it, lit by night (LightControl).
+		Transform sun = Lamp("Global Light", LightControl.LightSourceTime.Day);
+		Lamp("Night Light", LightControl.LightSourceTime.Night).SetParent(sun, false);
+		Events();
+		// The level's seed, shown once it has loaded (SeedInfo), and the point that keeps its place before the camera.
+		new GameObject("Seed", typeof(Canvas), typeof(UnityEngine.UI.Text), typeof(SeedInfo));
+		new GameObject("Point").transform.SetParent(new GameObject("PointFollowCamera", typeof(PointFollowCamera)).transform);
+	}
+
+	/// A directional light; with a time, its LightControl lights it only then.
+	static Transform Lamp(string name, LightControl.LightSourceTime? time)
+	{
+		GameObject go = new GameObject(name, typeof(Light));
+		go.transform.rotation = Quaternion.Euler(50, -30, 0);
+		if (time.HasValue)
+			go.AddComponent<LightControl>().LightType = time.Value;
+		return go.transform;
+	}
+
+	/// The event system, whose drag threshold PhysicalDragThreshold sets from centimetres.
+	static void Events()
+	{
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)).AddComponent<PhysicalDragThreshold>();
 	}
 
 	static Camera MainCamera(Vector3 position)
@@ -73,6 +99,8 @@ public static class Scenes
 		Canvas canvas = go.AddComponent<Canvas>();
 		canvas.renderMode = cam ? RenderMode.ScreenSpaceCamera : RenderMode.ScreenSpaceOverlay;
 		canvas.worldCamera = cam;
+		// The screens' raycaster sorts before the world canvas's (LBF_Tools.CanvasInstance).
+		go.AddComponent<GraphicRaycasterFix>().Priority = 1;
 		CanvasController cc = go.AddComponent<CanvasController>();
 		cc.FirstOpen = first;
 		cc.StoryBoard.AddRange(storyBoard);
