@@ -51,10 +51,14 @@ public static class Scenes
 			ST.AbilitySelect, ST.Store, ST.PopupWindowNeedBones);
 		new GameObject("QuickGenerate").AddComponent<QuickGenerate>();
 		new GameObject("Identities");
-		// The player: its controller, and the child mesh that draws its path line.
+		// The player: its controller, the child mesh that draws its path line, and the switched-off camera that takes the
+		// hulk's picture for the tally.
 		GameObject player = new GameObject("Player");
 		player.AddComponent<CharacterController>();
 		new GameObject("PathLine", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(player.transform);
+		GameObject hulkCam = new GameObject("HulkCamera", typeof(Camera));
+		hulkCam.transform.SetParent(player.transform);
+		hulkCam.SetActive(false);
 		player.AddComponent<Player>();
 	}
 

@@ -60,7 +60,7 @@ public class TallyScreen : MonoBehaviour
 
 	public void Quit()
 	{
-		CanvasController.self.OpenPanel(CanvasController.ScreenType.LevelSelect, new System.Collections.Hashtable { { "s", "LevelSelect" } });
+		CanvasController.self.OpenPanel(CanvasController.ScreenType.LoadingScreen, new System.Collections.Hashtable { { "s", "LevelSelect" } });
 	}
 
 	public void Open(System.Collections.IDictionary data)
@@ -199,10 +199,12 @@ public class TallyScreen : MonoBehaviour
 			OnScreenDebug.Log("Shared?");
 
 			// The bonus of 5 gems is given at most once per 30 minutes (30*60 seconds), timed by
-			// the shared "HulkShareReward" timer.
+			// the shared "HulkShareReward" timer. It is paid here: level select flies
+			// crystalsOnReturn in as already paid.
 			if(!GlobalTimer.Has("HulkShareReward") || GlobalTimer.GetTimeSinceLastSet("HulkShareReward") >= 30*60)
 			{
 				GlobalTimer.SetUseTime("HulkShareReward");
+				PersistantPlayerData.HardTotal += 5;
 				RewardDistributor.crystalsOnReturn += 5;
 
 				crystals += 5;
