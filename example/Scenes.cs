@@ -34,7 +34,7 @@ public static class Scenes
 		canvas.worldCamera = cam;
 		go.AddComponent<LS_Loader>();
 		LS_WorldManager wm = go.AddComponent<LS_WorldManager>();
-		wm.ObjectsToLoad.AddRange(new[] { "Cave", "Land01", "Land02" });
+		wm.ObjectsToLoad.AddRange(new[] { "Cave", "Land01", "Land02", "Tutorial" });
 		wm.BG = go.AddComponent<UnityEngine.UI.Image>();
 		wm.DayBG = Resources.Load<Sprite>("LevelSelect/DayBG");
 		wm.NightBG = Resources.Load<Sprite>("LevelSelect/NightBG");

@@ -202,7 +202,7 @@ public class TutorialAction
                 Close();
                 break;
             case ActionType.OpenLevel:
-                LS_WorldManager.active.GetFloatingObject<FO_Land>(LandID.Land01).PlayLevel();
+                LS_WorldManager.active.GetFloatingObject<FO_Land>(LandID.Tutorial).PlayLevel();
                 Close();
                 break;
             case ActionType.MoveCamera:
