@@ -105,7 +105,7 @@ public class AbilityViewButton : MonoBehaviour
       {//can't open an unknown ability/overlay
          return;
       }
-      if ( TutorialManager.Level == 510 && Info.ThisID != AbilityManager.AbilityID.Throwable )
+      if ( TutorialManager.Level == 510 && Info.ThisID != AbilityManager.AbilityID.Hulk )
       {//the user is in the tutorial and hasn't unlocked this ability
          return;
       }
@@ -145,8 +145,8 @@ public class AbilityViewButton : MonoBehaviour
       {//can't find me, no buttons
          return;
       }
-      // During tutorial level 510 only Throwable can be chosen.
-      if ( TutorialManager.Level == 510 && Info.ThisID != AbilityManager.AbilityID.Throwable )
+      // During tutorial level 510 only the Hulk can be chosen: its upgrade moves the tutorial on.
+      if ( TutorialManager.Level == 510 && Info.ThisID != AbilityManager.AbilityID.Hulk )
       {//the user is in the tutorial and hasn't unlocked this ability
          return;
       }
