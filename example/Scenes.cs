@@ -34,7 +34,7 @@ public static class Scenes
 		canvas.worldCamera = cam;
 		go.AddComponent<LS_Loader>();
 		LS_WorldManager wm = go.AddComponent<LS_WorldManager>();
-		wm.ObjectsToLoad.AddRange(new[] { "Cave", "Land01", "Land02" });
+		wm.ObjectsToLoad.AddRange(new[] { "Cave", "Land01", "Land02", "Tutorial" });
 		wm.BG = go.AddComponent<UnityEngine.UI.Image>();
 		wm.DayBG = Resources.Load<Sprite>("LevelSelect/DayBG");
 		wm.NightBG = Resources.Load<Sprite>("LevelSelect/NightBG");
@@ -54,10 +54,14 @@ public static class Scenes
 			ST.AbilitySelect, ST.Store, ST.PopupWindowNeedBones);
 		new GameObject("QuickGenerate").AddComponent<QuickGenerate>();
 		new GameObject("Identities");
-		// The player: its controller, and the child mesh that draws its path line.
+		// The player: its controller, the child mesh that draws its path line, and the switched-off camera that takes the
+		// hulk's picture for the tally.
 		GameObject player = new GameObject("Player");
 		player.AddComponent<CharacterController>();
 		new GameObject("PathLine", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(player.transform);
+		GameObject hulkCam = new GameObject("HulkCamera", typeof(Camera));
+		hulkCam.transform.SetParent(player.transform);
+		hulkCam.SetActive(false);
 		player.AddComponent<Player>();
 		// The sun, whose direction the shaders take (Player), lit by day, and the moon under it, lit by night (LightControl).
 		Transform sun = Lamp("Global Light", LightControl.LightSourceTime.Day);
