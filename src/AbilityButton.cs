@@ -9,9 +9,17 @@ public class AbilityButton : MonoBehaviour {
 
 	public bool IsReady { get { return AbilityManager.IsReady(ID); } }
 
+	Image fill;
+
 	void Awake() {
 		Button b = GetComponent<Button>();
 		if (b) b.onClick.AddListener(Use);
+		fill = GetComponent<Image>();
+	}
+
+	/// The button's image fills as the ability cools down.
+	void Update() {
+		if (fill) fill.fillAmount = AbilityManager.GetFillRatio(ID);
 	}
 
 	public void Use() {

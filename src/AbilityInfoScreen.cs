@@ -410,9 +410,9 @@ public class AbilityInfoScreen : MonoBehaviour {
             PersistantPlayerData.SoftTotal -= Info.UpgradeCost;
          }
 
-         // Each Throwable upgrade adds one to the InnerBeast achievement; this happens only on
-         // this path, not after a NeedBones purchase.
-         if ( Info.ThisID == AbilityManager.AbilityID.Throwable )
+         // Each Inner Beast (Hulk) upgrade adds one to the InnerBeast achievement; this happens
+         // only on this path, not after a NeedBones purchase.
+         if ( Info.ThisID == AbilityManager.AbilityID.Hulk )
          {
             GameAchievement theAchievement = SocialManager.GetAchievement( "InnerBeast" );
 

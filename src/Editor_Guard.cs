@@ -53,9 +53,7 @@ public class Editor_Guard : MonoBehaviour, CustomInspector {
     }
 
     public virtual bool DrawData() {
-        // The mask is rebuilt from the toggles each draw, and Hunter has no toggle, so the first
-        // draw clears the Hunter bit and the next Dependancy read goes through the per-kind
-        // lookup.
+        // The mask is rebuilt from the toggles each draw.
         EnemyIdentity allowedIdentitiesMask = this.AllowedIdentitiesMask;
         this.AllowedIdentitiesMask = (EnemyIdentity)0;
         if(GUI.Toggle(new Rect(5, 5, 200, 25), (allowedIdentitiesMask & EnemyIdentity.Trooper) == EnemyIdentity.Trooper, "Allow Foot Soldier")) {
@@ -66,6 +64,9 @@ public class Editor_Guard : MonoBehaviour, CustomInspector {
         }
         if(GUI.Toggle(new Rect(5, 50, 200, 25), (allowedIdentitiesMask & EnemyIdentity.Heavy) == EnemyIdentity.Heavy, "Allow Heavy")) {
             this.AllowedIdentitiesMask |= EnemyIdentity.Heavy;
+        }
+        if(GUI.Toggle(new Rect(5, 75, 200, 25), (allowedIdentitiesMask & EnemyIdentity.Hunter) == EnemyIdentity.Hunter, "Allow Hunter")) {
+            this.AllowedIdentitiesMask |= EnemyIdentity.Hunter;
         }
         return false;
     }

@@ -133,8 +133,7 @@ public class LevelLoadMenuController : MonoBehaviour {
         Debug.Log("Update Progress to " + r);
 
         TargetFill = r;
-        if (Force)
-            ProgressBar.fillAmount = r;
+        ProgressBar.fillAmount = r;
         if (r == 1) {
             LookForClose = true;
         }

@@ -90,6 +90,7 @@ public class PassiveData
 		{
 			elapsedTime += (float) DateTime.UtcNow.Subtract(startTime).TotalMinutes;
 			recording = false;
+			AIBase.OnActorStateChange -= OnAIBaseStateChange;
 		}
 	}
 

@@ -60,7 +60,7 @@ public class TallyScreen : MonoBehaviour
 
 	public void Quit()
 	{
-		CanvasController.self.OpenPanel(CanvasController.ScreenType.LevelSelect, new System.Collections.Hashtable { { "s", "LevelSelect" } });
+		CanvasController.self.OpenPanel(CanvasController.ScreenType.LoadingScreen, new System.Collections.Hashtable { { "s", "LevelSelect" } });
 	}
 
 	public void Open(System.Collections.IDictionary data)

@@ -33,7 +33,8 @@ namespace UnityEngine.UI
 		public override void ModifyMesh(VertexHelper vh)
 		{
 			List<UIVertex> verts = new List<UIVertex>();
-			vh.GetUIVertexStream(verts);
+			UIVertex v = new UIVertex();
+			for (int i = 0; i < vh.currentVertCount; i++) { vh.PopulateUIVertex(ref v, i); verts.Add(v); }
 
 			ModifyVertices(verts);
 

@@ -8,6 +8,10 @@ namespace UnityEngine.UI {
 
 		public void Clear() { verts.Clear(); indices.Clear(); }
 
+		public int currentVertCount { get { return verts.Count; } }
+
+		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = verts[i]; }
+
 		public void SetUIVertex(UIVertex vertex, int i) { verts[i] = vertex; }
 
 		/// Four corners in order; two triangles 0-1-2 and 2-3-0.
