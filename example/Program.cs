@@ -10,6 +10,11 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		if (args.Length > 1 && args[0] == "editor") return Editor(args[1]);
+		if (args.Length > 0 && args[0] == "editor")
+		{
+			Console.WriteLine("Usage: dotnet run --project example -- editor <PieceName>");
+			return 1;
+		}
 		int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
 		Scenes.Register();
 		SceneManager.LoadScene(Scenes.First);
@@ -25,6 +30,7 @@ public static class Program
 		LevelEditor host = null;
 		StandIn.RegisterScene("Editor", () => { host = new GameObject("LevelEditor").AddComponent<LevelEditor>(); host.Load(piece); });
 		SceneManager.LoadScene("Editor");
+		if (host.Piece == null) return 1;
 		host.Selected = host.Objects[0];
 		StandIn.Step(1);
 		foreach (CustomInspector c in host.Objects) Console.WriteLine(c.GetType().Name + " at " + ((Component)c).transform.position);

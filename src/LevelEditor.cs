@@ -18,6 +18,10 @@ public class LevelEditor : MonoBehaviour {
 	/// </summary>
 	public void Load(string name){
 		IDictionary all = (IDictionary)MiniJSON.Json.Deserialize(Resources.Load<TextAsset>("LevelGeneration/Pieces").text);
+		if (!all.Contains(name)){
+			Debug.LogWarning(name + " is not in Pieces");
+			return;
+		}
 		Load((IDictionary)all[name]);
 	}
 	
