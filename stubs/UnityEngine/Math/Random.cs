@@ -1,15 +1,16 @@
-// Stand-in for UnityEngine.Random (Unity engine): seeded System.Random, so every run repeats.
+// Stand-in for UnityEngine.Random (Unity engine): System.Random from a seed drawn at each start, or from StandIn.RandomSeed when set (so a run repeats).
 using System;
 
 namespace UnityEngine
 {
 	public static class Random
 	{
-		const int DefaultSeed = 12345;
-		static System.Random rng = new System.Random(DefaultSeed);
-		static int s_Seed = DefaultSeed;
+		static System.Random rng;
+		static int s_Seed;
 
-		internal static void StandInReset() => InitState(DefaultSeed);
+		static Random() { StandInReset(); }
+
+		internal static void StandInReset() => InitState(StandIn.RandomSeed ?? System.Random.Shared.Next());
 
 		public static void InitState(int seed) { s_Seed = seed; rng = new System.Random(seed); }
 		public static int seed { get => s_Seed; set => InitState(value); }

@@ -51,13 +51,23 @@ namespace UnityEngine
 		}
 
 		/// Slab test against the world bounds; misses when the origin is inside. direction is normalized.
-		internal bool Cast(Vector3 origin, Vector3 direction, float maxDistance, out RaycastHit hit)
+		internal virtual bool Cast(Vector3 origin, Vector3 direction, float maxDistance, out RaycastHit hit)
 		{
 			hit = default(RaycastHit);
 			Bounds b = bounds;
-			Vector3 lo = b.min, hi = b.max;
+			if (!Slab(origin, direction, b.min, b.max, maxDistance, out float t, out Vector3 normal)) return false;
+			hit = new RaycastHit { point = origin + direction * t, normal = normal, distance = t, collider = this };
+			return true;
+		}
+
+		/// The ray's entry into the box lo..hi, at t along d (t counts in d's lengths), and the normal of the face it
+		/// enters by; false when it misses, starts inside, or enters beyond maxDistance.
+		internal static bool Slab(Vector3 origin, Vector3 direction, Vector3 lo, Vector3 hi, float maxDistance, out float t0, out Vector3 normal)
+		{
+			normal = Vector3.zero;
 			float[] o = { origin.x, origin.y, origin.z }, d = { direction.x, direction.y, direction.z }, l = { lo.x, lo.y, lo.z }, h = { hi.x, hi.y, hi.z };
-			float t0 = float.NegativeInfinity, t1 = float.PositiveInfinity;
+			t0 = float.NegativeInfinity;
+			float t1 = float.PositiveInfinity;
 			int axis = -1;
 			for (int i = 0; i < 3; i++)
 			{
@@ -74,7 +84,7 @@ namespace UnityEngine
 			if (axis < 0 || t0 > t1 || t0 < 0f || t0 > maxDistance) return false;
 			float[] n = new float[3];
 			n[axis] = -Math.Sign(d[axis]);
-			hit = new RaycastHit { point = origin + direction * t0, normal = new Vector3(n[0], n[1], n[2]), distance = t0, collider = this };
+			normal = new Vector3(n[0], n[1], n[2]);
 			return true;
 		}
 
