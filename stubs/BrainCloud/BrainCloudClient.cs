@@ -1,7 +1,8 @@
-// Stand-in for the brainCloud client (BrainCloud.BrainCloudClient and the services the scripts call): an in-process server keeps profiles, identities, names, attributes, leaderboard scores and global entities in memory and answers at once through the callbacks, with JSON shaped as brainCloud's ({"data":…,"status":200}).
+// Stand-in for the brainCloud client (BrainCloud.BrainCloudClient and the services the scripts call): an in-process server keeps profiles, identities, names, attributes and leaderboard scores in a file under the persistent data path (global entities in memory) and answers at once through the callbacks, with JSON shaped as brainCloud's ({"data":…,"status":200}).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using MiniJSON;
 using UnityEngine;
@@ -24,7 +25,9 @@ namespace BrainCloud
 		public BrainCloudGlobalEntity GlobalEntityService { get; } = new BrainCloudGlobalEntity();
 	}
 
-	/// <summary>The stand-in's server. StandIn.Reset empties it and ends the session.</summary>
+	/// <summary>The stand-in's server. Its data is kept in BrainCloudServer.json under the persistent data path, so a later
+	/// run finds the same profiles. Every StandIn.Reset ends the session; a restart (keepSaveFile) keeps the data, a full
+	/// Reset deletes it.</summary>
 	internal static class Server
 	{
 		internal class Profile
@@ -43,13 +46,72 @@ namespace BrainCloud
 
 		internal static Profile Session;
 		static readonly Dictionary<string, Identity> identities = new Dictionary<string, Identity>();
-		/// <summary>Board id to entries in posting order; an entry has "profile", "score" and "data".</summary>
-		internal static readonly Dictionary<string, List<Dictionary<string, object>>> Boards = new Dictionary<string, List<Dictionary<string, object>>>();
+		static readonly Dictionary<string, List<Dictionary<string, object>>> boards = new Dictionary<string, List<Dictionary<string, object>>>();
 		static int lastId;
+		/// <summary>The file the data in memory was read from; null until read.</summary>
+		static string loadedFrom;
 
-		static Server() { StandIn.ResetSteps.Add(() => { Session = null; identities.Clear(); Boards.Clear(); lastId = 0; }); }
+		static string FilePath { get { return Path.Combine(StandIn.PersistentDataPath, "BrainCloudServer.json"); } }
 
-		internal static string NewId(string kind) { return kind + "-" + (++lastId).ToString(CultureInfo.InvariantCulture); }
+		static Server()
+		{
+			StandIn.ResetSteps.Add(() => {
+				Session = null;
+				loadedFrom = null;
+				if (!StandIn.restarting) File.Delete(FilePath);
+			});
+		}
+
+		/// <summary>Board id to entries in posting order; an entry has "profile", "score" and "data".</summary>
+		internal static Dictionary<string, List<Dictionary<string, object>>> Boards { get { Load(); return boards; } }
+
+		internal static string NewId(string kind)
+		{
+			Load();
+			return kind + "-" + (++lastId).ToString(CultureInfo.InvariantCulture);
+		}
+
+		static void Load()
+		{
+			if (loadedFrom == FilePath) return;
+			loadedFrom = FilePath;
+			identities.Clear();
+			boards.Clear();
+			lastId = 0;
+			var d = File.Exists(loadedFrom) ? Json.Deserialize(File.ReadAllText(loadedFrom)) as Dictionary<string, object> : null;
+			if (d == null) return;
+			lastId = Convert.ToInt32(d["lastId"], CultureInfo.InvariantCulture);
+			var profiles = new Dictionary<string, Profile>();
+			foreach (var kv in (Dictionary<string, object>)d["profiles"]) {
+				var p = (Dictionary<string, object>)kv.Value;
+				profiles[kv.Key] = new Profile { Id = kv.Key, Name = (string)p["name"], Attributes = (Dictionary<string, object>)p["attributes"], PushTokens = ((List<object>)p["pushTokens"]).ConvertAll(t => (string)t) };
+			}
+			foreach (var kv in (Dictionary<string, object>)d["identities"]) {
+				var i = (Dictionary<string, object>)kv.Value;
+				identities[kv.Key] = new Identity { Profile = profiles[(string)i["profile"]], Secret = (string)i["secret"] };
+			}
+			foreach (var kv in (Dictionary<string, object>)d["boards"])
+				boards[kv.Key] = ((List<object>)kv.Value).ConvertAll(o => {
+					var e = (Dictionary<string, object>)o;
+					return new Dictionary<string, object> { { "profile", profiles[(string)e["profile"]] }, { "score", (long)e["score"] }, { "data", e.GetValueOrDefault("data") } };
+				});
+		}
+
+		/// <summary>Written after every change.</summary>
+		internal static void Save()
+		{
+			var profiles = new Dictionary<string, object>();
+			var ids = new Dictionary<string, object>();
+			foreach (var kv in identities) {
+				Profile p = kv.Value.Profile;
+				profiles[p.Id] = new Dictionary<string, object> { { "name", p.Name }, { "attributes", p.Attributes }, { "pushTokens", p.PushTokens } };
+				ids[kv.Key] = new Dictionary<string, object> { { "profile", p.Id }, { "secret", kv.Value.Secret } };
+			}
+			var saved = new Dictionary<string, object>();
+			foreach (var kv in boards)
+				saved[kv.Key] = kv.Value.ConvertAll(e => (object)new Dictionary<string, object> { { "profile", ((Profile)e["profile"]).Id }, { "score", e["score"] }, { "data", e.GetValueOrDefault("data") } });
+			File.WriteAllText(FilePath, Json.Serialize(new Dictionary<string, object> { { "lastId", lastId }, { "profiles", profiles }, { "identities", ids }, { "boards", saved } }));
+		}
 
 		internal static void Ok(SuccessCallback success, object data, object cbObject)
 		{
@@ -72,6 +134,7 @@ namespace BrainCloud
 
 		internal static void Authenticate(string type, string id, string secret, bool forceCreate, SuccessCallback success, FailureCallback failure)
 		{
+			Load();
 			Identity identity;
 			bool created = false;
 			if (!identities.TryGetValue(type + ":" + id, out identity)) {
@@ -82,6 +145,7 @@ namespace BrainCloud
 				identity = new Identity { Profile = new Profile { Id = NewId("profile") }, Secret = secret };
 				identities[type + ":" + id] = identity;
 				created = true;
+				Save();
 			} else if (identity.Secret != secret) {
 				Fail(failure, 403, 40307, "Token does not match user", null);
 				return;
@@ -100,6 +164,7 @@ namespace BrainCloud
 				return;
 			}
 			identities[type + ":" + id] = new Identity { Profile = Session, Secret = secret };
+			Save();
 			Ok(success, null, cbObject);
 		}
 	}
@@ -110,6 +175,7 @@ namespace BrainCloud
 		{
 			if (!Server.InSession(failure, cbObject)) return;
 			Server.Session.Name = playerName ?? string.Empty;
+			Server.Save();
 			Server.Ok(success, new Dictionary<string, object> { { "playerName", Server.Session.Name } }, cbObject);
 		}
 
@@ -123,13 +189,17 @@ namespace BrainCloud
 			}
 			if (wipeExisting) Server.Session.Attributes.Clear();
 			foreach (var kv in attributes) Server.Session.Attributes[kv.Key] = kv.Value;
+			Server.Save();
 			Server.Ok(success, new Dictionary<string, object> { { "attributes", Server.Session.Attributes } }, cbObject);
 		}
 
+		/// <summary>The attributes come at the top level of the reply, beside "status", where the game reads them.</summary>
 		public void GetAttributes(SuccessCallback success = null, FailureCallback failure = null, object cbObject = null)
 		{
 			if (!Server.InSession(failure, cbObject)) return;
-			Server.Ok(success, new Dictionary<string, object> { { "attributes", Server.Session.Attributes } }, cbObject);
+			var reply = new Dictionary<string, object>(Server.Session.Attributes);
+			reply["status"] = 200;
+			if (success != null) success(Json.Serialize(reply), cbObject);
 		}
 	}
 
@@ -139,6 +209,7 @@ namespace BrainCloud
 		{
 			if (!Server.InSession(failure, cbObject)) return;
 			Server.Session.PushTokens.Add(platform + ":" + token);
+			Server.Save();
 			Server.Ok(success, null, cbObject);
 		}
 	}
@@ -176,6 +247,7 @@ namespace BrainCloud
 			if (score > (long)entry["score"]) {
 				entry["score"] = score;
 				entry["data"] = string.IsNullOrEmpty(jsonOtherData) ? null : Json.Deserialize(jsonOtherData);
+				Server.Save();
 			}
 			Server.Ok(success, null, cbObject);
 		}
@@ -219,10 +291,10 @@ namespace BrainCloud
 	public class BrainCloudGlobalEntity
 	{
 		/// <summary>Stand-in only: the global entities the server holds (e.g. news: "entityId", "entityType" "newsmessage",
-		/// "updatedAt", "data" with "title", "message"…). The game only reads them; tests may add some. StandIn.Reset empties it.</summary>
+		/// "updatedAt", "data" with "title", "message"…). The game only reads them; tests may add some. A full StandIn.Reset empties it.</summary>
 		public static readonly List<Dictionary<string, object>> StandInEntities = new List<Dictionary<string, object>>();
 
-		static BrainCloudGlobalEntity() { StandIn.ResetSteps.Add(StandInEntities.Clear); }
+		static BrainCloudGlobalEntity() { StandIn.ResetSteps.Add(() => { if (!StandIn.restarting) StandInEntities.Clear(); }); }
 
 		/// <summary>where: top-level fields that must be equal; orderBy: fields with 1 (ascending) or -1 (descending).</summary>
 		public void GetList(string where, string orderBy, int maxReturn, SuccessCallback success = null, FailureCallback failure = null, object cbObject = null)

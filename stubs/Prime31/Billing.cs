@@ -21,7 +21,7 @@ namespace Prime31
 		public string title;
 	}
 
-	#pragma warning disable 0067
+	#pragma warning disable 0067, 0414
 	public static class GoogleIABManager
 	{
 		public static event Action<string, string> purchaseCompleteAwaitingVerificationEvent;
@@ -30,11 +30,14 @@ namespace Prime31
 		public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
 		public static event Action<string> queryInventoryFailedEvent;
 
+		/// A restart of the game starts with no handlers, as a new process does.
+		static GoogleIABManager() { StandIn.ResetSteps.Add(() => { purchaseCompleteAwaitingVerificationEvent = null; billingSupportedEvent = null; billingNotSupportedEvent = null; queryInventorySucceededEvent = null; queryInventoryFailedEvent = null; }); }
+
 		internal static void BillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }
 		internal static void Inventory(List<GooglePurchase> p, List<GoogleSkuInfo> s) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(p, s); }
 		internal static void AwaitingVerification(string data) { if (purchaseCompleteAwaitingVerificationEvent != null) purchaseCompleteAwaitingVerificationEvent(data, string.Empty); }
 	}
-	#pragma warning restore 0067
+	#pragma warning restore 0067, 0414
 
 	public static class GoogleIAB
 	{

@@ -1,4 +1,4 @@
-// Stand-in for the Prime31 Etcetera and GCM plugins for Android: local notifications, the e-mail composer and push registration are recorded and logged; there is no device.
+// Stand-in for the Prime31 Etcetera and GCM plugins for Android: local notifications are kept by the device (over a restart too) and delivered once due when the game checks for them; push registration answers with the device's registration id; the e-mail composer is recorded and logged.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,12 +24,24 @@ namespace Prime31
 
 	public static class EtceteraAndroid
 	{
-		/// <summary>Stand-in only: notifications scheduled and not cancelled, by id; and a line for each call. Tests read them.</summary>
+		/// <summary>Stand-in only: notifications scheduled and not yet delivered or cancelled, by id; and a line for each
+		/// call. Tests read them. The device keeps its notifications over a restart; a full StandIn.Reset clears them.</summary>
 		public static readonly Dictionary<int, AndroidNotificationConfiguration> Scheduled = new Dictionary<int, AndroidNotificationConfiguration>();
 		public static readonly List<string> StandInLog = new List<string>();
+		/// <summary>When each is due, by the clock the game reads.</summary>
+		static readonly Dictionary<int, DateTime> due = new Dictionary<int, DateTime>();
 		static int lastId;
 
-		static EtceteraAndroid() { StandIn.ResetSteps.Add(() => { Scheduled.Clear(); StandInLog.Clear(); lastId = 0; }); }
+		static EtceteraAndroid()
+		{
+			StandIn.ResetSteps.Add(() => {
+				StandInLog.Clear();
+				if (StandIn.restarting) return;
+				Scheduled.Clear();
+				due.Clear();
+				lastId = 0;
+			});
+		}
 
 		static void Log(string line)
 		{
@@ -40,6 +52,7 @@ namespace Prime31
 		public static int scheduleNotification(AndroidNotificationConfiguration config)
 		{
 			Scheduled[++lastId] = config;
+			due[lastId] = UnbiasedTime.Instance.Now.AddSeconds(config.secondsFromNow);
 			Log("scheduleNotification " + lastId + " in " + config.secondsFromNow + "s: " + config.title + " [" + config.extraData + "]");
 			return lastId;
 		}
@@ -47,29 +60,53 @@ namespace Prime31
 		public static void cancelNotification(int notificationId)
 		{
 			Scheduled.Remove(notificationId);
+			due.Remove(notificationId);
 			Log("cancelNotification " + notificationId);
 		}
 
-		public static void checkForNotifications() { Log("checkForNotifications"); }
+		/// <summary>Each notification whose time has come is delivered, earliest first: it leaves the schedule and
+		/// notificationReceivedEvent fires with its extra data. The game checks as it starts and as it comes back.</summary>
+		public static void checkForNotifications()
+		{
+			Log("checkForNotifications");
+			var ready = new List<int>(due.Keys);
+			ready.RemoveAll(id => due[id] > UnbiasedTime.Instance.Now);
+			ready.Sort((a, b) => due[a].CompareTo(due[b]));
+			foreach (int id in ready) {
+				AndroidNotificationConfiguration config;
+				if (!Scheduled.TryGetValue(id, out config)) continue;
+				Scheduled.Remove(id);
+				due.Remove(id);
+				Log("delivered " + id + ": " + config.title + " [" + config.extraData + "]");
+				EtceteraAndroidManager.Received(config.extraData);
+			}
+		}
 
 		public static void showEmailComposer(string toAddress, string subject, string text, bool isHTML) { Log("showEmailComposer " + toAddress + ": " + subject); }
 	}
 
-	#pragma warning disable 0067
+	#pragma warning disable 0067, 0414
 	public static class EtceteraAndroidManager
 	{
 		public static event Action<string> notificationReceivedEvent;
 		public static event Action promptCancelledEvent;
-	}
-	#pragma warning restore 0067
 
-	/// <summary>No device, so no registration id ever arrives and no message is received.</summary>
+		/// <summary>A restart of the game starts with no handlers, as a new process does.</summary>
+		static EtceteraAndroidManager() { StandIn.ResetSteps.Add(() => { notificationReceivedEvent = null; promptCancelledEvent = null; }); }
+
+		internal static void Received(string extraData) { if (notificationReceivedEvent != null) notificationReceivedEvent(extraData); }
+	}
+	#pragma warning restore 0067, 0414
+
+	/// <summary>Registration answers at once with the device's registration id; no push message is ever received.</summary>
 	public static class GCM
 	{
 		/// <summary>Stand-in only: a line for each call; tests read it.</summary>
 		public static readonly List<string> StandInLog = new List<string>();
+		const string RegistrationId = "standin-device";
+		static Action<string> registered;
 
-		static GCM() { StandIn.ResetSteps.Add(StandInLog.Clear); }
+		static GCM() { StandIn.ResetSteps.Add(() => { StandInLog.Clear(); registered = null; }); }
 
 		static void Log(string line)
 		{
@@ -80,7 +117,12 @@ namespace Prime31
 		public static void Initialize() { Log("Initialize"); }
 		public static void SetErrorCallback(Action<string> callback) { }
 		public static void SetMessageCallback(Action<Dictionary<string, object>> callback) { }
-		public static void SetRegisteredCallback(Action<string> callback) { }
-		public static void Register(string[] senderIds) { Log("Register " + string.Join(",", senderIds)); }
+		public static void SetRegisteredCallback(Action<string> callback) { registered = callback; }
+
+		public static void Register(string[] senderIds)
+		{
+			Log("Register " + string.Join(",", senderIds));
+			if (registered != null) registered(RegistrationId);
+		}
 	}
 }

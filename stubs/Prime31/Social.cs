@@ -1,6 +1,7 @@
 // Stand-in for the Prime31 social plugins (Facebook, FacebookCombo, FacebookManager, Play Game Services, GPGManager): never signed in; every sign-in ends through its failure event.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Prime31
 {
@@ -22,7 +23,7 @@ namespace Prime31
 		public void getMe(Action<string, FacebookMeResult> completionHandler) { if (completionHandler != null) completionHandler("Not signed in to Facebook", null); }
 	}
 
-	#pragma warning disable 0067
+	#pragma warning disable 0067, 0414
 	public static class FacebookManager
 	{
 		public static event Action sessionOpenedEvent;
@@ -32,6 +33,9 @@ namespace Prime31
 		public static event Action<P31Error> graphRequestFailedEvent;
 		public static event Action<P31Error> shareDialogFailedEvent;
 
+		/// A restart of the game starts with no handlers, as a new process does.
+		static FacebookManager() { StandIn.ResetSteps.Add(() => { sessionOpenedEvent = null; shareDialogSucceededEvent = null; loginFailedEvent = null; gameDialogFailedEvent = null; graphRequestFailedEvent = null; shareDialogFailedEvent = null; }); }
+
 		internal static void LoginFailed(string message) { if (loginFailedEvent != null) loginFailedEvent(new P31Error { message = message }); }
 	}
 
@@ -40,9 +44,11 @@ namespace Prime31
 		public static event Action<string> authenticationSucceededEvent;
 		public static event Action<string> authenticationFailedEvent;
 
+		static GPGManager() { StandIn.ResetSteps.Add(() => { authenticationSucceededEvent = null; authenticationFailedEvent = null; }); }
+
 		internal static void Failed(string error) { if (authenticationFailedEvent != null) authenticationFailedEvent(error); }
 	}
-	#pragma warning restore 0067
+	#pragma warning restore 0067, 0414
 
 	public static class FacebookCombo
 	{

@@ -48,17 +48,26 @@ namespace UnityEngine
 			set { resourcesRoot = value; Resources.SiClear(); }
 		}
 
-		/// Default: a folder for this process under the system's temp folder.
+		/// Default: one folder for the game under the user's local application data, kept from run to run as
+		/// Application.persistentDataPath is. The tests set a temporary one first.
 		public static string PersistentDataPath
 		{
-			get { if (dataPath == null) PersistentDataPath = Path.Combine(Path.GetTempPath(), "standin-" + Environment.ProcessId); return dataPath; }
+			get { if (dataPath == null) PersistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "standin-game"); return dataPath; }
 			set { dataPath = value; Directory.CreateDirectory(value); PlayerPrefs.siStore = null; }
 		}
+
+		/// When set, UnityEngine.Random starts from this seed at every Reset, so a run repeats (the tests set it).
+		/// Unset, each start draws a seed of its own, as Unity does.
+		public static int? RandomSeed;
+
+		/// True while a Reset with keepSaveFile runs its steps: a restart keeps what the device and the servers hold.
+		internal static bool restarting;
 
 		/// Destroys every object, stops everything and starts time again. PlayerPrefs: the file is deleted, or with
 		/// keepSaveFile re-read (a restart of the game). Registered scenes are kept.
 		public static void Reset(bool keepSaveFile = false)
 		{
+			restarting = keepSaveFile;
 			foreach (GameObject g in AllObjects) if (g.transform.siParent == null) Kill(g);
 			foreach (GameObject g in objects) { g.siDestroyed = true; foreach (Component c in g.siComps) c.siDestroyed = true; }
 			objects.Clear(); behaviours.Clear(); coroutines.Clear(); doomed.Clear();
@@ -70,6 +79,7 @@ namespace UnityEngine
 			active = new Scene(-1, ""); pendingScene = null; loading = inStep = false; endPhase = true;
 			Random.StandInReset(); Object.SiResetIds();
 			foreach (Action a in ResetSteps.ToArray()) a();
+			restarting = false;
 			ResetGameStatics();
 		}
 
@@ -130,6 +140,13 @@ namespace UnityEngine
 			return used;
 		}
 
+		/// The host clicks the IMGUI control with this text in the next OnGUI pass: that GUI.Button returns true, that
+		/// GUI.Toggle the flipped value.
+		public static void ClickGui(string text) => GUI.siPending = text;
+
+		/// The texts of the IMGUI labels, buttons, toggles and text fields drawn in the last OnGUI pass.
+		public static IReadOnlyList<string> GuiTexts => GUI.siLast;
+
 		public static void RegisterScene(string name, Action builder)
 		{
 			if (!builders.ContainsKey(name)) sceneNames.Add(name);
@@ -155,7 +172,9 @@ namespace UnityEngine
 				RunCoroutines(false);
 				foreach (Action a in FrameSteps.ToArray()) try { a(); } catch (Exception e) { Debug.LogException(e); }
 				Each(bs, "LateUpdate");
+				GUI.SiBeginPass();
 				Each(bs, "OnGUI");
+				GUI.SiEndPass();
 				endPhase = true;
 				RunCoroutines(true);
 				for (bool any = true; any;)
