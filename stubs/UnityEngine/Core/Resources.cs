@@ -132,6 +132,7 @@ namespace UnityEngine
 				o = (Object)Prefab.New(art);
 				if (o.siId == 0) o.siId = Object.SiNextId();
 				if (o is AnimationClip clip && File.ReadAllText(f).TrimStart().StartsWith("{")) clip.StandInRead(File.ReadAllText(f));
+				if (o is RuntimeAnimatorController rc && File.ReadAllText(f).TrimStart().StartsWith("{")) rc.StandInRead(File.ReadAllText(f));
 			}
 			o.siName ??= Path.GetFileNameWithoutExtension(f);
 			o.siAsset = true;
@@ -177,6 +178,14 @@ namespace UnityEngine
 			GameObject g = Build(doc.RootElement, null, Path.GetFileNameWithoutExtension(file), fields);
 			foreach (var (c, e) in fields) SetMembers(c, e, g);
 			return g;
+		}
+
+		/// An asset object (a controller's state behaviour) from {"type", "fields"}.
+		internal static object Make(JsonElement e)
+		{
+			object o = New(FindType(e.GetProperty("type").GetString()));
+			if (e.TryGetProperty("fields", out JsonElement fs)) SetMembers(o, fs, null);
+			return o;
 		}
 
 		static GameObject Build(JsonElement e, Transform parent, string name, List<(object, JsonElement)> fields)
