@@ -1,0 +1,168 @@
+using System;
+using System.Collections;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+using ST = CanvasController.ScreenType;
+
+/// The animator's states and events as the game relies on them: the land's crate drop after a won level, the hero's
+/// steps; and the legacy animation of the pit trap.
+public class AnimationTests
+{
+	static bool Until(Func<bool> done, int frames = 900)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+			StandIn.Step();
+		return done();
+	}
+
+	static GameObject Screen(ST t)
+	{
+		GameObject s;
+		return CanvasController.self && CanvasController.self.Lookup.TryGetValue(t, out s) ? s : null;
+	}
+
+	static bool Shown(ST t) { return Screen(t) && Screen(t).activeInHierarchy; }
+
+	static Player P { get { return Player.Instance; } }
+
+	static bool LevelSelect() { return LevelSelectScreen.active && LevelSelectScreen.active.gameObject.activeInHierarchy && !Shown(ST.LoadingScreen); }
+
+	/// The example from its start to the level of the land in the middle of level select.
+	static void ToALevel()
+	{
+		TutorialManager.Level = 4000;
+		PersistantPlayerData.SoftTotal = 5000;
+		Scenes.Register();
+		SceneManager.LoadScene(Scenes.First);
+		Assert.True(Until(LevelSelect));
+		LS_WorldManager.active.OnPointerClick(new PointerEventData(null) { position = new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2) });
+		Assert.True(Until(() => Shown(ST.Game) && TimeController.Game_TimeScale == 1), "the level did not start");
+		StandIn.Step(30);
+	}
+
+	/// A tap on the level, as the EventSystem sends it to the game screen.
+	static void Tap(Vector3 world)
+	{
+		PointerEventData e = new PointerEventData(null) { position = CameraController.Instance.GetComponent<Camera>().WorldToScreenPoint(world), eligibleForClick = true };
+		GameMenuController.active.OnPointerDown(e);
+		GameMenuController.active.OnPointerUp(e);
+		if (e.eligibleForClick)
+			GameMenuController.active.OnPointerClick(e);
+	}
+
+	/// Taps toward the target every second until done; the ad revives a caught player.
+	static void Go(Func<Vector3> at, Func<bool> done)
+	{
+		for (int i = 0; i < 3600 && !done(); i++)
+		{
+			if (Shown(ST.Lose))
+				Screen(ST.Lose).transform.Find("Video").GetComponent<Button>().onClick.Invoke();
+			if (i % 30 == 0 && !P.isDead)
+				Tap(at());
+			StandIn.Step();
+		}
+		Assert.True(done());
+	}
+
+	/// A won level's return to level select: the land drops its crate (CageDrop), whose "Rewards" event flies in the pack
+	/// that the level paid.
+	[Fact]
+	public void AWonLevelsReturnDropsTheCrateWhoseEventPaysTheRewards()
+	{
+		StandIn.Reset();
+		ToALevel();
+		foreach (Cage cage in Object.FindObjectsOfType<Cage>().OrderBy(c => Vector3.Distance(c.transform.position, P.transform.position)).ToArray())
+			Go(() => cage.transform.position, () => !cage);
+		Exit exit = Object.FindObjectOfType<Exit>();
+		Go(() => exit.transform.position, () => Shown(ST.Tally));
+		int pack = RewardDistributor.packOnReturn;
+		Assert.True(pack > 0);
+
+		// The tally's Return is to open the loading screen for level select (issue 18); the game's way back today is that
+		// screen, as the pause screen's Quit opens it.
+		CanvasController.self.OpenPanel(ST.LoadingScreen, new Hashtable { { "s", "LevelSelect" } });
+		Assert.True(Until(LevelSelect));
+		Animator land = LS_WorldManager.active.GetCenterArt().GetComponent<Animator>();
+		Assert.True(Until(() => GameObject.Find("PackageReward"), 150));
+		Assert.True(land.GetCurrentAnimatorStateInfo(0).IsName("CageDrop"));
+		Assert.Equal(0, RewardDistributor.packOnReturn);
+		Assert.Equal(Math.Min(pack, 10), Object.FindObjectsOfType<Transform>().Count(t => t.name == "PackageReward"));
+		Assert.True(Until(() => !land.GetCurrentAnimatorStateInfo(0).IsName("CageDrop") && !LevelSelectScreen.active.LevelCompleteRewarder.RewardsAreBeingDistributed, 150));
+	}
+
+	/// The first level (every kind of object allowed) that wants, handed to the level scene as level select hands its
+	/// manifest over.
+	static void Play(Func<LG_V3.LevelGenerator.LevelInstanceData, bool> want)
+	{
+		TutorialManager.Level = 5000;
+		for (int seed = 1; QuickGenerate.LevelInfo.Empty && seed < 100; seed++)
+		{
+			IEnumerator gen = LG_V3.LevelGenerator.GenerateAsync(new LG_V3.LevelGenerationOptions(0) { Seed = seed, Difficulty = 9, _Dependancies = -1, LandID = "Land01" }, d =>
+			{
+				if (!d.HasError && want(d))
+					QuickGenerate.LevelInfo.Manifest = d;
+			});
+			while (gen.MoveNext()) { }
+		}
+		Scenes.Register();
+		SceneManager.LoadScene("Random");
+		Assert.True(Until(() => Shown(ST.Game) && TimeController.Game_TimeScale == 1), "the level did not start");
+		StandIn.Step(30);
+	}
+
+	/// Whether the level has an object of the id within reach of its start.
+	static bool Near(LG_V3.LevelGenerator.LevelInstanceData d, string id, float reach)
+	{
+		Vector3 a = LG_V3.LevelGenerator.TableCoordinate.ToWorld(d.PlayerStartPosition, d.CurrentTerrainGridSize, 8);
+		return d.ObjectData.Values.Any(o => o.ID == id && Vector3.Distance(o.Position, a) < reach);
+	}
+
+	/// A run on the pad toward a hound: the steps' noise makes it seek, and it picks up the footprints they leave.
+	[Fact]
+	public void RunningOnThePadMakesNoiseAndLaysFootprintsThatAHoundFollows()
+	{
+		StandIn.Reset();
+		Play(d => Near(d, "Prefabs/Actors/NativeHound", 30));
+		Dog dog = Object.FindObjectsOfType<Dog>().OrderBy(d => Vector3.Distance(d.transform.position, P.transform.position)).First();
+		Vector2 centre = new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2);
+		PointerEventData e = new PointerEventData(null) { position = centre };
+		GamePad.Instance.OnBeginDrag(e);
+		Transform pad = CameraController.Instance.GamePadTransformHelper;
+		while (Vector3.Distance(dog.transform.position, P.transform.position) > 12)
+		{
+			Vector3 to = (dog.transform.position - P.transform.position).normalized;
+			e.position = centre + new Vector2(Vector3.Dot(to, pad.right), Vector3.Dot(to, pad.forward)) * 300;
+			GamePad.Instance.OnDrag(e);
+			StandIn.Step();
+			Assert.True(Time.frameCount < 2000);
+		}
+		GamePad.Instance.OnEndDrag(e);
+		Assert.True(P.LittleBigFoot.GetCurrentAnimatorStateInfo(0).IsName("Run"));
+		Assert.True(Object.FindObjectsOfType<FootPrintDetection>().Length > 3);
+		Assert.True(Until(() => dog.State != AIBase.GenericStateAI.Idle, 60));
+		Assert.True(Until(() => P.DogsFollowing == 1 && CreateFootPrint.followed, 150));
+	}
+
+	/// The pit's cover plays its clip as the pit opens under the player, and nothing throws while it is open.
+	[Fact]
+	public void APitsCoverPlaysItsClipAsItOpens()
+	{
+		StandIn.Reset();
+		Play(d => Near(d, "Prefabs/Hazards/PitFall", 40));
+		Pitfall pit = Object.FindObjectsOfType<Pitfall>().OrderBy(p => Vector3.Distance(p.transform.position, P.transform.position)).First();
+		Animation cover = pit.Leaves.GetComponent<Animation>();
+		// The player walked there unseen.
+		P.transform.position = pit.Rotator.transform.position;
+		Assert.True(Until(() => pit.Triggered, 60));
+		int errors = StandIn.Log.Count(l => l.StartsWith("Exception"));
+		Assert.True(cover.isPlaying);
+		StandIn.Step(60);
+		Assert.False(cover.isPlaying);
+		Assert.Equal(errors, StandIn.Log.Count(l => l.StartsWith("Exception")));
+	}
+}
