@@ -28,6 +28,8 @@ public class AnimationTests
 
 	static bool Shown(ST t) { return Screen(t) && Screen(t).activeInHierarchy; }
 
+	static void Press(ST t, string button) { Screen(t).transform.Find(button).GetComponent<Button>().onClick.Invoke(); }
+
 	static Player P { get { return Player.Instance; } }
 
 	static bool LevelSelect() { return LevelSelectScreen.active && LevelSelectScreen.active.gameObject.activeInHierarchy && !Shown(ST.LoadingScreen); }
@@ -83,9 +85,7 @@ public class AnimationTests
 		int pack = RewardDistributor.packOnReturn;
 		Assert.True(pack > 0);
 
-		// The tally's Return is to open the loading screen for level select (issue 18); the game's way back today is that
-		// screen, as the pause screen's Quit opens it.
-		CanvasController.self.OpenPanel(ST.LoadingScreen, new Hashtable { { "s", "LevelSelect" } });
+		Press(ST.Tally, "Return");
 		Assert.True(Until(LevelSelect));
 		Animator land = LS_WorldManager.active.GetCenterArt().GetComponent<Animator>();
 		Assert.True(Until(() => GameObject.Find("PackageReward"), 150));

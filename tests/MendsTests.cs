@@ -156,8 +156,8 @@ public class MendsTests
 		int chases = 0;
 		AIBase.OnActorStateChange += e => { if (e.state == AIBase.GenericStateAI.Chasing && e.actor.State != e.state) chases++; };
 		AIPather guard = Object.FindObjectsOfType<AIPather>().OrderBy(g => Vector3.Distance(g.transform.position, P.transform.position)).First();
-		P.transform.position = guard.transform.position + guard.transform.forward * 6;
-		Assert.True(Until(() => chases > 0, 300));
+		// The player stands before the guard, wherever it turns, until it gives chase.
+		Assert.True(Until(() => { P.transform.position = guard.transform.position + guard.transform.forward * 6; return chases > 0; }, 300));
 		Assert.Equal(chases, PassiveData.Instance.chaseCount);
 	}
 
