@@ -375,6 +375,8 @@ public class LevelBTests
 		Assert.NotNull(decoy);
 		Assert.True(Hero.IsSneaking);
 		Assert.Contains("LBFDecoySpawnSFX", Sounds());
+		// Its call loops on it (AudioSourceManagerLink plays it while sound is on).
+		Assert.Contains(decoy.GetComponentsInChildren<AudioSource>(), s => s.name == "LBFDecoyLoopSFX" && s.isPlaying && s.loop);
 		StandIn.StepSeconds(1.5f);
 		AIPather[] drawn = Object.FindObjectsOfType<AIPather>().Where(g => Alive(g) && g.State == AIBase.GenericStateAI.Chasing).ToArray();
 		Assert.Contains(hunter, drawn);
