@@ -178,11 +178,28 @@ public class StartTests
 		Clock(6);
 		StandIn.Step();
 		Assert.True(badge.gameObject.activeSelf);
+		Transform pit = badge.parent;
+		Assert.True(pit.Find("Small").gameObject.activeSelf && !pit.Find("Medium").gameObject.activeSelf);
 		badge.GetComponent<Button>().onClick.Invoke();
 		Assert.Equal(260, PersistantPlayerData.SoftTotal);
 		StandIn.Step(60);
 		Assert.Equal("260", Text("Bones"));
-		Assert.False(badge.gameObject.activeSelf);
+		Assert.False(badge.gameObject.activeSelf || pit.Find("Small").gameObject.activeSelf);
+	}
+
+	/// Experience gained since the last visit unlocks new dangers: the land's art shows a tip for each, and Next cycles them.
+	[Fact]
+	public void TheLandShowsATipForEachNewUnlock()
+	{
+		StandIn.Reset();
+		SaveData.Set("Experience", 180);
+		Boot();
+		Transform tip = LS_WorldManager.active.GetCenterArt().transform.Find("ToolTip");
+		Assert.True(tip.gameObject.activeSelf);
+		string first = tip.Find("Title").GetComponent<Text>().text;
+		tip.Find("Next").GetComponent<Button>().onClick.Invoke();
+		string second = tip.Find("Title").GetComponent<Text>().text;
+		Assert.Equal(new[] { "Guards", "Pit traps" }, new[] { first, second });
 	}
 
 	[Theory]
