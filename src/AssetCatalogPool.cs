@@ -71,10 +71,12 @@ public static class AssetCatalogPool
 	}
 	
 	/// <summary>
-	/// Activates before calling Reset so the resetable components run on an active object.
+	/// Takes the object out of the hidden pool parent and activates it before calling Reset, so the resetable components
+	/// run on an active object.
 	/// </summary>
 	static void Reset(GameObject go)
 	{
+		go.transform.parent = null;
 		go.SetActive(true);
 
 

@@ -40,13 +40,17 @@ public class LevelEditor : MonoBehaviour {
 			GameObject g = new GameObject(t.Name);
 			g.transform.parent = transform;
 			CustomInspector c = (CustomInspector)g.AddComponent(t);
+			// The preview box is made before the data is read, as Editor_Interactable resizes it when its size is read.
+			ICustomPreview preview = c as ICustomPreview;
+			GameObject box = null;
+			if (preview != null){
+				box = new GameObject("Preview");
+				box.transform.SetParent(g.transform, false);
+			}
 			c.FillData(entry);
 			Objects.Add(c);
 			
-			ICustomPreview preview = c as ICustomPreview;
-			if (preview != null){
-				GameObject box = new GameObject("Preview");
-				box.transform.SetParent(g.transform, false);
+			if (box != null){
 				box.transform.localPosition = preview.PreviewPosition;
 				box.transform.localScale = preview.PreviewScale;
 			}

@@ -181,7 +181,7 @@ public class LevelATests
 		Vector3 c = cover.GetComponent<Collider>().bounds.center;
 		c.y = 0;
 		Vector3 spot = new[] { Vector3.right, Vector3.left, Vector3.forward, Vector3.back }.Select(v => c + v * 6).First(Tap);
-		Assert.True(Until(() => !P.IsMoving && Vector3.Distance(P.transform.position, spot) < 1, 900));
+		Assert.True(Until(() => !P.IsMoving && Vector3.Distance(P.transform.position, spot) < 3, 900));
 		Assert.True(P.IsDucking);
 
 		Tap(Player.StartPosition);

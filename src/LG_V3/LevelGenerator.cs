@@ -17,6 +17,10 @@ namespace LG_V3
 	{
 		public const int CellSize = 8;
 		const int CollisionCell = 4, Margin = 2, Work = 64;
+		/// <summary>
+		/// Beyond the farthest an actor's scanner reaches (20).
+		/// </summary>
+		const float SightRange = 24;
 		const string ExitPath = "Prefabs/Misc/Exit", BlockerPath = "Prefabs/Misc/Blocker", FillerPath = "Prefabs/Misc/Filler";
 		static readonly string[] HookNames = { "PreProccessData", "PreProccess", "PreProcessData", "SetupBlocker" };
 
@@ -174,7 +178,8 @@ namespace LG_V3
 				}
 			}
 
-			// Start and exit go on free ground as far apart as the ground allows.
+			// Start and exit go on free ground as far apart as the ground allows; the start keeps as clear of the enemies'
+			// routes and first sight as the ground allows.
 			HashSet<int> used = new HashSet<int>();
 			foreach (LevelObjectData o in d.ObjectData.Values)
 				used.Add(d.Cell(o.Position));
@@ -186,7 +191,21 @@ namespace LG_V3
 			}
 			if (free.Count < 2)
 				return d.Fail("No room for the start and the exit");
-			int start = Farthest(d, free[rnd.Next(free.Count)], free);
+			List<Vector3> watched = Watched(d);
+			float[] room = new float[free.Count];
+			float most = 0;
+			for (int i = 0; i < free.Count; i++)
+			{
+				room[i] = Room(d, free[i], watched);
+				most = Math.Max(most, room[i]);
+			}
+			List<int> clear = new List<int>();
+			for (int i = 0; i < free.Count; i++)
+			{
+				if (room[i] >= most)
+					clear.Add(free[i]);
+			}
+			int start = Farthest(d, free[rnd.Next(free.Count)], clear);
 			int exit = Farthest(d, start, free);
 			d.PlayerStartPosition = new TableCoordinate(start / size, start % size);
 			d.Exit = new TableCoordinate(exit / size, exit % size);
@@ -391,13 +410,16 @@ namespace LG_V3
 		/// </summary>
 		static string Collectable(int kinds, System.Random rnd)
 		{
-			List<string> paths = new List<string>();
-			foreach (KeyValuePair<int, string> k in Definitions.CollectablePaths)
+			List<string[]> paths = new List<string[]>();
+			foreach (KeyValuePair<int, string[]> k in Definitions.CollectablePaths)
 			{
 				if ((kinds & k.Key) != 0)
 					paths.Add(k.Value);
 			}
-			return paths.Count == 0 ? null : paths[rnd.Next(paths.Count)];
+			if (paths.Count == 0)
+				return null;
+			string[] kind = paths[rnd.Next(paths.Count)];
+			return kind.Length == 1 ? kind[0] : kind[rnd.Next(kind.Length)];
 		}
 
 		/// <summary>
@@ -413,6 +435,45 @@ namespace LG_V3
 					best = i;
 			}
 			return best;
+		}
+
+		/// <summary>
+		/// Points along the enemies' routes (a route goes round back to its first node) and the security cameras.
+		/// </summary>
+		static List<Vector3> Watched(LevelInstanceData d)
+		{
+			List<Vector3> points = new List<Vector3>();
+			foreach (LevelObjectData o in d.ObjectData.Values)
+			{
+				if (o.ID == Definitions.TypePaths[8])
+					points.Add(o.Position);
+				if (!o.IsEnemy)
+					continue;
+				List<Vector3> route = new List<Vector3>();
+				foreach (IDictionary n in (IList)o.Data["p"])
+					route.Add(ToVector(n["p"]));
+				for (int i = 0; i < route.Count; i++)
+				{
+					Vector3 a = route[i], b = route[(i + 1) % route.Count];
+					int steps = (int)Math.Ceiling(Vector3.Distance(a, b) / 2);
+					for (int k = 0; k <= steps; k++)
+						points.Add(Vector3.Lerp(a, b, steps == 0 ? 0 : (float)k / steps));
+				}
+			}
+			return points;
+		}
+
+		/// <summary>
+		/// How far the centre of a cell (row * size + column) lies from the nearest watched point, at most SightRange.
+		/// </summary>
+		static float Room(LevelInstanceData d, int cell, List<Vector3> watched)
+		{
+			int size = d.CurrentTerrainGridSize;
+			Vector3 c = TableCoordinate.ToWorld(cell / size, cell % size, size, CellSize) + new Vector3(4, 0, 4);
+			float room = SightRange;
+			foreach (Vector3 p in watched)
+				room = Math.Min(room, Vector3.Distance(new Vector3(p.x, 0, p.z), c));
+			return room;
 		}
 
 		/// <summary>
@@ -788,18 +849,19 @@ namespace LG_V3
 			};
 
 			/// <summary>
-			/// The prefab of each Throwable.CollectableType bit.
+			/// The prefabs of each Throwable.CollectableType bit; a throwable lies as a flag (a random throwable) or a rock.
 			/// </summary>
-			public static Dictionary<int, string> CollectablePaths = new Dictionary<int, string>
+			public static Dictionary<int, string[]> CollectablePaths = new Dictionary<int, string[]>
 			{
-				{ 1, "Prefabs/Collectables/ThrowableFlag" }, { 2, "Prefabs/Collectables/Crystal" },
-				{ 4, "Prefabs/Collectables/Critter" }, { 8, "Prefabs/Collectables/Bones" }
+				{ 1, new[] { "Prefabs/Collectables/ThrowableFlag", "Prefabs/Collectables/Rock" } }, { 2, new[] { "Prefabs/Collectables/Crystal" } },
+				{ 4, new[] { "Prefabs/Collectables/Critter" } }, { 8, new[] { "Prefabs/Collectables/Bones" } }
 			};
 
 			/// <summary>
-			/// The unlock each Cage.Type (Basic, Timed, Glass, Locked) needs.
+			/// The unlock each Cage.Type (Basic, Timed, Glass, Locked, Alarmed) needs; the Alarmed cage rings the trip wire's
+			/// alarm and comes with its bit (1).
 			/// </summary>
-			public static int[] CageUnlocks = { 0, (int)LevelGenerationDependanies.UnlockedTimedCage, (int)LevelGenerationDependanies.UnlockedGlassCage, (int)LevelGenerationDependanies.UnlockedLockedCage };
+			public static int[] CageUnlocks = { 0, (int)LevelGenerationDependanies.UnlockedTimedCage, (int)LevelGenerationDependanies.UnlockedGlassCage, (int)LevelGenerationDependanies.UnlockedLockedCage, (int)LevelGenerationDependanies.UnlockedTrooper };
 		}
 
 		public static class RandomGenerator

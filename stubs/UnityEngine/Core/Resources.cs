@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources, TextAsset, AsyncOperation and ResourceRequest (Unity engine): reads the Resources folder;
-// Path.prefab is a JSON prefab (an inactive template outside the scene), text files are TextAssets, and any file loads as a blank art asset of the asked type.
+// Path.prefab is a JSON prefab (an inactive template outside the scene), text files are TextAssets, and any file loads as a blank art asset of the asked type
+// (a mesh file holding JSON vertices gets them).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -132,10 +133,19 @@ namespace UnityEngine
 				o = (Object)Prefab.New(art);
 				if (o.siId == 0) o.siId = Object.SiNextId();
 				if (o is AnimationClip clip && File.ReadAllText(f).TrimStart().StartsWith("{")) clip.StandInRead(File.ReadAllText(f));
+				if (o is Mesh mesh && File.ReadAllText(f).TrimStart().StartsWith("{")) { mesh.vertices = Vertices(File.ReadAllText(f)); mesh.RecalculateBounds(); }
 			}
 			o.siName ??= Path.GetFileNameWithoutExtension(f);
 			o.siAsset = true;
 			return cache[key] = o;
+		}
+		/// A mesh file's {"vertices": [[x,y,z], …]}.
+		static Vector3[] Vertices(string json)
+		{
+			using JsonDocument doc = JsonDocument.Parse(json);
+			var l = new List<Vector3>();
+			foreach (JsonElement v in doc.RootElement.GetProperty("vertices").EnumerateArray()) l.Add(new Vector3(v[0].GetSingle(), v[1].GetSingle(), v[2].GetSingle()));
+			return l.ToArray();
 		}
 	}
 
