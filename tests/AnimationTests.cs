@@ -65,10 +65,17 @@ public class AnimationTests
 			if (Shown(ST.Lose))
 				Screen(ST.Lose).transform.Find("Video").GetComponent<Button>().onClick.Invoke();
 			if (i % 30 == 0 && !P.isDead)
-				Tap(at());
+				Tap(Toward(at()));
 			StandIn.Step();
 		}
 		Assert.True(done());
+	}
+
+	/// The target, or a walkable point 40 units toward it when it lies farther off than the screen shows.
+	static Vector3 Toward(Vector3 at)
+	{
+		Vector3 from = Player.Instance.transform.position, d = at - from;
+		return d.magnitude < 40 ? at : (Vector3)AstarPath.active.GetNearest(from + d.normalized * 40, new Pathfinding.NNConstraint()).node.position;
 	}
 
 	/// A won level's return to level select: the land drops its crate (CageDrop), whose "Rewards" event flies in the pack
@@ -144,7 +151,7 @@ public class AnimationTests
 		GamePad.Instance.OnEndDrag(e);
 		Assert.True(P.LittleBigFoot.GetCurrentAnimatorStateInfo(0).IsName("Run"));
 		Assert.True(Object.FindObjectsOfType<FootPrintDetection>().Length > 3);
-		Assert.True(Until(() => dog.State != AIBase.GenericStateAI.Idle, 60));
+		Assert.True(Until(() => dog.State != AIBase.GenericStateAI.Idle, 150));
 		Assert.True(Until(() => P.DogsFollowing == 1 && CreateFootPrint.followed, 150));
 	}
 

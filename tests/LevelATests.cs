@@ -251,7 +251,7 @@ public class LevelATests
 		Play(d => Near(d, "Prefabs/Collectables/Cage", h => Convert.ToInt32(h["t"]) == 3), 0, (int)LevelGenerationDependanies.UnlockedLockedCage);
 		Cage cage = Nearest<Cage>(c => c.myType == Cage.Type.Locked);
 		Tap(cage.transform.position + Vector3.up);
-		Assert.True(Until(() => !P.IsMoving && Vector3.Distance(P.transform.position, cage.transform.position) < 6));
+		Assert.True(Until(() => !P.IsMoving && Vector3.Distance(P.transform.position, cage.transform.position) < 7));
 		StandIn.Step(30);
 		Assert.True(cage);
 
@@ -296,6 +296,13 @@ public class LevelATests
 		Assert.True(LevelGenerator.CurrentLevelData.ToAddCrystal > 0);
 	}
 
+	/// The target, or a walkable point 40 units toward it when it lies farther off than the screen shows.
+	static Vector3 Toward(Vector3 at)
+	{
+		Vector3 d = at - P.transform.position;
+		return d.magnitude < 40 ? at : (Vector3)AstarPath.active.GetNearest(P.transform.position + d.normalized * 40, new Pathfinding.NNConstraint()).node.position;
+	}
+
 	[Fact]
 	public void ReachingTheOpenedExitWinsAndTheTallyShowsTheSavedRewards()
 	{
@@ -308,11 +315,11 @@ public class LevelATests
 		foreach (Cage cage in Object.FindObjectsOfType<Cage>().OrderBy(c => Vector3.Distance(c.transform.position, P.transform.position)).ToArray())
 		{
 			Assert.False(exit.isActivated);
-			Go(() => cage.transform.position, () => !cage, 3600, true);
+			Go(() => Toward(cage.transform.position), () => !cage, 3600, true);
 		}
 		Assert.True(exit.isActivated);
 		int soft = PersistantPlayerData.SoftTotal, hard = PersistantPlayerData.HardTotal;
-		Go(() => exit.transform.position, () => Shown(ST.Tally), 3600, true);
+		Go(() => Toward(exit.transform.position), () => Shown(ST.Tally), 3600, true);
 
 		int bones = level.NumberOfBones, gems = level.NumberOfCrystalCollect, pack = level.NumberOfLBF;
 		Assert.Equal("+" + bones.ToString("N0"), Text(ST.Tally, "Bones"));

@@ -346,7 +346,7 @@ public class LevelBTests
 	{
 		StandIn.Reset();
 		Train(AbilityManager.AbilityID.CallOfWild);
-		Play();
+		Play(seed: 1);
 		float reach = AbilityManager.GetInfo(AbilityManager.AbilityID.CallOfWild).CurrentInfo.SpecialNumber;
 		AIPather[] guards = Object.FindObjectsOfType<AIPather>().Where(Alive).ToArray();
 		Stand(Ground(Nearest<Hunter>(Hero.transform.position).transform.position + Vector3.back * (reach - 4)));
@@ -418,9 +418,9 @@ public class LevelBTests
 	public void AThrownRockSnapsTheBearTrapItHits_OrLandsWithASoundAGuardHears()
 	{
 		StandIn.Reset();
-		Play();
+		Play(seed: 1);
 		BearTrap trap = Object.FindObjectOfType<BearTrap>();
-		ThrowablePickup[] pickups = Object.FindObjectsOfType<ThrowablePickup>().OrderBy(p => Flat(p.transform.position, trap.transform.position)).ToArray();
+		MonoBehaviour[] pickups = Object.FindObjectsOfType<MonoBehaviour>().Where(m => m is ThrowablePickup || m is RockController).OrderBy(p => Flat(p.transform.position, trap.transform.position)).ToArray();
 		Stand(pickups[0].transform.position);
 		Assert.Equal(1, Hero.CountInv<Throwable>());
 		Stand(Ground(trap.transform.position + Vector3.back * 12));

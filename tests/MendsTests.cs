@@ -73,10 +73,17 @@ public class MendsTests
 			if (Shown(ST.Lose))
 				Press(ST.Lose, "Video");
 			if (i % 30 == 0 && !P.isDead)
-				Tap(at());
+				Tap(Toward(at()));
 			StandIn.Step();
 		}
 		Assert.True(done());
+	}
+
+	/// The target, or a walkable point 40 units toward it when it lies farther off than the screen shows.
+	static Vector3 Toward(Vector3 at)
+	{
+		Vector3 from = Player.Instance.transform.position, d = at - from;
+		return d.magnitude < 40 ? at : (Vector3)AstarPath.active.GetNearest(from + d.normalized * 40, new Pathfinding.NNConstraint()).node.position;
 	}
 
 	static AbilityButton Ability(AbilityManager.AbilityID id)

@@ -554,7 +554,7 @@ public class MenusTests
 		PersistantPlayerData.SoftTotal = 5000;
 		Boot();
 		TapIsland();
-		for (int i = 0; i < 1800 && !(GameMenuController.active && TimeController.Game_TimeScale == 1); i++)
+		for (int i = 0; i < 1800 && !(GameMenuController.active && TimeController.Game_TimeScale == 1 && Top.name == "GameMenu"); i++)
 			StandIn.Step();
 		// The level is won with the hulk's picture taken, as Player.Win opens the tally.
 		CanvasController.self.OpenPanel(CanvasController.ScreenType.Tally, new Hashtable { { "b", 3 }, { "c", 2 }, { "p", 1 }, { "h", new Texture2D(900, 580, TextureFormat.RGB24, false) } });

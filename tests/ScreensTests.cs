@@ -166,10 +166,17 @@ public class ScreensTests
 			if (Shown(ST.Lose))
 				Press(CanvasController.self.Lookup[ST.Lose].transform.Find("Video"), 0);
 			if (i % 30 == 0 && !Player.Instance.isDead)
-				TapAt(at());
+				TapAt(Toward(at()));
 			StandIn.Step();
 		}
 		Assert.True(done());
+	}
+
+	/// The target, or a walkable point 40 units toward it when it lies farther off than the screen shows.
+	static Vector3 Toward(Vector3 at)
+	{
+		Vector3 from = Player.Instance.transform.position, d = at - from;
+		return d.magnitude < 40 ? at : (Vector3)AstarPath.active.GetNearest(from + d.normalized * 40, new Pathfinding.NNConstraint()).node.position;
 	}
 
 	[Fact]
