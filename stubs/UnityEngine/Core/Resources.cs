@@ -140,6 +140,7 @@ namespace UnityEngine
 			o.siAsset = true;
 			return cache[key] = o;
 		}
+
 		/// A mesh file's {"vertices": [[x,y,z], …]}.
 		static Vector3[] Vertices(string json)
 		{
