@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Drive;
 using Object = UnityEngine.Object;
 using ST = CanvasController.ScreenType;
 
@@ -13,25 +14,6 @@ using ST = CanvasController.ScreenType;
 /// steps; and the legacy animation of the pit trap.
 public class AnimationTests
 {
-	static bool Until(Func<bool> done, int frames = 900)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			StandIn.Step();
-		return done();
-	}
-
-	static GameObject Screen(ST t)
-	{
-		GameObject s;
-		return CanvasController.self && CanvasController.self.Lookup.TryGetValue(t, out s) ? s : null;
-	}
-
-	static bool Shown(ST t) { return Screen(t) && Screen(t).activeInHierarchy; }
-
-	static void Press(ST t, string button) { Screen(t).transform.Find(button).GetComponent<Button>().onClick.Invoke(); }
-
-	static Player P { get { return Player.Instance; } }
-
 	static bool LevelSelect() { return LevelSelectScreen.active && LevelSelectScreen.active.gameObject.activeInHierarchy && !Shown(ST.LoadingScreen); }
 
 	/// The example from its start to the level of the land in the middle of level select.
@@ -45,37 +27,6 @@ public class AnimationTests
 		LS_WorldManager.active.OnPointerClick(new PointerEventData(null) { position = new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2) });
 		Assert.True(Until(() => Shown(ST.Game) && TimeController.Game_TimeScale == 1), "the level did not start");
 		StandIn.Step(30);
-	}
-
-	/// A tap on the level, as the EventSystem sends it to the game screen.
-	static void Tap(Vector3 world)
-	{
-		PointerEventData e = new PointerEventData(null) { position = CameraController.Instance.GetComponent<Camera>().WorldToScreenPoint(world), eligibleForClick = true };
-		GameMenuController.active.OnPointerDown(e);
-		GameMenuController.active.OnPointerUp(e);
-		if (e.eligibleForClick)
-			GameMenuController.active.OnPointerClick(e);
-	}
-
-	/// Taps toward the target every second until done; the ad revives a caught player.
-	static void Go(Func<Vector3> at, Func<bool> done)
-	{
-		for (int i = 0; i < 3600 && !done(); i++)
-		{
-			if (Shown(ST.Lose))
-				Screen(ST.Lose).transform.Find("Video").GetComponent<Button>().onClick.Invoke();
-			if (i % 30 == 0 && !P.isDead)
-				Tap(Toward(at()));
-			StandIn.Step();
-		}
-		Assert.True(done());
-	}
-
-	/// The target, or a walkable point 40 units toward it when it lies farther off than the screen shows.
-	static Vector3 Toward(Vector3 at)
-	{
-		Vector3 from = Player.Instance.transform.position, d = at - from;
-		return d.magnitude < 40 ? at : (Vector3)AstarPath.active.GetNearest(from + d.normalized * 40, new Pathfinding.NNConstraint()).node.position;
 	}
 
 	/// A won level's return to level select: the land drops its crate (CageDrop), whose "Rewards" event flies in the pack

@@ -7,18 +7,12 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Drive;
 
 /// What the device and the services around the game do for it: the editor host's clicks, a restart, reminders that
 /// come due, the cloud save, taps on level select.
 public class DeviceAndRestartTests
 {
-	static bool Until(Func<bool> done, int frames = 900)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			StandIn.Step();
-		return done();
-	}
-
 	/// The game from its first scene until level select is open.
 	static void Boot()
 	{

@@ -8,6 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Drive;
 using Level = LG_V3.LevelGenerator.LevelInstanceData;
 using Object = UnityEngine.Object;
 using ST = CanvasController.ScreenType;
@@ -294,13 +295,6 @@ public class LevelATests
 		GameMenuController.active.GetComponentsInChildren<AbilityButton>().First(b => b.ID == AbilityManager.AbilityID.Hulk).GetComponent<Button>().onClick.Invoke();
 		Go(() => crystal.transform.position, () => !crystal, 300);
 		Assert.True(LevelGenerator.CurrentLevelData.ToAddCrystal > 0);
-	}
-
-	/// The target, or a walkable point 40 units toward it when it lies farther off than the screen shows.
-	static Vector3 Toward(Vector3 at)
-	{
-		Vector3 d = at - P.transform.position;
-		return d.magnitude < 40 ? at : (Vector3)AstarPath.active.GetNearest(P.transform.position + d.normalized * 40, new Pathfinding.NNConstraint()).node.position;
 	}
 
 	[Fact]

@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Drive;
 using Level = LG_V3.LevelGenerator.LevelInstanceData;
 using Object = UnityEngine.Object;
 using ST = CanvasController.ScreenType;
@@ -15,21 +16,6 @@ using ST = CanvasController.ScreenType;
 /// start, and the actors and cages that the game's unlocks reach.
 public class LevelContentTests
 {
-	static bool Until(Func<bool> done, int frames = 900)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			StandIn.Step();
-		return done();
-	}
-
-	static bool Shown(ST t)
-	{
-		GameObject s;
-		return CanvasController.self && CanvasController.self.Lookup.TryGetValue(t, out s) && s.activeInHierarchy;
-	}
-
-	static Player P { get { return Player.Instance; } }
-
 	static Func<int, LevelGenerationOptions> Unlocks(int unlocks, int difficulty = 9, string land = "Land01")
 	{
 		return seed => new LevelGenerationOptions(0) { Seed = seed, _Dependancies = unlocks, Difficulty = difficulty, LandID = land };
@@ -71,17 +57,6 @@ public class LevelContentTests
 	{
 		return d.ObjectData.Values.Where(o => o.ID == "Prefabs/Misc/Blocker" && (string)o.Data["p"] == "2x2").Select(o => o.Position + new Vector3(8, 0, 8))
 			.FirstOrDefault(c => new[] { Vector3.right, Vector3.left, Vector3.forward, Vector3.back }.All(v => Ground(d, c + v * 12)));
-	}
-
-	/// A touch on the level held for some frames, played as the EventSystem sends it to the game screen.
-	static void Tap(Vector3 world, int hold = 1)
-	{
-		PointerEventData e = new PointerEventData(null) { position = CameraController.Instance.GetComponent<Camera>().WorldToScreenPoint(world), eligibleForClick = true };
-		GameMenuController.active.OnPointerDown(e);
-		StandIn.Step(hold);
-		GameMenuController.active.OnPointerUp(e);
-		if (e.eligibleForClick)
-			GameMenuController.active.OnPointerClick(e);
 	}
 
 	/// A press held on the player: the whistle.

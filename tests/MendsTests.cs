@@ -8,31 +8,13 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Drive;
 using Object = UnityEngine.Object;
 using ST = CanvasController.ScreenType;
 
 /// Mends found by use (issue 18): each job from the game's start, or from the editor command.
 public class MendsTests
 {
-	static bool Until(Func<bool> done, int frames = 900)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			StandIn.Step();
-		return done();
-	}
-
-	static GameObject Screen(ST t)
-	{
-		GameObject s;
-		return CanvasController.self && CanvasController.self.Lookup.TryGetValue(t, out s) ? s : null;
-	}
-
-	static bool Shown(ST t) { return Screen(t) && Screen(t).activeInHierarchy; }
-
-	static void Press(ST t, string button) { Screen(t).transform.Find(button).GetComponent<Button>().onClick.Invoke(); }
-
-	static Player P { get { return Player.Instance; } }
-
 	/// From the example's start: level select, then a tap on the land in the middle, which starts its level.
 	static void FromTheStart()
 	{
@@ -53,37 +35,6 @@ public class MendsTests
 	{
 		Assert.True(Until(() => Shown(ST.Game) && TimeController.Game_TimeScale == 1), "the level did not start");
 		StandIn.Step(30);
-	}
-
-	static bool Tap(Vector3 world)
-	{
-		PointerEventData e = new PointerEventData(null) { position = CameraController.Instance.GetComponent<Camera>().WorldToScreenPoint(world), eligibleForClick = true };
-		GameMenuController.active.OnPointerDown(e);
-		GameMenuController.active.OnPointerUp(e);
-		if (e.eligibleForClick)
-			GameMenuController.active.OnPointerClick(e);
-		return !e.eligibleForClick;
-	}
-
-	/// Taps toward the target every second until done; the ad revives the player whenever a guard catches them.
-	static void Go(Func<Vector3> at, Func<bool> done, int frames = 3600)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			if (Shown(ST.Lose))
-				Press(ST.Lose, "Video");
-			if (i % 30 == 0 && !P.isDead)
-				Tap(Toward(at()));
-			StandIn.Step();
-		}
-		Assert.True(done());
-	}
-
-	/// The target, or a walkable point 40 units toward it when it lies farther off than the screen shows.
-	static Vector3 Toward(Vector3 at)
-	{
-		Vector3 from = Player.Instance.transform.position, d = at - from;
-		return d.magnitude < 40 ? at : (Vector3)AstarPath.active.GetNearest(from + d.normalized * 40, new Pathfinding.NNConstraint()).node.position;
 	}
 
 	static AbilityButton Ability(AbilityManager.AbilityID id)

@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Drive;
 using Object = UnityEngine.Object;
 using ST = CanvasController.ScreenType;
 
@@ -12,22 +13,10 @@ using ST = CanvasController.ScreenType;
 /// texts in another language, the ability preview, the tally's share, button sounds, the help pages, the tutorial island.
 public class ScreensTests
 {
-	static bool Until(Func<bool> done, int frames = 900)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-			StandIn.Step();
-		return done();
-	}
-
 	static GameObject Top { get { return CanvasController.self.ScreenStack.First(g => g.activeSelf); } }
 	static Transform Find(string path) { return Top.transform.Find(path); }
 	static Transform LS(string path) { return LevelSelectScreen.active.transform.Find(path); }
 	static string Text(Transform t) { return t.GetComponent<Text>().text; }
-	static bool Shown(ST t)
-	{
-		GameObject s;
-		return CanvasController.self && CanvasController.self.Lookup.TryGetValue(t, out s) && s.activeInHierarchy;
-	}
 
 	static void Press(Transform button, int frames = 3)
 	{
@@ -37,15 +26,15 @@ public class ScreensTests
 
 	static void Tap()
 	{
-		Input.StandInSetMouse(new Vector2(Screen.width / 2, Screen.height / 2), 0, true);
+		Input.StandInSetMouse(new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2), 0, true);
 		StandIn.Step();
-		Input.StandInSetMouse(new Vector2(Screen.width / 2, Screen.height / 2), 0, false);
+		Input.StandInSetMouse(new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2), 0, false);
 		StandIn.Step();
 	}
 
 	static void TapIsland()
 	{
-		LS_WorldManager.active.OnPointerClick(new PointerEventData(null) { position = new Vector2(Screen.width / 2, Screen.height / 2) });
+		LS_WorldManager.active.OnPointerClick(new PointerEventData(null) { position = new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2) });
 		StandIn.Step(3);
 	}
 
@@ -170,13 +159,6 @@ public class ScreensTests
 			StandIn.Step();
 		}
 		Assert.True(done());
-	}
-
-	/// The target, or a walkable point 40 units toward it when it lies farther off than the screen shows.
-	static Vector3 Toward(Vector3 at)
-	{
-		Vector3 from = Player.Instance.transform.position, d = at - from;
-		return d.magnitude < 40 ? at : (Vector3)AstarPath.active.GetNearest(from + d.normalized * 40, new Pathfinding.NNConstraint()).node.position;
 	}
 
 	[Fact]
