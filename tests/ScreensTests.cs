@@ -138,29 +138,6 @@ public class ScreensTests
 		Assert.DoesNotContain(StandIn.Log, l => l.Contains("NullReferenceException"));
 	}
 
-	/// A touch on the level, as the EventSystem hands it to the game screen.
-	static void TapAt(Vector3 world)
-	{
-		PointerEventData e = new PointerEventData(null) { position = CameraController.Instance.GetComponent<Camera>().WorldToScreenPoint(world), eligibleForClick = true };
-		GameMenuController.active.OnPointerDown(e);
-		GameMenuController.active.OnPointerUp(e);
-		if (e.eligibleForClick)
-			GameMenuController.active.OnPointerClick(e);
-	}
-
-	static void Go(Func<Vector3> at, Func<bool> done)
-	{
-		for (int i = 0; i < 3600 && !done(); i++)
-		{
-			if (Shown(ST.Lose))
-				Press(CanvasController.self.Lookup[ST.Lose].transform.Find("Video"), 0);
-			if (i % 30 == 0 && !Player.Instance.isDead)
-				TapAt(Toward(at()));
-			StandIn.Step();
-		}
-		Assert.True(done());
-	}
-
 	[Fact]
 	public void Tally_AWonLevelsHulkPictureIsSharedAndTheBonusReachesTheGems()
 	{
