@@ -257,12 +257,12 @@ public class LevelContentTests
 		Assert.False(Until(() => P.isDead || Shown(ST.Lose), 30 * 60));
 	}
 
-	/// With every unlock the game grants, levels deal the camera crew (its helicopter's cone) and the alarmed cage.
+	/// With every unlock bit, levels deal the camera crew (its helicopter's cone, from the Village piece) and the alarmed cage.
 	[Fact]
-	public void TheGamesUnlocksDealTheCameraCrewAndTheAlarmedCage()
+	public void EveryUnlockDealsTheCameraCrewAndTheAlarmedCage()
 	{
 		StandIn.Reset();
-		Play(d => Has(d, "Prefabs/Actors/CameraCrew") && Has(d, "Prefabs/Collectables/Cage", h => Convert.ToInt32(h["t"]) == (int)Cage.Type.Alarmed), seed => new LevelGenerationOptions(100000) { Seed = seed });
+		Play(d => Has(d, "Prefabs/Actors/CameraCrew") && Has(d, "Prefabs/Collectables/Cage", h => Convert.ToInt32(h["t"]) == (int)Cage.Type.Alarmed), Unlocks(-1));
 		Assert.NotNull(Object.FindObjectOfType<Helicopter>().GetComponentInChildren<HeliCone>());
 		Assert.True(Object.FindObjectsOfType<Cage>().First(c => c.myType == Cage.Type.Alarmed).Alarmed.activeSelf);
 	}

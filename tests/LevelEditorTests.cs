@@ -31,7 +31,13 @@ public class LevelEditorTests
 		foreach (string name in pieces.Keys)
 		{
 			host.Load((IDictionary)pieces[name]);
-			foreach (CustomInspector c in host.Objects) placed.Add(c.GetType().Name);
+			// Each object selected for a frame, as the editor's user looks it over: its panel keeps what it was loaded with.
+			foreach (CustomInspector c in host.Objects)
+			{
+				placed.Add(c.GetType().Name);
+				host.Selected = c;
+				StandIn.Step(1);
+			}
 			IDictionary saved = host.Save();
 			SerializedPiece before = SerializedPiece.Create(pieces[name]), after = SerializedPiece.Create(saved);
 			Assert.Equal(before.serializedMask, after.serializedMask);
