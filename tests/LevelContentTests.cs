@@ -257,6 +257,17 @@ public class LevelContentTests
 		Assert.False(Until(() => P.isDead || Shown(ST.Lose), 30 * 60));
 	}
 
+	/// The Clearing piece's secret, a blank placeholder, stands where the piece puts it; every object the level names shows.
+	[Fact]
+	public void TheClearingsSecretStandsWhereThePiecePutsIt()
+	{
+		StandIn.Reset();
+		Play(d => Has(d, "Prefabs/Collectables/Secret"), Unlocks(0, 0));
+		Vector3 at = LevelGenerator.CurrentLevelData.ObjectData.Values.First(o => o.ID == "Prefabs/Collectables/Secret").Position;
+		Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name == "Secret(Clone)" && t.position == at);
+		Assert.DoesNotContain(StandIn.Log, l => l.Contains("No level object at"));
+	}
+
 	/// With every unlock bit, levels deal the camera crew (its helicopter's cone, from the Village piece) and the alarmed cage.
 	[Fact]
 	public void EveryUnlockDealsTheCameraCrewAndTheAlarmedCage()
