@@ -194,7 +194,7 @@ public class AITests
 		StandIn.Reset();
 		Level level = Level();
 		Player player = Hero(Vector3.zero);
-		NativeWalker native = Actor<NativeWalker>(level, 10);
+		NativeWalker native = Actor<NativeWalker>(level, 9);
 		Hunter hunter = Actor<Hunter>(level, 2);
 		Eyes(native, Scanner.ScannerType.Warning, Scanner.ValidDetectables.Player);
 		Go();

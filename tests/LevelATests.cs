@@ -288,7 +288,7 @@ public class LevelATests
 		Play(d => Has(d, "Prefabs/Misc/Cache"));
 		CacheStructureReferenceIndex cache = Object.FindObjectOfType<CacheStructureReferenceIndex>();
 		Item crystal = Nearest<Item>(i => i.itemType == ItemType.Crystal && Vector3.Distance(i.transform.position, cache.spawnArea.transform.position) < 6);
-		Go(() => crystal.transform.position, () => !P.IsMoving && Vector3.Distance(P.transform.position, crystal.transform.position) < 12, 1800, true);
+		Drive.Go(() => crystal.transform.position, () => !P.IsMoving && Vector3.Distance(P.transform.position, crystal.transform.position) < 12, 1800);
 		StandIn.Step(60);
 		Assert.True(crystal);
 

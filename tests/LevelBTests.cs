@@ -418,7 +418,7 @@ public class LevelBTests
 	public void AThrownRockSnapsTheBearTrapItHits_OrLandsWithASoundAGuardHears()
 	{
 		StandIn.Reset();
-		Play(seed: 1);
+		Play();
 		BearTrap trap = Object.FindObjectOfType<BearTrap>();
 		MonoBehaviour[] pickups = Object.FindObjectsOfType<MonoBehaviour>().Where(m => m is ThrowablePickup || m is RockController).OrderBy(p => Flat(p.transform.position, trap.transform.position)).ToArray();
 		Stand(pickups[0].transform.position);
