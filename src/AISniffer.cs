@@ -50,9 +50,17 @@ public class AISniffer : AIChaser
 		SetFollowing(false);
 	}
 
+	/// A hound that goes with its level stops following, so the next level's prints start plain.
+	public override void OnDisable()
+	{
+		base.OnDisable();
+		SetFollowing(false);
+	}
+
+	/// The player may have gone with the level first; its count still lowers the prints' flag.
 	void SetFollowing(bool following)
 	{
-		if (Following != following && Player.Instance)
+		if (Following != following && !ReferenceEquals(Player.Instance, null))
 		{
 			Following = following;
 			Player.Instance.DogsFollowing += following ? 1 : -1;

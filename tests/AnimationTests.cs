@@ -104,6 +104,15 @@ public class AnimationTests
 		Assert.True(Object.FindObjectsOfType<FootPrintDetection>().Length > 3);
 		Assert.True(Until(() => dog.State != AIBase.GenericStateAI.Idle, 150));
 		Assert.True(Until(() => P.DogsFollowing == 1 && CreateFootPrint.followed, 150));
+
+		// The level goes with the hound on the trail: the next level's prints are plain.
+		Press(ST.Game, "Pause");
+		Press(ST.Pause, "Quit");
+		Assert.True(Until(LevelSelect));
+		LS_WorldManager.active.OnPointerClick(new PointerEventData(null) { position = centre });
+		Assert.True(Until(() => Shown(ST.Game) && TimeController.Game_TimeScale == 1), "the next level did not start");
+		Assert.Equal(0, P.DogsFollowing);
+		Assert.False(CreateFootPrint.followed);
 	}
 
 	/// The pit's cover plays its clip as the pit opens under the player, and nothing throws while it is open.
