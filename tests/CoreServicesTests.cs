@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using LG_V3;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -51,6 +52,29 @@ public class CoreServicesTests
 	static void Press(Transform button)
 	{
 		button.GetComponent<Button>().onClick.Invoke();
+	}
+
+	/// The example's developer start: the panel's buttons pressed on level select, the frame rate and the overlay printed;
+	/// a name that is no button of the panel is refused.
+	[Fact]
+	public void TheDeveloperStartPressesThePanelsButtonsAndShowsTheOverlay()
+	{
+		StandIn.Reset();
+		TextWriter was = Console.Out;
+		StringWriter o = new StringWriter();
+		Console.SetOut(o);
+		try
+		{
+			Assert.Equal(1, Program.Main(new[] { "debug", "30", "NoSuchButton" }));
+			Assert.Equal(0, Program.Main(new[] { "debug", "30", "CheckIfAdIsReady", "DoTestRewardScreen" }));
+		}
+		finally { Console.SetOut(was); }
+		Assert.Contains("NoSuchButton is not a button of the developer panel", o.ToString());
+		Assert.Contains(StandIn.GuiTexts, t => t.Contains("Ad is ready? True"));
+		Assert.True(OnTop(ST.PopupWindowRewards));
+		Assert.Equal("30", Screen(ST.PopupWindowRewards).Find("Holder/BG/Bones/Count").GetComponent<Text>().text);
+		Assert.Equal("5", Screen(ST.PopupWindowRewards).Find("Holder/BG/Gems/Count").GetComponent<Text>().text);
+		Assert.True(int.Parse(GameObject.Find("DebugPanel/FPS").GetComponent<Text>().text) > 0);
 	}
 
 	[Fact]
