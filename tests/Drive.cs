@@ -1,8 +1,13 @@
 using System;
+using System.Collections;
+using System.Linq;
+using LG_V3;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Level = LG_V3.LevelGenerator.LevelInstanceData;
 using ST = CanvasController.ScreenType;
 
 /// What the tests do as the player does: wait for frames, read and press the screens, tap the level, walk to a place.
@@ -13,6 +18,31 @@ static class Drive
 		for (int i = 0; i < frames && !done(); i++)
 			StandIn.Step();
 		return done();
+	}
+
+	/// The first seed's level that passes want, handed to the level scene as level select hands it over, until play starts.
+	public static void Play(Func<Level, bool> want, Func<int, LevelGenerationOptions> options)
+	{
+		TutorialManager.Level = 4000;
+		for (int seed = 1; QuickGenerate.LevelInfo.Empty && seed < 200; seed++)
+		{
+			IEnumerator g = LevelGenerator.GenerateAsync(options(seed), d =>
+			{
+				if (!d.HasError && want(d))
+					QuickGenerate.LevelInfo.Manifest = d;
+			});
+			while (g.MoveNext()) { }
+		}
+		Assert.False(QuickGenerate.LevelInfo.Empty, "no such level");
+		Scenes.Register();
+		SceneManager.LoadScene("Random");
+		Assert.True(Until(() => Shown(ST.Game) && TimeController.Game_TimeScale == 1), "the level did not start");
+		StandIn.Step(30);
+	}
+
+	public static bool Has(Level d, string id, Func<IDictionary, bool> data = null)
+	{
+		return d.ObjectData.Values.Any(o => o.ID == id && (data == null || data(o.Data)));
 	}
 
 	public static GameObject Screen(ST t)

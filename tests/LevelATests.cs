@@ -53,29 +53,10 @@ public class LevelATests
 		StandIn.Step(30);
 	}
 
-	/// The level of the first seed whose manifest passes want (every unlock, top difficulty), handed to the level scene as
-	/// level select hands it over.
+	/// The level of the first seed whose manifest passes want (every unlock, top difficulty).
 	static void Play(Func<Level, bool> want, int difficulty = 9, int unlocks = -1)
 	{
-		TutorialManager.Level = 4000;
-		for (int seed = 1; QuickGenerate.LevelInfo.Empty && seed < 200; seed++)
-		{
-			IEnumerator g = LevelGenerator.GenerateAsync(new LevelGenerationOptions(0) { Seed = seed, Difficulty = difficulty, _Dependancies = unlocks }, d =>
-			{
-				if (!d.HasError && want(d))
-					QuickGenerate.LevelInfo.Manifest = d;
-			});
-			while (g.MoveNext()) { }
-		}
-		Assert.False(QuickGenerate.LevelInfo.Empty, "no such level");
-		Scenes.Register();
-		SceneManager.LoadScene("Random");
-		Playing();
-	}
-
-	static bool Has(Level d, string id, Func<IDictionary, bool> data = null)
-	{
-		return d.ObjectData.Values.Any(o => o.ID == id && (data == null || data(o.Data)));
+		Drive.Play(want, seed => new LevelGenerationOptions(0) { Seed = seed, Difficulty = difficulty, _Dependancies = unlocks });
 	}
 
 	/// The level has an object of the id between 12 and reach from its start.

@@ -21,31 +21,6 @@ public class LevelContentTests
 		return seed => new LevelGenerationOptions(0) { Seed = seed, _Dependancies = unlocks, Difficulty = difficulty, LandID = land };
 	}
 
-	/// The first seed's level that passes want, handed to the level scene as level select hands it over, until play starts.
-	static void Play(Func<Level, bool> want, Func<int, LevelGenerationOptions> options)
-	{
-		TutorialManager.Level = 4000;
-		for (int seed = 1; QuickGenerate.LevelInfo.Empty && seed < 200; seed++)
-		{
-			IEnumerator g = LevelGenerator.GenerateAsync(options(seed), d =>
-			{
-				if (!d.HasError && want(d))
-					QuickGenerate.LevelInfo.Manifest = d;
-			});
-			while (g.MoveNext()) { }
-		}
-		Assert.False(QuickGenerate.LevelInfo.Empty, "no such level");
-		Scenes.Register();
-		SceneManager.LoadScene("Random");
-		Assert.True(Until(() => Shown(ST.Game) && TimeController.Game_TimeScale == 1), "the level did not start");
-		StandIn.Step(30);
-	}
-
-	static bool Has(Level d, string id, Func<IDictionary, bool> data = null)
-	{
-		return d.ObjectData.Values.Any(o => o.ID == id && (data == null || data(o.Data)));
-	}
-
 	static bool Ground(Level d, Vector3 p)
 	{
 		LevelGenerator.TableCoordinate t = LevelGenerator.TableCoordinate.FromWorld(p, d.CurrentTerrainGridSize, 8);
