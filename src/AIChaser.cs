@@ -54,12 +54,14 @@ public class AIChaser : AIPatrol
                 AddPressure(SeekToChasePressure);
                 SetVisualTarget(LG_V3.LevelGenerator.TableCoordinate.ToWorld(LG_V3.LevelGenerator.CurrentLevelData.PlayerStartPosition, -1, -1));
                 // Shared across all chasers; decremented in OnKill so the final kill of the group
-                // triggers the tutorial step.
+                // triggers the tutorial step, and while disabled so an unloaded level leaves no count.
                 ModTypeZeroGroupCount++;
+                CountedGroup = 0;
             }
             else if (ModType == 1)
             {
                 ModTypeOneGroupCount++;
+                CountedGroup = 1;
             }
         }
 
@@ -68,6 +70,8 @@ public class AIChaser : AIPatrol
 
     static int ModTypeOneGroupCount = 0;
     static int ModTypeZeroGroupCount = 0;
+    // Group this guard is currently counted in while enabled and alive; -1 when not counted.
+    int CountedGroup = -1;
 
 
     public override void OnUpdate()
@@ -153,6 +157,7 @@ public class AIChaser : AIPatrol
 
     public override void OnKill(CauseOfDeath cod, System.Collections.Hashtable Data)
     {
+        CountedGroup = -1;
         base.OnKill(cod, Data);
         
         if (ModType == 0)
@@ -209,6 +214,8 @@ public class AIChaser : AIPatrol
 
         // The node is kept so OnDisable can remove exactly this entry.
         ThisNode = LevelController.Subscribe<AIChaser>(this);
+        if (CountedGroup == 0) ModTypeZeroGroupCount++;
+        else if (CountedGroup == 1) ModTypeOneGroupCount++;
     }
 
     public override void OnDisable()
@@ -216,6 +223,8 @@ public class AIChaser : AIPatrol
         base.OnDisable();
 
         LevelController.Unsubscribe<AIChaser>(ThisNode);
+        if (CountedGroup == 0) ModTypeZeroGroupCount--;
+        else if (CountedGroup == 1) ModTypeOneGroupCount--;
     }
 
     /// <summary>
