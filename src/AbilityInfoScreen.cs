@@ -324,8 +324,10 @@ public class AbilityInfoScreen : MonoBehaviour {
          {
             // Renderer.material makes a per-renderer material instance, so the shared asset stays
             // untouched.
-            renderers[i].material.shader = s;
-            renderers[i].material.SetVector( "_Light_Dir", LightDir );
+            Material rm = renderers[i].material;
+            rm.shader = s;
+            rm.SetVector( "_Light_Dir", LightDir );
+            MaterialSubs.Add( rm );
          }
          VertexColorSub[] subs = CurrentModel.GetComponentsInChildren<VertexColorSub>( true );
          {
