@@ -221,15 +221,15 @@ public class AbilityManager
 		}
 
 		/// <summary>
-		/// While an upgrade is running, this reads the current row. Otherwise it reads the next
-		/// row.
+		/// While an upgrade is running, this reads the row being upgraded into. Otherwise it reads
+		/// the next row.
 		/// </summary>
 		public float UpgradeTime
 		{
 			get
 			{
 				if (CanUpgrade == CanUpgradeResult.Upgrading)
-					return AbilityGrowthStats[AbilityLevel].UpgradeTime;
+					return AbilityGrowthStats[AbilityLevel + 1].UpgradeTime;
 
 				if (CanUpgrade != CanUpgradeResult.CanUpgrade)
 					return float.MaxValue;
