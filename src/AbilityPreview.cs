@@ -39,6 +39,10 @@ public class AbilityPreview : UnityEngine.MonoBehaviour
 	/// Starts at NotFound so the first OnAbilityIDChange always loads the locked and unlocked art.
 	/// </summary>
 	private AbilityManager.AbilityID LastResourceLoadID = AbilityManager.AbilityID.NotFound;
+	/// <summary>
+	/// Counts started loads so an older load stops once a newer one has begun.
+	/// </summary>
+	private int LoadCount;
 
 	private void OnEnable()
 	{
@@ -157,6 +161,7 @@ public class AbilityPreview : UnityEngine.MonoBehaviour
 
 	private System.Collections.IEnumerator LoadData(AbilityManager.AbilityID ID)
 	{
+		int load = ++LoadCount;
 		//take down old pair
 		if (Locked)
 			UnityEngine.Object.Destroy(Locked);
@@ -166,6 +171,8 @@ public class AbilityPreview : UnityEngine.MonoBehaviour
 		//load new pair
 		var rr = UnityEngine.Resources.LoadAsync<UnityEngine.GameObject>(AbilityManager.GetSelectionLocation(ID) + "_Locked");
 		yield return rr;
+		if (load != LoadCount)
+			yield break;
 		if (rr.asset)
 		{
 			Locked = UnityEngine.Object.Instantiate(rr.asset) as UnityEngine.GameObject;
@@ -176,6 +183,8 @@ public class AbilityPreview : UnityEngine.MonoBehaviour
 
 		rr = UnityEngine.Resources.LoadAsync<UnityEngine.GameObject>(AbilityManager.GetSelectionLocation(ID) + "_Unlocked");
 		yield return rr;
+		if (load != LoadCount)
+			yield break;
 		if (rr.asset)
 		{
 			Unlocked = UnityEngine.Object.Instantiate(rr.asset) as UnityEngine.GameObject;
@@ -204,7 +213,10 @@ public class AbilityPreview : UnityEngine.MonoBehaviour
 		else
 		{
 			if (Selected != null)
+			{
 				Selected.SetAnimState(0);
+				Selected = null;
+			}
 
 			var TD = CurrentCharacter.GetTrainData(AbilityIndex);
 			if (TD == null)
