@@ -13,6 +13,8 @@ public class AchievementEntry : MonoBehaviour {
 	public Image countFill;
 	public Button rewardButton;
 	public RectTransform earnedHolder;
+	// The listener Initialize put on rewardButton, kept so the next Initialize takes off only this one.
+	private UnityEngine.Events.UnityAction rewardAction;
 
 	public void Initialize()
 	{
@@ -57,9 +59,12 @@ public class AchievementEntry : MonoBehaviour {
                 if (ga.uncollectedGems > 0)
                 {
                     rewardButton.gameObject.SetActive(true);
-                    // Each call to Initialize adds one more listener, and RewardCrystals calls
-                    // Initialize, so the listener count keeps rising.
-                    rewardButton.onClick.AddListener(() => RewardCrystals(ga));
+                    // Each call to Initialize replaces the listener, and RewardCrystals calls
+                    // Initialize, so only one listener stays on the button.
+                    if (rewardAction != null)
+                        rewardButton.onClick.RemoveListener(rewardAction);
+                    rewardAction = () => RewardCrystals(ga);
+                    rewardButton.onClick.AddListener(rewardAction);
                 }
                 else
                     rewardButton.gameObject.SetActive(false);
