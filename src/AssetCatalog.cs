@@ -177,7 +177,7 @@ public static class AssetCatalog
 			source.playOnAwake = false;
 			source.volume = definition.volume;
 			source.loop = definition.loop;
-			source.PlayDelayed(definition.delay);
+			source.PlayDelayed(overrideDelay==-1 ? definition.delay : overrideDelay);
 		}
 		
 		else
@@ -360,8 +360,9 @@ public static class AssetCatalog
 				definitions.Add(d);
 			}
 		}
-		catch(Exception)
+		catch(Exception e)
 		{
+			Debug.LogError(string.Format("Could not parse asset catalog definitions from {0}: {1}", path, e));
 			return new List<AssetCatalogDefinition>();
 		}
 		
