@@ -94,7 +94,8 @@ public class AssetCatalogCallback<T> where T : UnityEngine.Object
 		{
 			foreach( string split in splits )
 			{
-				if(FastStartsWith(split, a.key))
+				// A key whose last handler was removed keeps its entry with no action.
+				if(a.action != null && FastStartsWith(split, a.key))
 				{
 					a.action(component);
 				}
