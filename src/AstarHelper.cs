@@ -36,11 +36,11 @@ public class AStarHelper {
         }
 
         if (XMax >= Current.Width) {
-            XMax = Current.Width - 1;
+            XMax = Current.Width;
         }
 
         if (ZMax >= Current.Depth) {
-            ZMax = Current.Depth - 1;
+            ZMax = Current.Depth;
         }
 
         for (int x = XMin; x < XMax; x++) {
