@@ -232,7 +232,8 @@ public class AsyncMeshLoader
 		if ( MeshLookup.ContainsKey( mName ) )
 		{
 			if ( MeshLookup[mName].m )
-			{ return MeshLookup[mName].m;
+			{ MeshLookup[mName].Refs++;
+				return MeshLookup[mName].m;
 			}
 		}
 
@@ -369,6 +370,7 @@ public class AsyncMeshLoader
 				continue;
 
 			Staging[i].RunCallBacks( rr.asset as GameObject, Staging[i].Recource );
+			Staging[i].Recource = null;
 
 			rr = null;
 
