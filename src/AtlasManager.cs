@@ -126,6 +126,8 @@ public class AtlasManager
 										GetData (ref names [0], ref names [1], Callbacks [i].OnComplete);
 								}
 						}
+						if (deleted)
+								Callbacks.Clear ();
 				}
 		}
 
@@ -215,7 +217,9 @@ public class AtlasManager
 		/// </summary>
 		public static void Unload ()
 		{
-				foreach (var cr in CurrentRequests)
+				var pending = CurrentRequests.ToArray ();
+				CurrentRequests.Clear ();
+				foreach (var cr in pending)
 						cr.Finish (true);
 				LoadedAtlases.Clear ();
 				Resources.UnloadUnusedAssets ();
