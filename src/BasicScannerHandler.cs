@@ -148,6 +148,7 @@ public class BasicScannerHandler : MonoBehaviour
         {
 
             CacheForward = new Vector2(transform.forward.x, transform.forward.z);
+            CreateAdditionalRays();
             // Cosine of half the cone angle, found by rotating forward by half the angle; for 110
             // degrees this is cos 55, about 0.57.
             CalculatedAngle = Vector3.Dot(Quaternion.RotateTowards(Quaternion.LookRotation(Vector3.forward), Quaternion.LookRotation(Vector3.back), _Angle / 2f) * Vector3.forward, Vector3.forward);
@@ -191,8 +192,8 @@ public class BasicScannerHandler : MonoBehaviour
         // A full circle accepts every ray without the dot test.
         if (_Angle == 360) return true;
         // A ray is inside the cone when its dot with the flat forward is at least the cosine of
-        // half the angle.
-        return Vector2.Dot(CacheForward, (Vector2)r.Direction) >= CalculatedAngle;
+        // half the angle (less a small tolerance, so the edge rays on the boundary pass).
+        return Vector2.Dot(CacheForward, (Vector2)r.Direction) >= CalculatedAngle - 1e-5f;
     }
     void IsPointValid(ref DORBEDEX_SortedList<EdgeScanner.Point, double> Hits, Action<EdgeScanner.Point> AddPoint)
     {
@@ -239,9 +240,11 @@ public class BasicScannerHandler : MonoBehaviour
             double Rad = Angle * Mathf.Deg2Rad;
             double x1 = -(Rad / 2);
 
+            double Yaw = Mathf.Atan2(CacheForward.x, CacheForward.y);
+
             // Sin for x and cos for y put angle 0 straight along local forward.
-            AdditionalRays.Add(new EdgeScanner.Double2(Mathf.Sin((float)(x1)), Mathf.Cos((float)(x1))));
-            AdditionalRays.Add(new EdgeScanner.Double2(Mathf.Sin((float)(-x1)), Mathf.Cos((float)(-x1))));
+            AdditionalRays.Add(new EdgeScanner.Double2(Mathf.Sin((float)(x1 + Yaw)), Mathf.Cos((float)(x1 + Yaw))));
+            AdditionalRays.Add(new EdgeScanner.Double2(Mathf.Sin((float)(-x1 + Yaw)), Mathf.Cos((float)(-x1 + Yaw))));
         }
     }
 }
