@@ -188,8 +188,8 @@ public class BearTrap : MonoBehaviour, iIndicatorData, iRecieveThrows, IHaveID, 
                 pTK = subbed[i] as Player;
         }
         // With no player in the trigger, it fires at once if any occupant can be killed. With a
-        // player present, it waits until KillPadding passes MaxKillPadding. KillPadding is never
-        // reset here, so the delay builds up over the trap's life.
+        // player present, it waits until KillPadding passes MaxKillPadding. KillPadding is reset
+        // in Trigger, so time counted before the trap last fired does not carry over.
         if (!pTK && pK != false)
         {
             Trigger();
@@ -207,6 +207,7 @@ public class BearTrap : MonoBehaviour, iIndicatorData, iRecieveThrows, IHaveID, 
         if (Triggered)
             return;
         Triggered = true;
+        KillPadding = 0;
         // Turn off our trigger if anything
         BoxCollider b = GetComponent<BoxCollider>();
         // The collider is disabled so occupants are not re-added until the reset re-enables it.
@@ -333,6 +334,10 @@ public class BearTrap : MonoBehaviour, iIndicatorData, iRecieveThrows, IHaveID, 
         Crushed.transform.localPosition = Vector3.zero;
         Crushed.transform.localEulerAngles = Main.transform.localEulerAngles;
         Crushed.SetActive(false);
+        if (IsCrushed)
+        {
+            Kill(CauseOfDeath.Hulk, transform.position);
+        }
         if (baitChoice == 1)
             yield break;
         if(baitChoice == 2)
@@ -356,10 +361,6 @@ public class BearTrap : MonoBehaviour, iIndicatorData, iRecieveThrows, IHaveID, 
             bait.transform.localPosition = Vector3.zero + Vector3.up * baitVertOffset;
             bait.transform.localEulerAngles = new Vector3(0, UnityEngine.Random.Range(0, 360), 0);
             Bait = bait;
-        }
-        if (IsCrushed)
-        {
-            Kill(CauseOfDeath.Hulk, transform.position);
         }
     }
     #endregion IEnvironmentPass Members

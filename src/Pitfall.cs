@@ -114,6 +114,7 @@ public class Pitfall : MonoBehaviour,  IHaveID, iEnvironmentPass, iKillable, iTr
         CurrentTriggerTimer = 0;
         Triggered = true;
         WillTrigger = false;
+        KillPadding = 0;
         tarpAnim.Play("Pitfall_Death");
         for (int i = 0; i < Subbed.Count; i++)
             if (Subbed[i] != null && Subbed[i].CanBeKilledBySource(CauseOfDeath.Pitfall))
