@@ -101,7 +101,7 @@ public class BonePit : MonoBehaviour {
 		Vector3 Pos = Camera.main.WorldToScreenPoint(active.spawnPoint.transform.position);
 		Canvas Can = CanvasController.self.GetComponent<Canvas>();
 		// Maps the pit's world position onto the canvas plane so the reward starts over the pit.
-		Pos = Can.worldCamera.ScreenToWorldPoint(Pos + Vector3.forward * Can.planeDistance);
+		Pos = Can.worldCamera.ScreenToWorldPoint(new Vector3(Pos.x, Pos.y, Can.planeDistance));
 		
 
 		int Count = Mathf.Min(BonesToAward,MaxBones);
