@@ -287,7 +287,7 @@ public class BrainCloudManager : MonoBehaviour {
     }
     private static void LoadInSaveData(string json, object cbObject)
     {
-        Dictionary<string, object> valuesFromCloud = MiniJSON.Json.Deserialize(json) as Dictionary<string, object>;
+        Dictionary<string, object> valuesFromCloud = ((MiniJSON.Json.Deserialize(json) as Dictionary<string, object>)["data"] as Dictionary<string, object>)["attributes"] as Dictionary<string, object>;
 
         // The cloud copy replaces local save data only when the server attribute
         // OverrideDeviceData reads "true".

@@ -193,13 +193,10 @@ namespace BrainCloud
 			Server.Ok(success, new Dictionary<string, object> { { "attributes", Server.Session.Attributes } }, cbObject);
 		}
 
-		/// <summary>The attributes come at the top level of the reply, beside "status", where the game reads them.</summary>
 		public void GetAttributes(SuccessCallback success = null, FailureCallback failure = null, object cbObject = null)
 		{
 			if (!Server.InSession(failure, cbObject)) return;
-			var reply = new Dictionary<string, object>(Server.Session.Attributes);
-			reply["status"] = 200;
-			if (success != null) success(Json.Serialize(reply), cbObject);
+			Server.Ok(success, new Dictionary<string, object> { { "attributes", Server.Session.Attributes } }, cbObject);
 		}
 	}
 
