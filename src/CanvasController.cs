@@ -133,9 +133,9 @@ public class CanvasController : MonoBehaviour {
 	
 	public void OpenPanel(GameObject Screen, System.Collections.IDictionary Data = null)
 	{
-		// Repeated opens of the screen already on top are ignored, so it is never pushed twice in
-		// a row.
-		if(ScreenStack.Count > 0 && ScreenStack.Peek() == Screen) { return; }
+		// Repeated opens of the screen already on top while it is shown are ignored, so it is never
+		// pushed twice in a row. A hidden entry of it on top is dropped and the screen reopened.
+		if(ScreenStack.Count > 0 && ScreenStack.Peek() == Screen) { if(Screen.activeSelf) { return; } ScreenStack.Pop(); }
 		
 		if(Data == null)
 		{
@@ -232,7 +232,7 @@ public class CanvasController : MonoBehaviour {
 	
 	/// <summary>
 	/// Does not touch the stack; a screen closed this way stays as an inactive entry until
-	/// CloseCurrent skips it.
+	/// CloseCurrent skips it or OpenPanel opens it again.
 	/// </summary>
 	public void CloseScreen(GameObject go)
 	{
