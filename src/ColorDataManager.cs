@@ -480,11 +480,13 @@ public static class ColorDataManager
 
 				List<Item> Check = ColorData;
 				foreach (var s in Name.GetSplit ('_')) {
+						Item Parent = null;
 
 						if (Search == null) {
 								Check = ColorDataManager.ColorData;
 						} else {		
 								Check = Search.Grouped;
+								Parent = Search;
 								Search = null;
 						}
 
@@ -494,6 +496,8 @@ public static class ColorDataManager
 										break;
 								}
 						}
+						if (Search == null && (Parent == null || !Parent.Find (s, ref Search)))
+								return null;
 				}
 
 				return Search;
