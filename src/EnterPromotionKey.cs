@@ -19,7 +19,7 @@ public class EnterPromotionKey : MonoBehaviour {
     void Update() {
         if (keyboard == null) return;
         if (keyboard.done || keyboard.wasCanceled) {
-            if (keyboard.done) SendCode(keyboard.text);
+            if (keyboard.done && !keyboard.wasCanceled) SendCode(keyboard.text);
 
             keyboard = null;
         }

@@ -23,7 +23,7 @@ public class NameEntryScreen : MonoBehaviour {
 			// Cleared first: a rejected name reopens the keyboard from inside SendName.
 			TouchScreenKeyboard k = keyboard;
 			keyboard = null;
-			if (k.done) SendName(k.text.Trim());
+			if (k.done && !k.wasCanceled) SendName(k.text.Trim());
 			else firstOpen = false;
 		}
 	}
