@@ -90,9 +90,9 @@ public class Exit : MonoBehaviour, iTrigger
                     if (Vector3.Distance(Player.Instance.transform.position, targetPos) > 50)
                     {
                         Vector3 direction = targetPos - Player.Instance.transform.position;
-                        // The vertical component is replaced by the absolute target height plus
-                        // the offset, not a difference, before the vector is normalized.
-                        direction.y = targetPos.y + exitMarkerOffset;
+                        // The vertical component aims at the offset point above the target,
+                        // relative to the player, before the vector is normalized.
+                        direction.y = targetPos.y + exitMarkerOffset - Player.Instance.transform.position.y;
                         direction.Normalize();
 
                         pos = Player.Instance.transform.position + direction*50;
