@@ -17,15 +17,8 @@ public class FO_Land : FloatingObject
 
     }
 
-    /// <summary>
-    /// Subscriptions are made in the constructor and dropped in OnDestroy, so any change to soft
-    /// currency, experience or pack rebuilds the info panel data.
-    /// </summary>
     public FO_Land()
     {
-        SaveData.SubscribeForChanges("softtotal", RedoData);
-        SaveData.SubscribeForChanges("Experience", RedoData);
-        SaveData.SubscribeForChanges("Pack", RedoData);
 
     }
 
@@ -37,8 +30,15 @@ public class FO_Land : FloatingObject
 
     }
 
+    /// <summary>
+    /// Subscriptions are made in Awake and dropped in OnDestroy, so any change to soft
+    /// currency, experience or pack rebuilds the info panel data.
+    /// </summary>
     private void Awake()
     {
+        SaveData.SubscribeForChanges("softtotal", RedoData);
+        SaveData.SubscribeForChanges("Experience", RedoData);
+        SaveData.SubscribeForChanges("Pack", RedoData);
         DidTriggerNotoriety = false;
         // The unlock flag is persisted per land, so a land opened earlier stays open until
         // CheckForLockChange finds the tribe count below LockedAtTribeCount.
@@ -324,6 +324,8 @@ public class FO_Land : FloatingObject
 
     private void CheckPlayLevel()
     {
+        if (manifest == null)
+            return;
         if (manifest.DidPlay)
             PlayLevel();
         else
