@@ -21,13 +21,13 @@ public class FPS : MonoBehaviour
     {
         frameCount++;
         dt += Time.deltaTime;
-        // Averages over at least a quarter second. Subtracting the period instead of zeroing keeps
-        // leftover time, so later windows aren't shortened by drift.
+        // Averages over at least a quarter second. Each reading starts a fresh window, since all
+        // accumulated time was used in the reading.
         if (dt > 1.0 / updateRate)
         {
             fps = frameCount / dt;
             frameCount = 0;
-            dt -= 1.0f / updateRate;
+            dt = 0.0f;
             if (t)
             {
                 t.text = ((int)fps).ToString();
