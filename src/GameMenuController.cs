@@ -17,6 +17,7 @@ public class GameMenuController : MonoBehaviour,
 
     static public GameMenuController active;
     IEnumerator delayedShutoff;
+    List<IEnumerator> pendingShutoffs = new List<IEnumerator>();
     public Animator[] enterExitAnimators = new Animator[0];
     public AbilitySelector abilitySelector;
     static int ExitAnimHash = Animator.StringToHash("Exit");
@@ -61,14 +62,16 @@ public class GameMenuController : MonoBehaviour,
         delayedShutoff = DelayedShutOff(.3f,
             go.ToArray(), !exceptions.Contains("Cages"));
 
+        pendingShutoffs.Add(delayedShutoff);
         StartCoroutine(delayedShutoff);
     }
 
     public void ShowButtons() {
-        // Stopping the pending shutoff keeps it from disabling buttons that are being shown again.
-        if (delayedShutoff != null) {
-            StopCoroutine(delayedShutoff);
+        // Stopping the pending shutoffs keeps them from disabling buttons that are being shown again.
+        foreach (IEnumerator e in pendingShutoffs) {
+            StopCoroutine(e);
         }
+        pendingShutoffs.Clear();
 
         foreach (Animator a in enterExitAnimators) {
             a.gameObject.SetActive(true);
