@@ -108,7 +108,7 @@ public class GroundColorData : VertexColorSub
 		void DoInnerKey (ref string key, string Initial, string FallBack, bool DoMesh)
 		{
 				if (!string.IsNullOrEmpty (ForcedName))
-						key = ForcedName + "_" + InitalKey;
+						key = ForcedName + "_" + Initial;
 				else
 						key += "_F" + CurrentFlavor + "_" + Initial;
 
