@@ -108,6 +108,7 @@ public class IntroToolTipController : MonoBehaviour {
 			else
 			{
 				//There are no tips to show so kill.
+				lastPoint = currentPoint;
 				gameObject.SetActive(false);
 			}
 
