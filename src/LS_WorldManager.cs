@@ -784,6 +784,9 @@ public class LS_WorldManager : MonoBehaviour,
 		if(TutorialManager.BlockLSMovement)
 			return;
 
+		if(IsLocked)
+			return;
+
 		Vector3 diff=LocalPoint(eventData.position);
 
 		// Half the pointer delta is applied, so the ring moves slower than the finger.
