@@ -99,6 +99,8 @@ public class LevelSelectScreen : MonoBehaviour
 		yield return rr;
 
 		if (rr.asset) {
+			foreach (Transform child in parent.transform)
+				Destroy (child.gameObject);
 			GameObject go = Instantiate (rr.asset as GameObject);
 			go.transform.SetParent (parent.transform, false);
 		}
