@@ -123,6 +123,37 @@ public class ObjectiveProgressController : MonoBehaviour
 
 	bool finishedInit = false;
 
+	bool layoutSaved = false;
+	Vector3 leftStartPos, rightStartPos, midStartPos, iconStartPos;
+	List<GameObject> layoutClones = new List<GameObject>();
+
+	void ResetLayout()
+	{
+		if (!layoutSaved)
+		{
+			leftStartPos = leftPiece.position;
+			rightStartPos = rightPiece.position;
+			midStartPos = midPiece.position;
+			iconStartPos = cagedIconPrefab.position;
+			layoutSaved = true;
+			return;
+		}
+
+		leftPiece.position = leftStartPos;
+		rightPiece.position = rightStartPos;
+		midPiece.position = midStartPos;
+		cagedIconPrefab.position = iconStartPos;
+
+		for (int i = 0; i < layoutClones.Count; i++)
+		{
+			if (!layoutClones[i]) continue;
+			Image img = layoutClones[i].GetComponent<Image>();
+			if (img != null) landPieces.Remove(img);
+			Destroy(layoutClones[i]);
+		}
+		layoutClones.Clear();
+	}
+
 	void InitIcons()
 	{
 		if (LG_V3.LevelGenerator.CurrentLevelData != null)
@@ -136,6 +167,8 @@ public class ObjectiveProgressController : MonoBehaviour
 			text.text = _freed + "/" + iconCount;
 		}
 
+		ResetLayout();
+
 		leftPiece.gameObject.SetActive(true);
 		rightPiece.gameObject.SetActive(true);
 		// Widths from rect are in local units; multiplying by the lossy scale converts them to
@@ -146,8 +179,8 @@ public class ObjectiveProgressController : MonoBehaviour
 		
 		Vector2 middle = leftPiece.position + (rightPiece.position - leftPiece.position) / 2;
 
-		landPieces.Add(leftPiece.GetComponent<Image>());
-		landPieces.Add(rightPiece.GetComponent<Image>());
+		if (!landPieces.Contains(leftPiece.GetComponent<Image>())) landPieces.Add(leftPiece.GetComponent<Image>());
+		if (!landPieces.Contains(rightPiece.GetComponent<Image>())) landPieces.Add(rightPiece.GetComponent<Image>());
 
 		cages = new List<Image> { cagedIconPrefab.GetComponentInChildren<Image>() };
 
@@ -165,6 +198,7 @@ public class ObjectiveProgressController : MonoBehaviour
 			rightIcon.localScale = Vector3.one;
 
 			cages.Add(rightIcon.GetComponentInChildren<Image>());
+			layoutClones.Add(rightIcon.gameObject);
 		}
 		else if (iconCount > 2)
 		{
@@ -178,7 +212,7 @@ public class ObjectiveProgressController : MonoBehaviour
 			rightPiece.position = new Vector3(rightPiece.position.x + midPiece.rect.width * scaleX * (iconCount - 2) / 2 + rightDistFix + midDistFix * (iconCount - 2), rightPiece.position.y, rightPiece.position.z);
 			midPiece.position = new Vector3(midPiece.position.x - midPiece.rect.width * scaleX * (iconCount - 2) / 2, midPiece.position.y, midPiece.position.z);
 
-			landPieces.Add(midPiece.GetComponent<Image>());
+			if (!landPieces.Contains(midPiece.GetComponent<Image>())) landPieces.Add(midPiece.GetComponent<Image>());
 
 			for (int i = 0; i < iconCount - 2; i++)
 			{
@@ -193,12 +227,14 @@ public class ObjectiveProgressController : MonoBehaviour
 				mid.transform.position = new Vector3(mid.position.x + mid.rect.width * scaleX * i + midDistFix * i, mid.position.y, mid.position.z); 
 
 				landPieces.Add(mid.GetComponent<Image>());
+				layoutClones.Add(mid.gameObject);
 
 				RectTransform newCagedIcon = ((GameObject)Instantiate(cagedIconPrefab.gameObject, new Vector3(mid.position.x, posY, mid.position.z), Quaternion.identity)).GetComponent<RectTransform>();
 				newCagedIcon.parent = this.transform;
 				newCagedIcon.localScale = Vector3.one;
 
 				cages.Add(newCagedIcon.GetComponentInChildren<Image>());
+				layoutClones.Add(newCagedIcon.gameObject);
 			}
 
 			RectTransform rightCagedIcon = ((GameObject)Instantiate(cagedIconPrefab.gameObject, new Vector3(middle.x + midPiece.rect.width * scaleX * (iconCount - 1) / 2, posY, rightPiece.position.z), Quaternion.identity)).GetComponent<RectTransform>();
@@ -206,6 +242,7 @@ public class ObjectiveProgressController : MonoBehaviour
 			rightCagedIcon.localScale = Vector3.one;
 
 			cages.Add(rightCagedIcon.GetComponentInChildren<Image>());
+			layoutClones.Add(rightCagedIcon.gameObject);
 		}
 		
 		// The template piece is hidden after cloning; its clones remain visible.
