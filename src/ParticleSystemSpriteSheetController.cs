@@ -14,7 +14,7 @@ public class ParticleSystemSpriteSheetController : MonoBehaviour
 			lookup.Rows = new Vector2(pSystem.textureSheetAnimation.numTilesX, pSystem.textureSheetAnimation.numTilesY);
 			// Reset runs in the editor and captures the sheet's current grid and frame as
 			// defaults.
-			lookup.imageLookup = (int)pSystem.textureSheetAnimation.frameOverTime.constantMax;
+			lookup.imageLookup = Mathf.RoundToInt(pSystem.textureSheetAnimation.frameOverTime.constantMax * pSystem.textureSheetAnimation.numTilesX * pSystem.textureSheetAnimation.numTilesY);
 		}
 	}
 
