@@ -207,6 +207,8 @@ public class PassiveData
 		if(setInstance)
 		{
 			d.startTime = DateTime.UtcNow;
+			if(instance != null)
+				instance.EndRecord();
 			Instance = d;
 		}
 		return d;
@@ -302,7 +304,7 @@ public class PassiveData
 			result = 30f;
 			break;
 		}
-		return elapsedTime + (float) DateTime.UtcNow.Subtract(startTime).TotalMinutes <= sizeFactor ? result : 0;
+		return elapsedTime + (recording ? (float) DateTime.UtcNow.Subtract(startTime).TotalMinutes : 0) <= sizeFactor ? result : 0;
 	}
 
 	/// <summary>
