@@ -15,7 +15,7 @@ public class PhysicalDragThreshold : MonoBehaviour {
 		{
 			eventSystem = GetComponent<EventSystem>();
 		}
-		if (eventSystem != null)
+		if (eventSystem != null && Screen.dpi > 0)
 		{
 			// Convert the threshold from centimetres to pixels using the screen DPI.
 			eventSystem.pixelDragThreshold = (int)( dragThresholdCM *  ( Screen.dpi / inchToCm ) );
