@@ -15,7 +15,7 @@ public static class ResourceSummary
 	{
 		string[] paths = filePath.Split('/', '\\');
 		System.Collections.IDictionary level = FileStructure;
-		// A missing folder name leaves level unchanged, so lookup continues at the current depth.
+		// A missing folder name ends the lookup with -1.
 		for (int i = 0; i < paths.Length - 1; i++)
 		{
 			if (level == null)
@@ -25,6 +25,10 @@ public static class ResourceSummary
 			if (level.Contains(paths[i]))
 			{
 				level = level[paths[i]] as System.Collections.IDictionary;
+			}
+			else
+			{
+				return -1;
 			}
 		}
 		if (level == null)
