@@ -58,8 +58,10 @@ public class Shocker : MonoBehaviour {
 	}
 
 	public void OnTriggerEnter(Collider other){
-		// Any entering collider overwrites reg, even a non-player, which sets it to null.
-		reg = other.gameObject.GetComponent<Player>();
+		// Only an entering player overwrites reg.
+		Player entering = other.gameObject.GetComponent<Player>();
+		if (entering != null)
+			reg = entering;
 
 		if (!armed)
 			return;
@@ -80,6 +82,7 @@ public class Shocker : MonoBehaviour {
 
 	void Trigger(Player p){
 		// The player is immobilised for 2 s and the mine is removed 2 s later.
+		armed = false;
 		p.ImmobilityTimer = 2.0F;
 		Debug.Log ("Triggered!!!!");
         activePS = AssetCatalog.Instantiate("Shock mine active", transform.position);
