@@ -173,6 +173,7 @@ public static class SocialManager {
 #region Facebook Functions
 	public static void LoginFacebook(bool shareCalled = false) {
 		shareOnLogin = shareCalled;
+		cachedFileLoc = shareCalled ? ScreenShotFilePath : string.Empty;
 		FacebookCombo.loginWithPublishPermissions(new string[]{ "publish_actions" });
 	}
 
