@@ -42,6 +42,7 @@ public class TallyScreen : MonoBehaviour
 
 	int crystals;
 	public Texture2D postTexture;
+	bool postStamped;
 
 	static int OutroHash = Animator.StringToHash("DoOutro");
 
@@ -181,8 +182,11 @@ public class TallyScreen : MonoBehaviour
 	{
 		// Icons go on before the border, so the border is drawn over any icon that reaches the
 		// edge.
-		AddIcons(postTexture);
-		AddBorder(postTexture);
+		if (!postStamped) {
+			AddIcons(postTexture);
+			AddBorder(postTexture);
+			postStamped = true;
+		}
 
 		byte[] bytes = postTexture.EncodeToPNG();
 		System.IO.File.WriteAllBytes(SocialManager.ScreenShotFilePath, bytes);
@@ -235,6 +239,7 @@ public class TallyScreen : MonoBehaviour
 		// postTexture is set only after the delay, so sharing before this point has no texture to
 		// use.
 		postTexture = tex;
+		postStamped = false;
 	}
 	IEnumerator DelayedSocialOutro(float delay)
 	{
