@@ -281,12 +281,14 @@ public class TutorialAction
                     Button b = go.GetComponentInChildren<Button>(true);
                     if (b)
                     {
-                        // Closing is pushed to end of frame; a listener is added each time this
-                        // step runs and is never removed, so later presses of the same button
-                        // close again.
-                        b.onClick.AddListener(delegate { //This can cause double closes if we close on the same frame!! YOU HAVE BEEN WARNED YOU STUPID STUPID BABY PERSON!
+                        // Closing is pushed to end of frame; the listener removes itself on the
+                        // first press, so later presses of the same button do not close again.
+                        UnityAction onPress = null;
+                        onPress = delegate { //This can cause double closes if we close on the same frame!! YOU HAVE BEEN WARNED YOU STUPID STUPID BABY PERSON!
+                            b.onClick.RemoveListener(onPress);
                             pScreen.StartCoroutine(EndFrameClose());
-                        });
+                        };
+                        b.onClick.AddListener(onPress);
                     }
                 }
                 break;
