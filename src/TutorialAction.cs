@@ -403,7 +403,7 @@ public class TutorialAction
         }
         if (destroyArrow && pScreen && pScreen.arrowLink)
         {
-            UnityEngine.Object.Destroy(pScreen.arrowLink);
+            UnityEngine.Object.Destroy(pScreen.arrowLink.gameObject);
         }
         GameMenuController gmc = CanvasController.self.GetComponentInChildren<GameMenuController>();
         if (gmc)

@@ -75,7 +75,9 @@ public class TutorialScreen : MonoBehaviour
 
     void Open(IDictionary dict)
     {
-		// A fresh link is made on every open and destroyed by the final step's Cleanup.
+		// A fresh link is made on every open, replacing any earlier one, and destroyed by the final step's Cleanup.
+		if (this.arrowLink)
+			Destroy(this.arrowLink.gameObject);
 		this.arrowLink = new GameObject("TutArrowLink", typeof(UIObjectLink)).GetComponent<UIObjectLink>();
 		this.arrowLink.canvas = GetComponentInParent<Canvas>();
 		this.arrowLink.linkedCamera = CanvasController.self.GetComponent<Canvas>().worldCamera;
@@ -123,7 +125,10 @@ public class TutorialScreen : MonoBehaviour
         }
 
         if(!foundScreen)
+        {
+            Destroy(this.arrowLink.gameObject);
             CloseCurrent();
+        }
     }
     
 
