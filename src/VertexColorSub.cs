@@ -361,6 +361,7 @@ public class VertexColorSub : MonoBehaviour, IReBound
 			if (InstanceMaterial)
 			{
 				MaterialManager.Release(InstanceMaterialKey);
+				InstanceMaterial = null;
 			}
 
 			_Key = InitalKey;
