@@ -110,6 +110,12 @@ public class BasicScannerHandler : MonoBehaviour
     /// </summary>
     public static bool RebuildFlag = true;
 
+    void OnDestroy()
+    {
+        if (_mesh)
+            Destroy(_mesh);
+    }
+
     // Use this for initialization
     void Start()
     {

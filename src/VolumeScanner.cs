@@ -67,6 +67,14 @@ public class VolumeScanner : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        if (_mesh)
+        {
+            Destroy(_mesh);
+        }
+    }
+
     private void Start()
     {
         Vector3 v = transform.localPosition;
