@@ -154,6 +154,7 @@ public class RewardDistributor : MonoBehaviour
     private void Update()
     {
         //debug
+#if UNITY_EDITOR
         if (Input.GetKeyDown(KeyCode.S) && myType == DistributorType.ActionReward)
         {
             CharacterManager.GetInfo(CharacterManager.CharacterID.L1_2, true)._IsUnlocked = false;
@@ -188,6 +189,7 @@ public class RewardDistributor : MonoBehaviour
                 GiveRewards();
             }
         }
+#endif
     }
 
     public void GiveRewards()
