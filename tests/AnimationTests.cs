@@ -46,6 +46,19 @@ public class AnimationTests
 		Press(ST.Tally, "Return");
 		Assert.True(Until(LevelSelect));
 		Animator land = LS_WorldManager.active.GetCenterArt().GetComponent<Animator>();
+		// A finger dragging the ring while the crate drops leaves it on the land, whose crate still pays.
+		int index = LS_WorldManager.active.CurrentIndex;
+		Vector2 centre = new Vector2(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2);
+		PointerEventData e = new PointerEventData(null) { position = centre, pressPosition = centre };
+		LS_WorldManager.active.OnBeginDrag(e);
+		for (int i = 1; i <= 30; i++)
+		{
+			e.position = centre - new Vector2(10 * i, 0);
+			LS_WorldManager.active.OnDrag(e);
+			StandIn.Step();
+		}
+		LS_WorldManager.active.OnEndDrag(e);
+		Assert.Equal(index, LS_WorldManager.active.CurrentIndex);
 		Assert.True(Until(() => GameObject.Find("PackageReward"), 150));
 		Assert.True(land.GetCurrentAnimatorStateInfo(0).IsName("CageDrop"));
 		Assert.Equal(0, RewardDistributor.packOnReturn);
