@@ -179,7 +179,9 @@ public class CoreServicesTests
 		Press(Screen(ST.PromoCodeFail).Find("Retry"));
 		Assert.True(OnTop(ST.Store));
 		Assert.NotSame(first, TouchScreenKeyboard.StandInLast);
-		TouchScreenKeyboard.StandInLast.wasCanceled = true;
+		// Android sets done too when the keyboard is cancelled, with what was typed left in it.
+		TouchScreenKeyboard.StandInLast.text = "FREEBONES";
+		TouchScreenKeyboard.StandInLast.done = TouchScreenKeyboard.StandInLast.wasCanceled = true;
 		StandIn.Step();
 		Assert.True(OnTop(ST.Store));
 
