@@ -154,6 +154,7 @@ public class LevelBTests
 	public void ABearTrapCatchesAnAlertedGuardAndOpensAgain_ThePlayerAfterItsGrace()
 	{
 		StandIn.Reset();
+		Train(AbilityManager.AbilityID.Invisible);
 		Play(seed: 135);
 		BearTrap trap = Nearest<BearTrap>(Hero.transform.position);
 		AIPather guard = Nearest<Hunter>(trap.transform.position);
@@ -165,6 +166,13 @@ public class LevelBTests
 		Assert.True(Until(5, () => !trap.Triggered));
 		Assert.Contains("BearTrapOpenSFX", Sounds());
 
+		// Stealthed, the player sets it off harmlessly; once it has reopened and stealth is over, it waits its grace again.
+		Press(AbilityManager.AbilityID.Invisible);
+		Stand(trap.transform.position);
+		Assert.True(Until(1, () => trap.Triggered));
+		Assert.False(Hero.isDead);
+		Stand(Ground(trap.transform.position + Vector3.back * 4));
+		Assert.True(Until(AbilityManager.GetInfo(AbilityManager.AbilityID.Invisible).Duration + 6, () => !trap.Triggered && !Hero.IsSneaking));
 		Stand(trap.transform.position);
 		StandIn.StepSeconds(0.3f);
 		Assert.False(trap.Triggered);
@@ -177,6 +185,7 @@ public class LevelBTests
 	public void APitfallOpensUnderThePlayerAndAGuardAndClosesAgain()
 	{
 		StandIn.Reset();
+		Train(AbilityManager.AbilityID.Invisible);
 		Play();
 		Pitfall pit = Nearest<Pitfall>(Hero.transform.position);
 		Vector3 hole = pit.Rotator.transform.position;
@@ -188,7 +197,16 @@ public class LevelBTests
 		Assert.True(Until(6, () => !pit.Triggered));
 		Assert.Contains("PitfallCloseSFX", Sounds());
 
+		// Stealthed, the player opens it harmlessly; once it has closed and stealth is over, it waits its grace again.
+		Press(AbilityManager.AbilityID.Invisible);
 		Stand(hole);
+		Assert.True(Until(2, () => pit.Triggered));
+		Assert.False(Hero.isDead);
+		Stand(Ground(hole + Vector3.back * 8));
+		Assert.True(Until(AbilityManager.GetInfo(AbilityManager.AbilityID.Invisible).Duration + 6, () => !pit.Triggered && !Hero.IsSneaking));
+		Stand(hole);
+		StandIn.StepSeconds(0.7f);
+		Assert.False(pit.Triggered);
 		Assert.True(Until(2, () => pit.Triggered));
 		Assert.True(Hero.isDead);
 		StandIn.StepSeconds(3);
