@@ -124,6 +124,13 @@ public class LevelContentTests
 		InteractableObjectIndex trap = Object.FindObjectsOfType<InteractableObjectIndex>().First(i => i.tamperType == InteractableObjectIndex.TamperType.Sound);
 		Vector3 at = trap.tamperCollider.transform.position + new Vector3(1, 0, 1);
 		Stand(at);
+		// While the dropped mine is still in flight, down on the player, a guard of the level walks into it too.
+		Assert.True(Until(() => Object.FindObjectOfType<Shocker>(), 200));
+		StandIn.StepSeconds(0.3f);
+		Vector3 mine = Object.FindObjectOfType<Shocker>().transform.position;
+		AIBase guard = Object.FindObjectsOfType<AIBase>().First();
+		guard.transform.position = new Vector3(mine.x - 1, at.y, mine.z - 1);
+		StandIn.Step();
 		Assert.True(Until(() => P.ImmobilityTimer > 0, 200));
 		Assert.NotNull(Effect("Shock mine active"));
 		Tap(Player.StartPosition);
