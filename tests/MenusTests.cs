@@ -127,6 +127,16 @@ public class MenusTests
 		Assert.Equal("Little Polygon", Text("Name"));
 		Assert.Same(CharacterManager.GetInfo(CID.LX_2), CharacterManager.CurrentCharacter);
 
+		// Its first ability's menu opens on a tap and closes when the locked third slot is tapped; the next tap opens it again.
+		Animator menu = Find("Abilities/A0").GetComponent<Animator>();
+		Press("Abilities/A0");
+		int open = menu.GetInteger("State");
+		Assert.NotEqual(0, open);
+		Press("Abilities/A2");
+		Assert.Equal(0, menu.GetInteger("State"));
+		Press("Abilities/A0");
+		Assert.Equal(open, menu.GetInteger("State"));
+
 		// Back in the grid, Bigfoot's Use selects him again.
 		Press("Back");
 		Press(Tile("Bigfoot"));
@@ -354,8 +364,17 @@ public class MenusTests
 		Assert.False(SocialManager.NewAchievement);
 		Assert.Equal("Making Friends II", Text("List/MakingFriends/Title"));
 		Assert.Equal("50", Text("List/MakingFriends/Gems"));
+		// The player looks in on the waiting gems a few times first; one press of Collect still rewards once, with its click.
+		for (int i = 0; i < 3; i++)
+		{
+			Press("Close");
+			Menu("Achievements");
+		}
+		StandIn.Step(90);
 		Press("List/MakingFriends/Collect");
 		Assert.Equal(150, PersistantPlayerData.HardTotal);
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.name == "UIGetRewardsSFX" && s.isPlaying);
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.name == "UIButtonSFX" && s.isPlaying);
 		Assert.False(Find("List/MakingFriends/Collect").gameObject.activeSelf);
 		Press("Close");
 		Menu("Achievements");
