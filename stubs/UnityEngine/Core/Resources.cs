@@ -151,7 +151,7 @@ namespace UnityEngine
 		}
 	}
 
-	/// Reads the JSON prefab format (DESIGN.md): name, active, layer, tag, position, rotation, scale, components [{type, fields}], children.
+	/// Reads the JSON prefab format (README, Prefabs): name, active, layer, tag, position, rotation, scale, components [{type, fields}], children.
 	static class Prefab
 	{
 		static Dictionary<string, Type> types;
