@@ -12,8 +12,8 @@ using static Drive;
 using Object = UnityEngine.Object;
 using ST = CanvasController.ScreenType;
 
-/// Mends found by use (issue 18): each job from the game's start, or from the editor command.
-public class MendsTests
+/// Faults found in play: each job from the game's start, or from the editor command.
+public class FoundInPlayTests
 {
 	/// From the example's start: level select, then a tap on the land in the middle, which starts its level.
 	static void FromTheStart()
