@@ -9,7 +9,7 @@ using Xunit;
 using Level = LG_V3.LevelGenerator.LevelInstanceData;
 
 /// In a level: the enemies, the hazards, the abilities, throwing, critters, the sound and the colours.
-public class LevelBTests
+public class LevelActorsTests
 {
 	/// Plays a level that holds every kind of object (seed 2 of the shipped pieces), handed over as level select hands
 	/// its manifest to the level scene, until play starts.

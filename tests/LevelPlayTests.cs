@@ -15,7 +15,7 @@ using ST = CanvasController.ScreenType;
 
 /// A level played as a player plays it: loading, walking, cover, pickups, cages, caches, pickpocketing, the exit and
 /// the tally, being caught and the last chance, pause.
-public class LevelATests
+public class LevelPlayTests
 {
 	static bool Until(Func<bool> done, int frames = 900)
 	{
