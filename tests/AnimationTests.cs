@@ -89,7 +89,7 @@ public class AnimationTests
 	/// Whether the level has an object of the id within reach of its start.
 	static bool Near(LG_V3.LevelGenerator.LevelInstanceData d, string id, float reach)
 	{
-		Vector3 a = LG_V3.LevelGenerator.TableCoordinate.ToWorld(d.PlayerStartPosition, d.CurrentTerrainGridSize, 8);
+		Vector3 a = LG_V3.LevelGenerator.TableCoordinate.ToWorld(d.PlayerStartPosition, d.CurrentTerrainGridSize, LG_V3.LevelGenerator.CellSize);
 		return d.ObjectData.Values.Any(o => o.ID == id && Vector3.Distance(o.Position, a) < reach);
 	}
 

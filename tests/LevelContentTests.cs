@@ -23,7 +23,7 @@ public class LevelContentTests
 
 	static bool Ground(Level d, Vector3 p)
 	{
-		LevelGenerator.TableCoordinate t = LevelGenerator.TableCoordinate.FromWorld(p, d.CurrentTerrainGridSize, 8);
+		LevelGenerator.TableCoordinate t = LevelGenerator.TableCoordinate.FromWorld(p, d.CurrentTerrainGridSize, LevelGenerator.CellSize);
 		return t.row >= 0 && t.column >= 0 && t.row < d.CurrentTerrainGridSize && t.column < d.CurrentTerrainGridSize && d.GroundMask[t.row, t.column] > 0;
 	}
 
@@ -144,7 +144,7 @@ public class LevelContentTests
 	public void ARockPickedUpAndThrownRingsOutWhereItLands()
 	{
 		StandIn.Reset();
-		Func<Level, float> far = d => d.ObjectData.Values.Where(o => o.ID == "Prefabs/Collectables/Rock").Select(o => Vector3.Distance(o.Position, LevelGenerator.TableCoordinate.ToWorld(d.PlayerStartPosition, d.CurrentTerrainGridSize, 8) + new Vector3(4, 0, 4))).DefaultIfEmpty(99).Min();
+		Func<Level, float> far = d => d.ObjectData.Values.Where(o => o.ID == "Prefabs/Collectables/Rock").Select(o => Vector3.Distance(o.Position, LevelGenerator.TableCoordinate.ToWorld(d.PlayerStartPosition, d.CurrentTerrainGridSize, LevelGenerator.CellSize) + new Vector3(4, 0, 4))).DefaultIfEmpty(99).Min();
 		Play(d => far(d) > 12 && far(d) < 30, Unlocks(-1));
 		RockController rock = Object.FindObjectsOfType<RockController>().OrderBy(r => Vector3.Distance(r.transform.position, P.transform.position)).First();
 		Assert.True(Until(() => { if (Time.frameCount % 30 == 0) Tap(rock.transform.position); return !rock; }, 900));

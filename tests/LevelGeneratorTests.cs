@@ -51,7 +51,7 @@ public class LevelGeneratorTests
 		Assert.NotEqual(start, exit);
 		// The exit's own pre-process hook marked its cell.
 		Assert.Equal(GroundType.Exit, level.GroundData_PathingMask[exit.row, exit.column]);
-		Vector3 exitAt = LevelGenerator.TableCoordinate.ToWorld(exit, level.CurrentTerrainGridSize, 8) + new Vector3(4, 0, 4);
+		Vector3 exitAt = LevelGenerator.TableCoordinate.ToWorld(exit, level.CurrentTerrainGridSize, LevelGenerator.CellSize) + new Vector3(4, 0, 4);
 		Assert.Contains(level.ObjectData.Values, o => o.ID == "Prefabs/Misc/Exit" && o.Position == exitAt);
 		// Difficulty 9 lays six pieces, so each of the five pieces is used; all their kinds of objects are there, on the ground.
 		string[] kinds = { "Collectables/Cage", "Misc/Bush", "Collectables/Secret", "Misc/Interactable", "Hazards/FallTrap", "Hazards/BearTrap", "Hazards/PitFall",

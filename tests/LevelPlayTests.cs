@@ -62,7 +62,7 @@ public class LevelPlayTests
 	/// The level has an object of the id between 12 and reach from its start.
 	static bool Near(Level d, string id, Func<IDictionary, bool> data = null, float reach = 24)
 	{
-		Vector3 a = LevelGenerator.TableCoordinate.ToWorld(d.PlayerStartPosition, d.CurrentTerrainGridSize, 8) + new Vector3(4, 0, 4);
+		Vector3 a = LevelGenerator.TableCoordinate.ToWorld(d.PlayerStartPosition, d.CurrentTerrainGridSize, LevelGenerator.CellSize) + new Vector3(4, 0, 4);
 		return d.ObjectData.Values.Any(o => o.ID == id && (data == null || data(o.Data)) && Vector3.Distance(o.Position, a) <= reach && Vector3.Distance(o.Position, a) > 12);
 	}
 
