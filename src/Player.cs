@@ -2980,7 +2980,7 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
             Tallied.Add(temp);
 
         //Add in the experience and fame 
-        PersistantPlayerData.AddToExperience(LG_V3.LevelGenerator.CurrentLevelData.NumberOfLBF_Collected * 7);
+        PersistantPlayerData.AddToExperience(LG_V3.LevelGenerator.CurrentLevelData.NumberOfLBF_Collected * SelleTra.ExperiencePerCage);
 
         // When the action counter accepts the pack count, the reward distributor pays it out on
         // return.
