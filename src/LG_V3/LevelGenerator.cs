@@ -251,7 +251,7 @@ namespace LG_V3
 			RunStages(d, start);
 			foreach (LevelObjectData o in d.ObjectData.Values)
 			{
-				if (o.ID == Definitions.TypePaths[10])
+				if (o.ID == Definitions.TypePaths[Editor_Cage.TypeID_Static])
 					d.NumberOfLBF++;
 			}
 			return d;
@@ -445,7 +445,7 @@ namespace LG_V3
 			List<Vector3> points = new List<Vector3>();
 			foreach (LevelObjectData o in d.ObjectData.Values)
 			{
-				if (o.ID == Definitions.TypePaths[8])
+				if (o.ID == Definitions.TypePaths[Editor_Camera.TypeID_Static])
 					points.Add(o.Position);
 				if (!o.IsEnemy)
 					continue;
