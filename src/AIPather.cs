@@ -208,8 +208,8 @@ public class AIPather : AIBase, iClickable, iCanHear
 
 	public bool IsAtTarget(Vector3 target)
 	{
-		Vector3 IDK1 = (target - transform.position);
-		return (IDK1.sqrMagnitude <= LastPointDistance * LastPointDistance);
+		Vector3 toTarget = (target - transform.position);
+		return (toTarget.sqrMagnitude <= LastPointDistance * LastPointDistance);
 	}
 
 	public virtual void OnTargetReached()

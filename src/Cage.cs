@@ -158,10 +158,10 @@ public class Cage : Item, iIndicatorData
 				Player.Instance.StartCoroutine(this.MultiAlarm(base.transform.position, this.AudioRingRadius));
 			}
 		}
-		GameObject gameObject = AssetCatalog.Instantiate("Boost01 Birth", base.transform.position, -1f);
-		if (gameObject)
+		GameObject birthEffect = AssetCatalog.Instantiate("Boost01 Birth", base.transform.position, -1f);
+		if (birthEffect)
 		{
-			foreach (ParticleSystem particleSystem in gameObject.GetComponentsInChildren<ParticleSystem>(true))
+			foreach (ParticleSystem particleSystem in birthEffect.GetComponentsInChildren<ParticleSystem>(true))
 			{
 				// The shared birth effect is shrunk to 35% of its size, radius and cone angle to
 				// fit a cage.
@@ -284,8 +284,8 @@ public class Cage : Item, iIndicatorData
 		{
 			return;
 		}
-		Player component = other.gameObject.GetComponent<Player>();
-		if (component)
+		Player player = other.gameObject.GetComponent<Player>();
+		if (player)
 		{
 			this.grabbed = true;
 			this.PickupItem();
@@ -380,30 +380,30 @@ public class Cage : Item, iIndicatorData
 
 	private void TimedTriggerEnter(Collider other)
 	{
-		Player component = other.gameObject.GetComponent<Player>();
+		Player player = other.gameObject.GetComponent<Player>();
 		// A hulking player frees the cage at once instead of waiting. This path does not set
 		// grabbed.
-		if (component && !component.IsHulking)
+		if (player && !player.IsHulking)
 		{
-			this.PlayerInTimed = component;
-			component.SetTimedAnim(true);
+			this.PlayerInTimed = player;
+			player.SetTimedAnim(true);
 		}
-		else if (component && component.IsHulking)
+		else if (player && player.IsHulking)
 		{
 			this.PickupItem();
-			component.SetTimedAnim(false);
+			player.SetTimedAnim(false);
 		}
 	}
 
 	private void TimedTriggerExit(Collider other)
 	{
-		Player component = other.gameObject.GetComponent<Player>();
-		if (component)
+		Player player = other.gameObject.GetComponent<Player>();
+		if (player)
 		{
 			// Leaving the zone stops the timer but does not reset CurrentTimer, so progress
 			// carries over to the next visit.
 			this.PlayerInTimed = null;
-			component.SetTimedAnim(false);
+			player.SetTimedAnim(false);
 		}
 	}
 
@@ -498,8 +498,8 @@ public class Cage : Item, iIndicatorData
 
 	private void LockedTriggerExit(Collider other)
 	{
-		Player component = other.gameObject.GetComponent<Player>();
-		if (component)
+		Player player = other.gameObject.GetComponent<Player>();
+		if (player)
 		{
 			this.PlayerInRange = false;
 		}
@@ -511,21 +511,21 @@ public class Cage : Item, iIndicatorData
 		{
 			return;
 		}
-		Player component = other.gameObject.GetComponent<Player>();
-		Debug.Log(component);
-		if (component)
+		Player player = other.gameObject.GetComponent<Player>();
+		Debug.Log(player);
+		if (player)
 		{
 			this.PlayerInRange = true;
 			iCollectable iCollectable;
 			// When the player holds a key, one key is used up. A hulking player without a key can
 			// also break in.
-			if (component.InventoryContains<Key>(out iCollectable))
+			if (player.InventoryContains<Key>(out iCollectable))
 			{
 				this.grabbed = true;
-				component.RemoveFromInventory(iCollectable);
+				player.RemoveFromInventory(iCollectable);
 				this.PickupItem();
 			}
-			else if (component.IsHulking)
+			else if (player.IsHulking)
 			{
 				this.grabbed = true;
 				this.PickupItem();
@@ -546,8 +546,8 @@ public class Cage : Item, iIndicatorData
 		// space.
 		if (this.myType == Cage.Type.Timed || (this.myType == Cage.Type.Locked && Player.Instance.CountInv<Key>() == 0))
 		{
-			Matrix4x4 matrix4x = Matrix4x4.TRS(base.transform.position, base.transform.rotation, Vector3.one);
-			position2 = matrix4x.MultiplyPoint3x4(this.EdgeBounds.ClosestPoint(matrix4x.inverse.MultiplyPoint3x4(Player.Instance.transform.position)));
+			Matrix4x4 cageToWorld = Matrix4x4.TRS(base.transform.position, base.transform.rotation, Vector3.one);
+			position2 = cageToWorld.MultiplyPoint3x4(this.EdgeBounds.ClosestPoint(cageToWorld.inverse.MultiplyPoint3x4(Player.Instance.transform.position)));
 		}
 		Player.Instance.SetDestination(position2, true, 2, true, false, true);
 		return true;

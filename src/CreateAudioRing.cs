@@ -19,8 +19,8 @@ public class CreateAudioRing : MonoBehaviour
 
 	public void CreateRunAudioRing()
 	{
-		bool flag = Player.Instance != null && SilenceVolume.IsInSilence(Player.Instance.transform.position);
-		if (!flag && base.GetComponentInParent<Player>())
+		bool playerInSilence = Player.Instance != null && SilenceVolume.IsInSilence(Player.Instance.transform.position);
+		if (!playerInSilence && base.GetComponentInParent<Player>())
 		{
 			// The base range is 9 by day and 13.5 by night. It doubles while InAbility is 1, so it
 			// reaches 27 at night.
@@ -48,22 +48,22 @@ public class CreateAudioRing : MonoBehaviour
 		LevelController.Iterate<iCanHear>(Ignore, delegate(iCanHear iter)
 		{
 			float recievingRadius = iter.RecievingRadius;
-			float num = Vector3.Distance(iter.transform.position, position);
+			float distance = Vector3.Distance(iter.transform.position, position);
 			// A listener counts if its hearing circle overlaps the ring circle in any way. That
 			// includes one circle lying inside the other, and identical circles at the same point.
 			// For example, with a radius of 40 and a listener radius of 5, anything within 45 is
 			// reached.
-			if (num < Mathf.Abs(recievingRadius - r))
+			if (distance < Mathf.Abs(recievingRadius - r))
 			{
 				iter.RecieveWhistle(Destintion, power, sType);
 			}
-			else if (num == 0f && recievingRadius == r)
+			else if (distance == 0f && recievingRadius == r)
 			{
 				iter.RecieveWhistle(Destintion, power, sType);
 			}
 			else
 			{
-				if (num > recievingRadius + r)
+				if (distance > recievingRadius + r)
 				{
 					return;
 				}
@@ -125,45 +125,45 @@ public class CreateAudioRing : MonoBehaviour
 		}
 		// The prefab is scaled by the diameter, which is twice r. An unmatched ringType leaves the
 		// path empty.
-		GameObject gameObject = AssetCatalog.Instantiate(prefab_path, position + Vector3.up * 0.1f, Quaternion.identity, Vector3.one * r * 2f, false, 0, -1f);
-		foreach (Transform transform in gameObject.GetComponentsInChildren<Transform>())
+		GameObject ring = AssetCatalog.Instantiate(prefab_path, position + Vector3.up * 0.1f, Quaternion.identity, Vector3.one * r * 2f, false, 0, -1f);
+		foreach (Transform child in ring.GetComponentsInChildren<Transform>())
 		{
 			// Every child is moved to layer 25 so the ring renders and collides on that layer
 			// only.
-			transform.gameObject.layer = 25;
+			child.gameObject.layer = 25;
 		}
-		ParticleSystem componentInChildren = gameObject.GetComponentInChildren<ParticleSystem>();
-		if (componentInChildren)
+		ParticleSystem particles = ring.GetComponentInChildren<ParticleSystem>();
+		if (particles)
 		{
-			componentInChildren.startSize = r * 2f;
-			componentInChildren.startColor = c;
+			particles.startSize = r * 2f;
+			particles.startColor = c;
 		}
 	}
 
 	public static GameObject CreateRingObject(float r, Vector3 position, Color ringColor, string prePath = "AudioRing", bool animate = false)
 	{
-		GameObject gameObject = AssetCatalog.Instantiate(prePath, position + Vector3.up * 0.1f, Quaternion.identity, Vector3.one * r * 2f, false, 0, 0f);
-		foreach (Transform transform in gameObject.GetComponentsInChildren<Transform>())
+		GameObject ring = AssetCatalog.Instantiate(prePath, position + Vector3.up * 0.1f, Quaternion.identity, Vector3.one * r * 2f, false, 0, 0f);
+		foreach (Transform child in ring.GetComponentsInChildren<Transform>())
 		{
-			transform.gameObject.layer = 25;
+			child.gameObject.layer = 25;
 		}
-		foreach (VertexColorSub vertexColorSub in gameObject.GetComponentsInChildren<VertexColorSub>())
+		foreach (VertexColorSub vertexColorSub in ring.GetComponentsInChildren<VertexColorSub>())
 		{
 			vertexColorSub.Tint = ringColor;
 		}
-		ParticleSystem componentInChildren = gameObject.GetComponentInChildren<ParticleSystem>();
-		if (componentInChildren)
+		ParticleSystem particles = ring.GetComponentInChildren<ParticleSystem>();
+		if (particles)
 		{
-			componentInChildren.startSize = r * 2f;
-			componentInChildren.startColor = ringColor;
+			particles.startSize = r * 2f;
+			particles.startColor = ringColor;
 		}
 		if (!animate)
 		{
-			foreach (Animation animation in gameObject.GetComponentsInChildren<Animation>())
+			foreach (Animation animation in ring.GetComponentsInChildren<Animation>())
 			{
 				animation.enabled = false;
 			}
 		}
-		return gameObject;
+		return ring;
 	}
 }

@@ -52,34 +52,34 @@ public class CreateFootPrint : MonoBehaviour
 		{
 			CameraController.Instance.CameraShake(1f);
 		}
-		string text;
-		string text2;
-		int num;
+		string heroPrefix;
+		string stepKind;
+		int clipNumber;
 		// The sound bank depends on the player's state, in this order: normal step, hulk step,
 		// then sneak step while InAbility is 1.
 		if (!Player.Instance.IsHulking && Player.Instance.InAbility != 1)
 		{
 			// An out-of-range HeroID falls back to row 0. Column 1 holds the clip count, so a
 			// count of 3 gives names ending 1, 2 or 3.
-			text = ((Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? AudioManager.HeroLookup[0, 0] : AudioManager.HeroLookup[Player.HeroID, 0]);
-			text2 = "Footstep";
-			num = UnityEngine.Random.Range(0, (Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? int.Parse(AudioManager.HeroLookup[0, 1]) : int.Parse(AudioManager.HeroLookup[Player.HeroID, 1])) + 1;
+			heroPrefix = ((Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? AudioManager.HeroLookup[0, 0] : AudioManager.HeroLookup[Player.HeroID, 0]);
+			stepKind = "Footstep";
+			clipNumber = UnityEngine.Random.Range(0, (Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? int.Parse(AudioManager.HeroLookup[0, 1]) : int.Parse(AudioManager.HeroLookup[Player.HeroID, 1])) + 1;
 		}
 		else if (Player.Instance.IsHulking)
 		{
-			text = ((Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? AudioManager.HeroLookup[0, 2] : AudioManager.HeroLookup[Player.HeroID, 2]);
-			text2 = "Hulkstep";
-			num = UnityEngine.Random.Range(0, (Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? int.Parse(AudioManager.HeroLookup[0, 3]) : int.Parse(AudioManager.HeroLookup[Player.HeroID, 3])) + 1;
+			heroPrefix = ((Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? AudioManager.HeroLookup[0, 2] : AudioManager.HeroLookup[Player.HeroID, 2]);
+			stepKind = "Hulkstep";
+			clipNumber = UnityEngine.Random.Range(0, (Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? int.Parse(AudioManager.HeroLookup[0, 3]) : int.Parse(AudioManager.HeroLookup[Player.HeroID, 3])) + 1;
 		}
 		else
 		{
-			text = ((Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? AudioManager.HeroLookup[0, 4] : AudioManager.HeroLookup[Player.HeroID, 4]);
-			text2 = "Sneakstep";
-			num = UnityEngine.Random.Range(0, (Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? int.Parse(AudioManager.HeroLookup[0, 5]) : int.Parse(AudioManager.HeroLookup[Player.HeroID, 5])) + 1;
+			heroPrefix = ((Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? AudioManager.HeroLookup[0, 4] : AudioManager.HeroLookup[Player.HeroID, 4]);
+			stepKind = "Sneakstep";
+			clipNumber = UnityEngine.Random.Range(0, (Player.HeroID >= AudioManager.HeroLookup.GetLength(0)) ? int.Parse(AudioManager.HeroLookup[0, 5]) : int.Parse(AudioManager.HeroLookup[Player.HeroID, 5])) + 1;
 		}
 		// The sound plays before the spacing check, so every step is heard even when no print is
 		// left.
-		AudioManager.PlaySoundEffect(text + text2 + num + "SFX", base.transform.position, (!Player.Instance.IsRunning && !Player.Instance.IsHulking) ? 0.3f : 1f);
+		AudioManager.PlaySoundEffect(heroPrefix + stepKind + clipNumber + "SFX", base.transform.position, (!Player.Instance.IsRunning && !Player.Instance.IsHulking) ? 0.3f : 1f);
 		// The last print is static and shared by all instances, so feet are spaced against each
 		// other. No print is placed within minPrintDist (default 1) of it.
 		if (CreateFootPrint.lastPrint != null && Vector3.Distance(base.transform.position, CreateFootPrint.lastPrint.position) < this.minPrintDist)
@@ -105,28 +105,28 @@ public class CreateFootPrint : MonoBehaviour
 		{
 			return;
 		}
-		Matrix4x4 matrix4x = Matrix4x4.TRS(Vector3.zero, base.transform.parent.rotation, Vector3.one);
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>((!CreateFootPrint.followed) ? CreateFootPrint.FootPrintPrefab : CreateFootPrint.StinkyPrintPrefab);
+		Matrix4x4 parentRotation = Matrix4x4.TRS(Vector3.zero, base.transform.parent.rotation, Vector3.one);
+		GameObject footprint = UnityEngine.Object.Instantiate<GameObject>((!CreateFootPrint.followed) ? CreateFootPrint.FootPrintPrefab : CreateFootPrint.StinkyPrintPrefab);
 		// An intParameter of 1 or less means a small print offset by 0.5; larger values give a
 		// doubled print offset by 1. Even values go right, odd values go left.
-		gameObject.transform.position = base.transform.position + matrix4x.MultiplyPoint3x4(Vector3.right * (float)((intParameter <= 1) ? 0.5f : 1f) * (float)((intParameter % 2 == 0) ? 1 : -1));
-		gameObject.transform.localScale = Vector3.one * (float)((intParameter <= 1) ? 1 : 2);
+		footprint.transform.position = base.transform.position + parentRotation.MultiplyPoint3x4(Vector3.right * (float)((intParameter <= 1) ? 0.5f : 1f) * (float)((intParameter % 2 == 0) ? 1 : -1));
+		footprint.transform.localScale = Vector3.one * (float)((intParameter <= 1) ? 1 : 2);
 		// The X scale is negated for odd values, which mirrors the print into the other foot.
-		gameObject.transform.localScale = new Vector3((float)((intParameter % 2 == 0) ? 1 : -1) * gameObject.transform.localScale.x, gameObject.transform.localScale.y, gameObject.transform.localScale.z);
-		gameObject.transform.forward = base.transform.forward;
+		footprint.transform.localScale = new Vector3((float)((intParameter % 2 == 0) ? 1 : -1) * footprint.transform.localScale.x, footprint.transform.localScale.y, footprint.transform.localScale.z);
+		footprint.transform.forward = base.transform.forward;
 		if (CreateFootPrint.followed)
 		{
-			Renderer componentInChildren = gameObject.GetComponentInChildren<Renderer>();
-			if (componentInChildren)
+			Renderer printRenderer = footprint.GetComponentInChildren<Renderer>();
+			if (printRenderer)
 			{
-				componentInChildren.material.SetColor("_TintColor", new Color(0f, 0.8f, 0f, 0.8f));
+				printRenderer.material.SetColor("_TintColor", new Color(0f, 0.8f, 0f, 0.8f));
 			}
 			try
 			{
-				GameObject gameObject2 = AssetCatalog.Instantiate("StinkyFeet", gameObject.transform.position, Quaternion.identity, -1f);
-				if (gameObject2)
+				GameObject stinkyFeet = AssetCatalog.Instantiate("StinkyFeet", footprint.transform.position, Quaternion.identity, -1f);
+				if (stinkyFeet)
 				{
-					gameObject2.transform.parent = gameObject.transform;
+					stinkyFeet.transform.parent = footprint.transform;
 				}
 			}
 			catch
@@ -134,6 +134,6 @@ public class CreateFootPrint : MonoBehaviour
 				Debug.LogError("No StinkyFeet entry in AssetCatalog?");
 			}
 		}
-		CreateFootPrint.lastPrint = gameObject.transform;
+		CreateFootPrint.lastPrint = footprint.transform;
 	}
 }

@@ -73,7 +73,7 @@ public class Editor_Pacer : MonoBehaviour, IHavePoints, CustomInspector
 			{
 				return -1;
 			}
-			int num = 0;
+			int dependencyMask = 0;
 			// Each enum value is tested as a whole mask, so a combined value counts only when all
 			// of its bits are allowed.
 			int[] array = System.Enum.GetValues(typeof(EnemyIdentity)) as int[];
@@ -81,14 +81,14 @@ public class Editor_Pacer : MonoBehaviour, IHavePoints, CustomInspector
 			{
 				if (((int)AllowedIdentitiesMask & array[i]) == array[i] && LG_V3.LevelGenerator.Definitions.EnemyTypeToDependancy.ContainsKey((EnemyIdentity)array[i]))
 				{
-					num |= (int)LG_V3.LevelGenerator.Definitions.EnemyTypeToDependancy[(EnemyIdentity)array[i]];
+					dependencyMask |= (int)LG_V3.LevelGenerator.Definitions.EnemyTypeToDependancy[(EnemyIdentity)array[i]];
 				}
 			}
-			if (num == 0)
+			if (dependencyMask == 0)
 			{
-				num = -1;
+				dependencyMask = -1;
 			}
-			return num;
+			return dependencyMask;
 		}
 	}
 
@@ -135,23 +135,23 @@ public class Editor_Pacer : MonoBehaviour, IHavePoints, CustomInspector
 		// each toggle's state; a bit survives only if its toggle stays on.
 		EnemyIdentity allowedIdentitiesMask = AllowedIdentitiesMask;
 		AllowedIdentitiesMask = (EnemyIdentity)0;
-		bool flag = (allowedIdentitiesMask & EnemyIdentity.Hunter) == EnemyIdentity.Hunter;
-		if (UnityEngine.GUI.Toggle(new UnityEngine.Rect(5f, 50f, 200f, 25f), flag, "Allow Hunter"))
+		bool wasAllowed = (allowedIdentitiesMask & EnemyIdentity.Hunter) == EnemyIdentity.Hunter;
+		if (UnityEngine.GUI.Toggle(new UnityEngine.Rect(5f, 50f, 200f, 25f), wasAllowed, "Allow Hunter"))
 		{
 			AllowedIdentitiesMask |= EnemyIdentity.Hunter;
 		}
-		flag = ((allowedIdentitiesMask & EnemyIdentity.Trooper) == EnemyIdentity.Trooper);
-		if (UnityEngine.GUI.Toggle(new UnityEngine.Rect(5f, 75f, 200f, 25f), flag, "Allow Trooper"))
+		wasAllowed = ((allowedIdentitiesMask & EnemyIdentity.Trooper) == EnemyIdentity.Trooper);
+		if (UnityEngine.GUI.Toggle(new UnityEngine.Rect(5f, 75f, 200f, 25f), wasAllowed, "Allow Trooper"))
 		{
 			AllowedIdentitiesMask |= EnemyIdentity.Trooper;
 		}
-		flag = ((allowedIdentitiesMask & EnemyIdentity.Camouflage) == EnemyIdentity.Camouflage);
-		if (UnityEngine.GUI.Toggle(new UnityEngine.Rect(5f, 100f, 200f, 25f), flag, "Allow Camouflage"))
+		wasAllowed = ((allowedIdentitiesMask & EnemyIdentity.Camouflage) == EnemyIdentity.Camouflage);
+		if (UnityEngine.GUI.Toggle(new UnityEngine.Rect(5f, 100f, 200f, 25f), wasAllowed, "Allow Camouflage"))
 		{
 			AllowedIdentitiesMask |= EnemyIdentity.Camouflage;
 		}
-		flag = ((allowedIdentitiesMask & EnemyIdentity.Heavy) == EnemyIdentity.Heavy);
-		if (UnityEngine.GUI.Toggle(new UnityEngine.Rect(5f, 125f, 200f, 25f), flag, "Allow Heavy"))
+		wasAllowed = ((allowedIdentitiesMask & EnemyIdentity.Heavy) == EnemyIdentity.Heavy);
+		if (UnityEngine.GUI.Toggle(new UnityEngine.Rect(5f, 125f, 200f, 25f), wasAllowed, "Allow Heavy"))
 		{
 			AllowedIdentitiesMask |= EnemyIdentity.Heavy;
 		}

@@ -73,8 +73,8 @@ public class ICU : AIBase
 				this.Rotator.Rotate(Vector3.up, this.AngleSpeedPerSecond * TimeController.DeltaTime(TimeController.AI) * (float)((!this.Left) ? 1 : -1));
 				// Maps the sweep angle to a dot-product threshold: 90 gives 0.5, 360 gives -1.
 				// Reaching it picks the direction back toward the start.
-				float num = -(this.maxAngle - 360f) / 360f * 2f - 1f;
-				if (Vector3.Dot(this.Rotator.forward, this.StartForward) <= num)
+				float dotThreshold = -(this.maxAngle - 360f) / 360f * 2f - 1f;
+				if (Vector3.Dot(this.Rotator.forward, this.StartForward) <= dotThreshold)
 				{
 					bool left = this.Left;
 					this.Left = (LBF_Tools.AngleDir(this.Rotator.forward, this.StartForward, Vector2.up) == -1f);
@@ -143,14 +143,14 @@ public class ICU : AIBase
 	public override void OnEnable()
 	{
 		var positions = new List<Vector3>();
-		Matrix4x4 matrix4x = Matrix4x4.TRS(base.transform.position, Quaternion.identity, Vector3.one);
+		Matrix4x4 cameraToWorld = Matrix4x4.TRS(base.transform.position, Quaternion.identity, Vector3.one);
 		// The loops cover offsets -1 and 0 only, marking a 2x2 block of cells around the camera as
 		// blocked.
 		for (int i = -1; i < 1; i++)
 		{
 			for (int j = -1; j < 1; j++)
 			{
-				positions.Add(matrix4x.MultiplyPoint3x4(new Vector3((float)i, 0f, (float)j)));
+				positions.Add(cameraToWorld.MultiplyPoint3x4(new Vector3((float)i, 0f, (float)j)));
                 LG_V3.LevelGenerator.ModifyCollisionMask(positions[positions.Count - 1], true, LG_V3.LevelGenerator.CurrentLevelData, 1, true, 4u);
 			}
 		}
@@ -162,13 +162,13 @@ public class ICU : AIBase
 
 	public override void OnDisable()
 	{
-		Matrix4x4 matrix4x = Matrix4x4.TRS(base.transform.position, Quaternion.identity, Vector3.one);
+		Matrix4x4 cameraToWorld = Matrix4x4.TRS(base.transform.position, Quaternion.identity, Vector3.one);
 		// Clears the same 2x2 cells that OnEnable marked, using the same offsets.
 		for (int i = -1; i < 1; i++)
 		{
 			for (int j = -1; j < 1; j++)
 			{
-                LG_V3.LevelGenerator.ModifyCollisionMask(matrix4x.MultiplyPoint3x4(new Vector3((float)i, 0f, (float)j)), false, LG_V3.LevelGenerator.CurrentLevelData, 1, true, 4u);
+                LG_V3.LevelGenerator.ModifyCollisionMask(cameraToWorld.MultiplyPoint3x4(new Vector3((float)i, 0f, (float)j)), false, LG_V3.LevelGenerator.CurrentLevelData, 1, true, 4u);
 			}
 		}
 		base.OnDisable();

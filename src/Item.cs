@@ -298,8 +298,7 @@ public class Item : Destoryable, IHaveID {
     public static GameObject SpawnPointText(float pointVal, Transform parent, string prefabPath = "PointText")
     {
         // The text spawns 8 units above the parent and then tracks it.
-        var z = SpawnPointText(pointVal, parent.position + Vector3.up * 8f, parent, prefabPath);
-        return z;
+        return SpawnPointText(pointVal, parent.position + Vector3.up * 8f, parent, prefabPath);
     }
     public static GameObject SpawnPointText(float pointVal, Vector3 position, Transform parent = null, string prefabPath = "PointText")
     {
@@ -336,51 +335,51 @@ public class Item : Destoryable, IHaveID {
     protected override void ColorDestroy(params Color[] colors)
     {
         Vector3 position = base.transform.position + Vector3.up;
-        string text = string.Empty;
-        string text2 = "ColorSmash";
+        string piecesKey = string.Empty;
+        string smashEffect = "ColorSmash";
         switch (itemType)
         {
             case ItemType.Cage:
-                text = "Cage";
-                text2 = "CageSmash";
+                piecesKey = "Cage";
+                smashEffect = "CageSmash";
                 break;
             case ItemType.Crystal:
-                text = "Crystal";
-                text2 = "Crystal_Pickup";
+                piecesKey = "Crystal";
+                smashEffect = "Crystal_Pickup";
                 break;
             case ItemType.Key:
             default:
-                text = "Item";
+                piecesKey = "Item";
                 break;
         }
         // Cage pieces are looked up by type number: Basic is 1 up to Alarmed at 5.
-        if (text == "Cage")
+        if (piecesKey == "Cage")
         {
             switch ((this as Cage).myType)
             {
                 case Cage.Type.Basic:
-                    text += "1";
+                    piecesKey += "1";
                     break;
                 case Cage.Type.Timed:
-                    text += "2";
+                    piecesKey += "2";
                     break;
                 case Cage.Type.Glass:
-                    text += "3";
+                    piecesKey += "3";
                     break;
                 case Cage.Type.Locked:
-                    text += "4";
+                    piecesKey += "4";
                     break;
                 case Cage.Type.Alarmed:
-                    text += "5";
+                    piecesKey += "5";
                     break;
             }
         }
-        ParticleSystemMeshEmitter componentInChildren = AssetCatalog.Instantiate(text2, position, Quaternion.identity).GetComponentInChildren<ParticleSystemMeshEmitter>();
-        if (componentInChildren == null)
+        ParticleSystemMeshEmitter debrisEmitter = AssetCatalog.Instantiate(smashEffect, position, Quaternion.identity).GetComponentInChildren<ParticleSystemMeshEmitter>();
+        if (debrisEmitter == null)
         {
             return;
         }
-        componentInChildren.prefabs = SmashablePrefabLink.LookupPieces(text);
+        debrisEmitter.prefabs = SmashablePrefabLink.LookupPieces(piecesKey);
         if (itemType == ItemType.Cage && Player.Instance != null)
         {
             Vector3 forward = base.transform.position - Player.Instance.transform.position;
@@ -389,13 +388,13 @@ public class Item : Destoryable, IHaveID {
             // Cage debris sprays away from the player, tilted upward.
             forward.y = 0.5f;
             forward.Normalize();
-            componentInChildren.transform.forward = forward;
+            debrisEmitter.transform.forward = forward;
         }
         else
         {
-            componentInChildren.transform.forward = Vector3.up;
+            debrisEmitter.transform.forward = Vector3.up;
         }
-        componentInChildren.prefabColors = colors;
+        debrisEmitter.prefabColors = colors;
     }
     public override void TriggerExited(Collider other)
     {

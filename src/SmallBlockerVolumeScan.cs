@@ -46,7 +46,7 @@ public class SmallBlockerVolumeScan : VolumeScanner
 		LevelInstanceData.CollisionMaskObj[,] collisionMask = CurrentLevelData.CollisionMask;
 		bool[,] exp = new bool[collisionMask.GetLength(0), collisionMask.GetLength(1)];
 		CoordToID = new int[collisionMask.GetLength(0), collisionMask.GetLength(1)];
-		int num = 0;
+		int groupCount = 0;
 		for (int i = 0; i < collisionMask.GetLength(0); i++)
 		{
 			for (int j = 0; j < collisionMask.GetLength(1); j++)
@@ -59,14 +59,14 @@ public class SmallBlockerVolumeScan : VolumeScanner
 				// group, so IDs begin at 1.
 				if (collisionMask[i, j].Sight == 2)
 				{
-					num++;
-					RecursiveSight(num, i, j, ref exp, ref collisionMask);
+					groupCount++;
+					RecursiveSight(groupCount, i, j, ref exp, ref collisionMask);
 				}
 				exp[i, j] = true;
 			}
 		}
 		// With no low cover at all, CheckForSub creates nothing.
-		SetUp = num != 0;
+		SetUp = groupCount != 0;
 	}
 
 	/// <summary>
@@ -108,26 +108,26 @@ public class SmallBlockerVolumeScan : VolumeScanner
 		{
 			// ID 0 means the cell is in no low-cover group; a scanner built with it returns at
 			// once in DoUpdate.
-			int num = CoordToID[row, column];
-			int num2;
+			int groupID = CoordToID[row, column];
+			int holderIndex;
 			// Finds the holder for this viewer and group; each pair gets at most one pooled
 			// scanner.
-			for (num2 = 0; num2 < Holders.Count && !(Holders[num2].vc == scan && Holders[num2].ID == num); num2++)
+			for (holderIndex = 0; holderIndex < Holders.Count && !(Holders[holderIndex].vc == scan && Holders[holderIndex].ID == groupID); holderIndex++)
 			{
 			}
-			if (num2 < Holders.Count)
+			if (holderIndex < Holders.Count)
 			{
 				// Counts requests this frame; LateUpdate recycles any holder whose count stayed at
 				// zero.
-				Holders[num2].Subs++;
+				Holders[holderIndex].Subs++;
 				return;
 			}
 			TempScannerHolder tempScannerHolder = new TempScannerHolder();
 			tempScannerHolder.Subs = 1;
-			tempScannerHolder.ID = num;
+			tempScannerHolder.ID = groupID;
 			tempScannerHolder.vc = scan;
 			tempScannerHolder.Scanner = GetScanner();
-			tempScannerHolder.Scanner.SightID = num;
+			tempScannerHolder.Scanner.SightID = groupID;
 			tempScannerHolder.Scanner.transform.parent = scan.transform;
 			tempScannerHolder.Scanner.transform.localPosition = Vector3.zero;
 			tempScannerHolder.Scanner.transform.localRotation = Quaternion.identity;
@@ -150,22 +150,22 @@ public class SmallBlockerVolumeScan : VolumeScanner
 				Pooled.RemoveAt(0);
 			}
 		}
-		GameObject gameObject;
+		GameObject scannerObject;
 		if (Pooled.Count == 0)
 		{
-			gameObject = new GameObject("SmallBlockerScanner");
-			gameObject.AddComponent<MeshFilter>();
-			MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
+			scannerObject = new GameObject("SmallBlockerScanner");
+			scannerObject.AddComponent<MeshFilter>();
+			MeshRenderer meshRenderer = scannerObject.AddComponent<MeshRenderer>();
 			meshRenderer.sharedMaterial = Resources.Load<Material>("GameMaterials/DuckerShadow");
-			gameObject.AddComponent<SmallBlockerVolumeScan>();
+			scannerObject.AddComponent<SmallBlockerVolumeScan>();
 		}
 		else
 		{
-			gameObject = Pooled[0];
-			gameObject.SetActive(value: true);
+			scannerObject = Pooled[0];
+			scannerObject.SetActive(value: true);
 			Pooled.RemoveAt(0);
 		}
-		return gameObject.GetComponent<SmallBlockerVolumeScan>();
+		return scannerObject.GetComponent<SmallBlockerVolumeScan>();
 	}
 
 	public override bool IsBoxValid(VolumeScannerGenerator.Box box, VolumeScannerGenerator.RayInfo r)
@@ -225,13 +225,13 @@ public class SmallBlockerVolumeScan : VolumeScanner
 		ClampBoxes.Clear();
 		// Quarter offset of a half box: with BoxSize 12 this is 1.5, so the corners sit at -1 and
 		// 2 around the cell.
-		float num = BoxSize / 2f / 4f;
+		float cornerOffset = BoxSize / 2f / 4f;
 		List<Vector2> list = new List<Vector2>
 		{
-			new Vector2(0.5f - num, 0.5f - num),
-			new Vector2(0.5f + num, 0.5f - num),
-			new Vector2(0.5f - num, 0.5f + num),
-			new Vector2(0.5f + num, 0.5f + num)
+			new Vector2(0.5f - cornerOffset, 0.5f - cornerOffset),
+			new Vector2(0.5f + cornerOffset, 0.5f - cornerOffset),
+			new Vector2(0.5f - cornerOffset, 0.5f + cornerOffset),
+			new Vector2(0.5f + cornerOffset, 0.5f + cornerOffset)
 		};
 		for (int i = 0; i < CoordToID.GetLength(0); i++)
 		{
@@ -242,11 +242,11 @@ public class SmallBlockerVolumeScan : VolumeScanner
 					continue;
 				}
 				ClampBoxes.Add(TableCoordinate.ToWorld((float)i, (float)j, CurrentLevelData.CollisionMaskSize, 4));
-				for (int num2 = 0; num2 < list.Count; num2++)
+				for (int corner = 0; corner < list.Count; corner++)
 				{
 					Vector2 item = default(Vector2);
-					item[0] = (float)i + list[num2][0] - 1f;
-					item[1] = (float)j + list[num2][1];
+					item[0] = (float)i + list[corner][0] - 1f;
+					item[1] = (float)j + list[corner][1];
 					if (!TestPoints.Contains(item))
 					{
 						TestPoints.Add(item);
@@ -284,7 +284,7 @@ public class SmallBlockerVolumeScan : VolumeScanner
 		{
 			return;
 		}
-		Vector2 vector = TableCoordinate.FromWorldFloat(base.transform.position, CurrentLevelData.CollisionMaskSize, 4);
+		Vector2 viewerCoord = TableCoordinate.FromWorldFloat(base.transform.position, CurrentLevelData.CollisionMaskSize, 4);
 		Gen.BeginUpdate(base.transform, MaxChecker, Radius, Angle, DeadZone);
 		// The first phase finds cone points the viewer can reach.
 		TestPhase = 0;
@@ -295,8 +295,8 @@ public class SmallBlockerVolumeScan : VolumeScanner
 		Gen.RunAdditionalRays();
 		Gen.BuildPointList();
 		FinalPoints.Clear();
-		float num = 0f;
-		Vector3 vector2 = (Vector3)Vector2.zero;
+		float nearestSqrDistance = 0f;
+		Vector3 edgePoint = (Vector3)Vector2.zero;
 		Vector3 point = default(Vector3);
 		Bounds bounds = new Bounds((Vector3)Vector2.zero, new Vector3(BoxSize, BoxSize, BoxSize));
 		Ray ray = default(Ray);
@@ -308,7 +308,7 @@ public class SmallBlockerVolumeScan : VolumeScanner
 			Helper.transform.position = Gen.ConePoints[j].WorldPosition;
 			Helper.transform.LookAt(base.transform.position, Vector3.up);
 			Gen.BeginUpdate(Helper, MaxChecker, Radius, 360f, DeadZone);
-			Gen.TestWorldPoint(vector.x, vector.y);
+			Gen.TestWorldPoint(viewerCoord.x, viewerCoord.y);
 			VolumeScannerGenerator.PointInfo firstPoint = Gen.GetFirstPoint();
 			firstPoint.WorldPosition = firstPoint.FirstIntersection;
 			// A zero position is taken to mean the reverse ray found no intersection.
@@ -318,10 +318,10 @@ public class SmallBlockerVolumeScan : VolumeScanner
 			}
 			FinalPoints.Add(firstPoint);
 			VolumeScannerGenerator.PointInfo pointInfo = Gen.ConePoints[j];
-			num = float.MaxValue;
+			nearestSqrDistance = float.MaxValue;
 			ray.origin = Helper.transform.position;
 			ray.direction = Helper.forward;
-			vector2 = ray.origin;
+			edgePoint = ray.origin;
 			for (int k = 0; k < ClampBoxes.Count; k++)
 			{
 				// Among the cover boxes the ray hits, the hit nearest the cone point ends the
@@ -333,20 +333,20 @@ public class SmallBlockerVolumeScan : VolumeScanner
 				}
 				point = ray.GetPoint(distance);
 				float sqrMagnitude = (point - pointInfo.WorldPosition).sqrMagnitude;
-				if (sqrMagnitude < num)
+				if (sqrMagnitude < nearestSqrDistance)
 				{
-					num = sqrMagnitude;
-					vector2 = point;
+					nearestSqrDistance = sqrMagnitude;
+					edgePoint = point;
 				}
 			}
 			// Limits the edge to the viewer's radius along the same direction.
-			if ((vector2 - base.transform.position).sqrMagnitude > Radius * Radius)
+			if ((edgePoint - base.transform.position).sqrMagnitude > Radius * Radius)
 			{
 				ray.origin = base.transform.position;
-				ray.direction = vector2 - base.transform.position;
-				vector2 = ray.GetPoint(Radius);
+				ray.direction = edgePoint - base.transform.position;
+				edgePoint = ray.GetPoint(Radius);
 			}
-			pointInfo.WorldPosition = vector2;
+			pointInfo.WorldPosition = edgePoint;
 			FinalPoints.Add(pointInfo);
 		}
 		// The mesh is rebuilt only when the vertex count changes; otherwise only the vertices are
