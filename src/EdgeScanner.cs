@@ -75,7 +75,7 @@ public class EdgeScanner
 		{
 			if (Mask == null || r < 0 || c < 0 || r >= Mask.GetLength(0) || c >= Mask.GetLength(1))
 				return false;
-			int s = (int)Mask[r, c].Sight;
+			int s = Mask[r, c].Sight;
 			return s != 0 && s != 2;
 		}
 
@@ -179,7 +179,7 @@ public class EdgeScanner
 				int r = Config.Mask.GetLength(0) - 1 - iz;
 				if (!Config.Blocks(r, c))
 					continue;
-				int type = (int)Config.Mask[r, c].Sight;
+				int type = Config.Mask[r, c].Sight;
 				double x0 = c * s - origin.x, z0 = iz * s - origin.z, x1 = x0 + s, z1 = z0 + s;
 				if ((cx == c || cx == c + 1) && (cz == iz || cz == iz + 1))
 				{

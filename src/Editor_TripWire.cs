@@ -77,7 +77,7 @@ public class Editor_TripWire : MonoBehaviour, IHandleCustom, CustomInspector
 		{
 			hashtable.Add("a", this.CurrentAnimation.name);
 		}
-		if ((double)this.Length != 8.0)
+		if (this.Length != 8.0)
 		{
 			hashtable.Add("l", this.Length);
 		}

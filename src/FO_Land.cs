@@ -363,7 +363,7 @@ public class FO_Land : FloatingObject
     private void SetLockState(bool t)
     {
         _IsUnlocked = t;
-        SaveData.Set(LandID + "_LS_Unlocked", (object)_IsUnlocked);
+        SaveData.Set(LandID + "_LS_Unlocked", _IsUnlocked);
         SaveData.MarkForSave = true;
         LS_WorldManager.active.ForceRespawnOfArt();
     }

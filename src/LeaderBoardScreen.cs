@@ -147,7 +147,7 @@ public class LeaderboardScreen : ScreenDefault {
 	{
 		if (CanvasController.self != null)
 		{
-			LeaderboardScreen ls = ((CanvasController)CanvasController.self).GetComponentInChildren<LeaderboardScreen> ();
+			LeaderboardScreen ls = CanvasController.self.GetComponentInChildren<LeaderboardScreen> ();
 			if (ls)
 				ls.Open (null);
 		}

@@ -27,7 +27,7 @@ public class PauseScreen : MonoBehaviour {
 		CameraController.Instance.overrideTimeController = false;
 		TimeController.Game_TimeScale = 1f;
 		Player.Instance.ShowHideIndicator (true);
-		((CanvasController)CanvasController.self).GetComponentInChildren<GameMenuController> ().ShowButtons ();
+		CanvasController.self.GetComponentInChildren<GameMenuController> ().ShowButtons ();
 	}
 
 	public void Resume ()

@@ -270,21 +270,21 @@ public class TallyScreen : MonoBehaviour
 
 			for(int i=0 ; i<TCols.Length ; i++)
 			{
-				x = (int)(((int)(i % (int)(socksIcon.rect.width))) + (int)socksIcon.rect.x);
-				y = (int)(((int)(i / (int)(socksIcon.rect.width))) + (int)socksIcon.rect.y);
+				x = (i % (int)(socksIcon.rect.width)) + (int)socksIcon.rect.x;
+				y = (i / (int)(socksIcon.rect.width)) + (int)socksIcon.rect.y;
 
-				Index = (int)((int)(y * (int)socksIcon.texture.width) + x);
+				Index = (y * socksIcon.texture.width) + x;
 				TCols[i] = Cols[Index];
 			}
 
 			for(int i=0 ; i<TCols.Length ; i++)
 			{
-				x = (int)(((int)(i % (int)(socksIcon.rect.width))) + (int)socksIconOffset.x);
+				x = (i % (int)(socksIcon.rect.width)) + (int)socksIconOffset.x;
 				// Texture rows count from the bottom, so the top offset is turned into a row from
 				// the bottom: height minus offset minus icon height.
-				y = (int)(((int)(i / (int)(socksIcon.rect.width))) + (tex.height - ((int)socksIconOffset.y + (int)socksIcon.rect.height)));
+				y = (i / (int)(socksIcon.rect.width)) + (tex.height - ((int)socksIconOffset.y + (int)socksIcon.rect.height));
 
-				Index = (int)((int)(y * (int)tex.width) + x);
+				Index = (y * tex.width) + x;
 				// Straight alpha blend: icon colour times alpha plus the screenshot times one
 				// minus alpha.
 				texcols[Index] = (TCols[i] * TCols[i].a) + (texcols[Index] * (1-TCols[i].a));
@@ -298,19 +298,19 @@ public class TallyScreen : MonoBehaviour
 
 			for(int i=0 ; i<TCols.Length ; i++)
 			{
-				x = (int)(((int)(i % (int)(logoIcon.rect.width))) + (int)logoIcon.rect.x);
-				y = (int)(((int)(i / (int)(logoIcon.rect.width))) + (int)logoIcon.rect.y);
+				x = (i % (int)(logoIcon.rect.width)) + (int)logoIcon.rect.x;
+				y = (i / (int)(logoIcon.rect.width)) + (int)logoIcon.rect.y;
 
-				Index = (int)((int)(y * (int)logoIcon.texture.width) + x);
+				Index = (y * logoIcon.texture.width) + x;
 				TCols[i] = Cols[Index];
 			}
 
 			for(int i=0 ; i<TCols.Length ; i++)
 			{
-				x = (int)(((int)(i % (int)(logoIcon.rect.width))) + (tex.width - (int)logoIcon.rect.width) - (int)logoIconOffset.x);
-				y = (int)(((int)(i / (int)(logoIcon.rect.width))) + (int)logoIconOffset.y);
+				x = (i % (int)(logoIcon.rect.width)) + (tex.width - (int)logoIcon.rect.width) - (int)logoIconOffset.x;
+				y = (i / (int)(logoIcon.rect.width)) + (int)logoIconOffset.y;
 
-				Index = (int)((int)(y * (int)tex.width) + x);
+				Index = (y * tex.width) + x;
 				texcols[Index] = (TCols[i] * TCols[i].a) + (texcols[Index] * (1-TCols[i].a));
 			}
 		}
@@ -343,10 +343,10 @@ public class TallyScreen : MonoBehaviour
 
 			for(int i=0 ; i<TCols.Length ; i++)
 			{
-				x = (int)(((int)(i % (int)(borderTexture.rect.width))) + (int)borderTexture.rect.x);
-				y = (int)(((int)(i / (int)(borderTexture.rect.width))) + (int)borderTexture.rect.y);
+				x = (i % (int)(borderTexture.rect.width)) + (int)borderTexture.rect.x;
+				y = (i / (int)(borderTexture.rect.width)) + (int)borderTexture.rect.y;
 
-				Index = (int)((int)(y * (int)borderTexture.texture.width) + x);
+				Index = (y * borderTexture.texture.width) + x;
 				TCols[i] = Cols[Index];
 			}
 

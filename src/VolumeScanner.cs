@@ -403,7 +403,7 @@ public class VolumeScanner : MonoBehaviour
         for (int i = 0; i < vertices.Length - noneditableSize; i++)
         {
             // u is the point index and v steps 0, 1/3, 2/3, 1 across the four vertices of a point.
-            uvs[i].x = (int)(i / 4);
+            uvs[i].x = i / 4;
             uvs[i].y = ((((i % 4) / 3f)));
 
         }

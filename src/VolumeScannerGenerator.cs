@@ -120,7 +120,7 @@ public class VolumeScannerGenerator
 		if (r < 0 || c < 0 || r >= Boxes.GetLength(0) || c >= Boxes.GetLength(1) || Ignored.Contains(Key(r, c)))
 			return null;
 		Box box = Boxes[r, c];
-		box.Type = (int)Mask[r, c].Sight;
+		box.Type = Mask[r, c].Sight;
 		return box.Type == 0 ? null : box;
 	}
 
