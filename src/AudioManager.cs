@@ -344,8 +344,8 @@ public class AudioManager : MonoBehaviour
 
 
 	/// <summary>
-	/// The handler is added a frame after the scene loads, and a new one on every load, so earlier
-	/// handlers remain subscribed.
+	/// The handler is added a frame after the scene loads, a new one on every load: the loading
+	/// screen clears its handlers once they have run.
 	/// </summary>
 	IEnumerator LateLevelLoadRegister( int i )
 	{

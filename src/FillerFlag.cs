@@ -24,7 +24,7 @@ public class FillerFlag : MonoBehaviour, iEnvironmentPass
         int x = Convert.ToInt32(dict["x"]);
         int y = Convert.ToInt32(dict["y"]);
         int Type = Convert.ToInt32(dict["t"]);           
-        // Each grid unit is 4 world units, so a 3x2 filler is centred at (6, 0, 4).
+        // Each grid unit is 8 world units, so a 3x2 filler is centred at (12, 0, 8).
         Vector3 Centre = new Vector3(x * 8 / 2f, 0, y * 8 / 2f);
         // The path is keyed by the short side first, so 2x3 and 3x2 share the same assets.
         string Path = Mathf.Min(y, x) + "x" + Mathf.Max(y, x);

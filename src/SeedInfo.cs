@@ -8,7 +8,7 @@ public class SeedInfo : MonoBehaviour
         GetComponent<Text>().text = "XXX";
         // Without an active controller no handler is added, so the label keeps the placeholder.
         if (LevelLoadMenuController.active) {
-            // The handler is never removed and calls GetComponent on every level load.
+            // The handler runs once, when the level has loaded; the loading screen then clears it.
             LevelLoadMenuController.OnLevelLoaded += () => { GetComponent<Text>().text = LG_V3.LevelGenerator.CurrentLevelData.SeedInfo.ToString(); };
         }
     }
