@@ -59,13 +59,13 @@ public class ParticleSystemMeshEmitter : MonoBehaviour {
 			Quaternion rot = Quaternion.Euler(mParticles[i].rotation * faceParticleRotation.x, mParticles[i].rotation * faceParticleRotation.y, mParticles[i].rotation * faceParticleRotation.z);
 			if(mSystem.simulationSpace == ParticleSystemSimulationSpace.World)
 			{
-				// World space converts the particle position through this transform; local
-				// positions are used directly.
-				pos = mTransform.TransformPoint(mParticles[i].position);
+				// World space positions are used directly; local ones are converted through
+				// this transform.
+				pos = mParticles[i].position;
 			}
 			else
 			{
-				pos = mParticles[i].position;
+				pos = mTransform.TransformPoint(mParticles[i].position);
 			}
 			// Meshes are keyed by particle index, not particle identity, so a new particle reusing
 			// an index keeps the old mesh.

@@ -329,6 +329,13 @@ public class LevelActorsTests
 		Assert.True(!rock);
 		Assert.Contains("DestructionRockSFX", Sounds());
 		Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "HulkSmash");
+		// Each smash's pieces fly out from where it happened.
+		StandIn.Step();
+		ParticleSystemMeshEmitter[] smashes = Object.FindObjectsOfType<ParticleSystemMeshEmitter>();
+		string[] pieces = smashes.SelectMany(e => e.prefabs).Select(p => p.name + "(Clone)").ToArray();
+		Transform[] flying = Object.FindObjectsOfType<Transform>().Where(t => pieces.Contains(t.name)).ToArray();
+		Assert.NotEmpty(flying);
+		Assert.All(flying, t => Assert.Contains(smashes, e => Flat(t.position, e.transform.position) < 6));
 		BearTrap trap = Nearest<BearTrap>(Hero.transform.position);
 		Stand(trap.transform.position);
 		StandIn.StepSeconds(1);
