@@ -125,12 +125,20 @@ public class Editor_Shooter : MonoBehaviour, IHavePoints, CustomInspector
 		{
 			hashtable.Add("p", list);
 		}
+		if (_ReversePath)
+		{
+			hashtable.Add("r", _ReversePath);
+		}
 		hashtable.Add("a", (int)AllowedIdentitiesMask);
 		return hashtable;
 	}
 
 	public void FillData(IDictionary dict)
 	{
+		if (dict.Contains("r"))
+		{
+			_ReversePath = (bool)dict["r"];
+		}
 		if (dict.Contains("p"))
 		{
 			List<object> list = (List<object>)dict["p"];

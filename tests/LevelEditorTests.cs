@@ -11,6 +11,8 @@ public class LevelEditorTests
 {
 	/// The types 23-25 (tutorial volume, re-blocker, tap point) are placed only in tutorial levels, not in the shipped pieces.
 	const string TutorialPiece = "{\"m\": \"11|11\", \"d\": [{\"i\": 23, \"p\": [4, 0, 4], \"t\": 2}, {\"i\": 24, \"p\": [12, 0, 4], \"t\": 1}, {\"i\": 25, \"p\": [4, 0, 12], \"s\": 3, \"a\": 0}]}";
+	/// A shooter whose route is walked there and back (its panel's Reverse Path).
+	const string ReversedShooterPiece = "{\"D\": 1024, \"m\": \"11|11\", \"d\": [{\"i\": 2, \"p\": [{\"p\": [4, 0, 4], \"w\": 2}, {\"p\": [12, 0, 4], \"w\": 1}, {\"p\": [12, 0, 12], \"w\": 1}], \"r\": true, \"a\": 32}]}";
 
 	/// JSON with the keys in order, so two dictionaries with the same content compare equal.
 	static string Canon(object v)
@@ -27,6 +29,7 @@ public class LevelEditorTests
 		LevelEditor host = new GameObject("LevelEditor").AddComponent<LevelEditor>();
 		IDictionary pieces = (IDictionary)Json.Deserialize(Resources.Load<TextAsset>("LevelGeneration/Pieces").text);
 		pieces["Tutorial"] = Json.Deserialize(TutorialPiece);
+		pieces["ReversedShooter"] = Json.Deserialize(ReversedShooterPiece);
 		var placed = new HashSet<string>();
 		foreach (string name in pieces.Keys)
 		{
