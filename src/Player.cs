@@ -2562,11 +2562,11 @@ public class Player : MonoBehaviour, iIndicatorData, iDetectable, iKillable, iPr
                     break;
             }
 
-            // Cells are 4 units wide. The row counts from the far z end (GetLength(1) − z/4) and
+            // Cells are 4 units wide. The row counts from the far z end (rows − 1 − z/4) and
             // the column is x/4: x=10, z=6 with 20 rows gives row 18, column 2.
-            if (collisionMap.GetLength(0) > (int)dest.x / 4 && collisionMap.GetLength(1) > (int)dest.z / 4)
+            if (collisionMap.GetLength(1) > (int)dest.x / 4 && collisionMap.GetLength(0) > (int)dest.z / 4)
             {
-                if (collisionMap[(int)(collisionMap.GetLength(1) - dest.z / 4), (int)dest.x / 4].Sight == 0)
+                if (collisionMap[collisionMap.GetLength(0) - 1 - (int)dest.z / 4, (int)dest.x / 4].Sight == 0)
                 {
                     break;
                 }

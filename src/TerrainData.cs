@@ -154,10 +154,10 @@ public class TerrainData : MonoBehaviour, iRecieveThrows, iClickable, iPressable
     public bool RecieveInput_Click(Vector3 position)
     {
         LevelGenerator.LevelInstanceData.CollisionMaskObj[,] CM = LevelGenerator.CurrentLevelData.CollisionMask;
-        // Cells are 4 units wide and the row is counted from the far end of z. For example, with a
-        // second dimension of 20 and a click at (10, 0, 22), the cell read is [14, 2]. The move
+        // Cells are 4 units wide and the row is counted from the far end of z. For example, with
+        // 20 rows and a click at (10, 0, 22), the cell read is [14, 2]. The move
         // happens only when that cell's Sight is 0.
-        if (Player.Instance && CM.GetLength(0) > (int)position.x / 4 && CM.GetLength(1) > ((int)position.z / 4) && CM[(int)(CM.GetLength(1) - position.z / 4), (int)position.x / 4].Sight == 0)
+        if (Player.Instance && CM.GetLength(1) > (int)position.x / 4 && CM.GetLength(0) > ((int)position.z / 4) && CM[CM.GetLength(0) - 1 - (int)position.z / 4, (int)position.x / 4].Sight == 0)
         {
             Player.Instance.SetDestination(position, true, 2, true, false, true);
             return true;
