@@ -186,9 +186,6 @@ public class Editor_SmallBlocker : MonoBehaviour, IHandleCustom, CustomInspector
 	
 	
 	public void AddTemporary(Object o) {
-		// Each temporary shifts the first child by (2, 0, 2); three temporaries move it (6, 0, 6).
-		// The object must have at least one child.
-		transform.GetChild(0).localPosition += new Vector3(2f, 0f, 2f);
 		Temporaries.Add(o);
 	}
 	
